@@ -1,0 +1,16 @@
+using Autodesk.Revit.DB;
+
+namespace VelmeBex.Generation
+{
+    public enum GenerationChangeKind
+    {
+        Unchanged,
+        Create,
+        Update,
+        Replace,
+        Delete,
+        Missing,
+        Modified,
+        Conflict
+    }
+}

@@ -1,0 +1,12 @@
+using Autodesk.Revit.DB;
+
+namespace VelmeBex.BuildingVerticesCalculator
+{
+    class GableRoofVertixCalculator
+    {
+        public GableRoofVertixCalculator()
+        {
+
+        }
+    }
+}

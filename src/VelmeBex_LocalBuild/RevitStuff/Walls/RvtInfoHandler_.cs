@@ -1,0 +1,24 @@
+using VelmeBex.DataModels;
+using System.Security.RightsManagement;
+using MF.Utility.Constructions;
+using Autodesk.Revit;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.ApplicationServices;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+namespace VelmeBex
+{
+    internal class RvtInfoHandler
+    {
+        private readonly VelmeBexDataModel VelmeBexDataModel;
+
+        public RvtInfoHandler(VelmeBexDataModel VelmeBexDataModel)
+        {
+            this.VelmeBexDataModel = VelmeBexDataModel;
+        }
+    }
+}
