@@ -128,4 +128,40 @@ namespace VelmeBex
         public double BottomSpacing { get; set; }
         public double PurlinEndGap_Lap { get; set; }
     }
+
+    public class Girts
+    {
+        public string GirtFamilyName { get; set; }
+        public string GirtFamilyType { get; set; }
+        public string GirtBlockingFamilyName { get; set; }
+        public string GirtBlockingFamilyType { get; set; }
+        public string EndConnectionFamily { get; set; }
+        public bool IsBlockingExist { get; set; }
+        public bool IsSameAsGirts { get; set; }
+        public bool IsBetColumns { get; set; }
+        public bool IsOverEnd { get; set; }
+        public bool IsOverSide { get; set; }
+        public bool IsPrecise { get; set; }
+        public double GirtSpacing { get; set; }
+        public double GirtBlockingSpacing { get; set; }
+        public double Girt1_2_Spacing { get; set; }
+        public double TopSpacing { get; set; }
+        public double BottomSpacing { get; set; }
+        public double GirtEndGap_Lap { get; set; }
+    }
+
+    public class WindPost
+    {
+        public string PostFamilyName { get; set; }
+        public string PostFamilyType { get; set; }
+        public string BasePlateFamilyName { get; set; }
+        public bool IsSingleWindPost { get; set; }
+        public bool IsToEndGrids { get; set; }
+    }
+
+    public class Bracing
+    {
+        public string BracingFamily { get; set; }
+        public string BracingType { get; set; }
+    }
 }
