@@ -2,6 +2,7 @@
 // (vectors, bounded lines, planes, reflections, unit conversion). Not Autodesk's code.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -256,5 +257,177 @@ namespace Autodesk.Revit.DB
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value / unitTypeId.UnitsPerFoot;
 
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * unitTypeId.UnitsPerFoot;
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class CurveLoop : IEnumerable<Curve>
+    {
+        private readonly List<Curve> _curves = new List<Curve>();
+
+        public void Append(Curve curve) => _curves.Add(curve);
+
+        public static CurveLoop Create(IList<Curve> curves)
+        {
+            var loop = new CurveLoop();
+            foreach (var curve in curves)
+                loop.Append(curve);
+            return loop;
+        }
+
+        public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class CurveArray
+    {
+        internal List<Curve> Items { get; } = new List<Curve>();
+
+        public void Append(Curve item) => Items.Add(item);
+    }
+
+    public class Options
+    {
+        public bool ComputeReferences { get; set; }
+    }
+
+    /// <summary>Points at an edge of an element's geometry.</summary>
+    public class Reference
+    {
+        internal Reference(ElementId elementId, Curve curve)
+        {
+            ElementId = elementId;
+            Curve = curve;
+        }
+
+        internal ElementId ElementId { get; }
+        internal Curve Curve { get; }
+    }
+
+    public class GeometryElement : IEnumerable<GeometryObject>
+    {
+        private readonly IList<GeometryObject> _objects;
+
+        internal GeometryElement(IList<GeometryObject> objects)
+        {
+            _objects = objects;
+        }
+
+        public IEnumerator<GeometryObject> GetEnumerator() => _objects.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class GeometryInstance : GeometryObject
+    {
+        public GeometryElement SymbolGeometry { get; } = new GeometryElement(new List<GeometryObject>());
+    }
+
+    public class Face
+    {
+        internal Face(IList<XYZ> loop)
+        {
+            XYZ sum = new XYZ(0, 0, 0);
+            for (int i = 0; i < loop.Count; i++)
+                sum += loop[i].CrossProduct(loop[(i + 1) % loop.Count]);
+            Area = sum.GetLength() / 2;
+        }
+
+        public double Area { get; }
+    }
+
+    public class Edge
+    {
+        private readonly Line _line;
+
+        internal Edge(Element owner, Line line)
+        {
+            _line = line;
+            Reference = new Reference(owner.Id, line);
+        }
+
+        public Curve AsCurve() => _line;
+
+        public Reference Reference { get; }
+    }
+
+    /// <summary>A planar face bounded by straight edges: all the geometry this stand-in gives a roof or a slab.</summary>
+    public class Solid : GeometryObject
+    {
+        private Solid(IList<Face> faces, IList<Edge> edges)
+        {
+            Faces = new FaceArray(faces);
+            Edges = new EdgeArray(edges);
+        }
+
+        public FaceArray Faces { get; }
+        public EdgeArray Edges { get; }
+
+        internal static Solid FromLoop(Element owner, IList<XYZ> loop)
+        {
+            var edges = loop.Select((point, i) => new Edge(owner, Line.CreateBound(point, loop[(i + 1) % loop.Count]))).ToList();
+            return new Solid(new List<Face> { new Face(loop) }, edges);
+        }
+
+        internal GeometryElement AsGeometry() => new GeometryElement(new List<GeometryObject> { this });
+    }
+
+    public class FaceArray
+    {
+        private readonly IList<Face> _faces;
+
+        internal FaceArray(IList<Face> faces)
+        {
+            _faces = faces;
+        }
+
+        public int Size => _faces.Count;
+
+        public FaceArrayIterator ForwardIterator() => new FaceArrayIterator(_faces);
+    }
+
+    public class EdgeArray
+    {
+        private readonly IList<Edge> _edges;
+
+        internal EdgeArray(IList<Edge> edges)
+        {
+            _edges = edges;
+        }
+
+        public EdgeArrayIterator ForwardIterator() => new EdgeArrayIterator(_edges);
+    }
+
+    public abstract class ArrayIterator<T>
+    {
+        private readonly IList<T> _items;
+        private int _index = -1;
+
+        internal ArrayIterator(IList<T> items)
+        {
+            _items = items;
+        }
+
+        public void Reset() => _index = -1;
+
+        public bool MoveNext() => ++_index < _items.Count;
+
+        public object Current => _items[_index];
+    }
+
+    public class FaceArrayIterator : ArrayIterator<Face>
+    {
+        internal FaceArrayIterator(IList<Face> items) : base(items)
+        {
+        }
+    }
+
+    public class EdgeArrayIterator : ArrayIterator<Edge>
+    {
+        internal EdgeArrayIterator(IList<Edge> items) : base(items)
+        {
+        }
     }
 }

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using VelmeBex.InsertSymbol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
