@@ -1,5 +1,4 @@
 #region Namespaces
-using Autodesk.Revit.UI.Selection;
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -9,12 +8,7 @@ using Autodesk.Revit.DB.Architecture;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using Autodesk.Revit.DB.Structure;
 using System.Collections.Generic;
-using Autodesk.Revit.UI.Events;
 using View = Autodesk.Revit.DB.View;
-using Point = Autodesk.Revit.DB.Point;
-using VelmeBex.RevitUpdater;
-using VelmeBex.Geometry;
-using VelmeBex.RevitData;
 #endregion
 namespace VelmeBex
 {

@@ -6,8 +6,6 @@ using Microsoft.Win32;
 using Button = System.Windows.Controls.Button;
 using Category = Autodesk.Revit.DB.Category;
 using Document = Autodesk.Revit.DB.Document;
-using Res = VelmeBex.Properties.Resources;
-using GridLine = Autodesk.Revit.DB.GridLine;
 using Grid = Autodesk.Revit.DB.Grid;
 
 namespace VelmeBex

@@ -2,6 +2,19 @@
 using System;
 using Autodesk.Revit.DB;
 
+namespace Autodesk.Revit.ApplicationServices
+{
+    public class Application
+    {
+        internal Application(string versionNumber)
+        {
+            VersionNumber = versionNumber;
+        }
+
+        public string VersionNumber { get; }
+    }
+}
+
 namespace Autodesk.Revit.UI
 {
     public class UIDocument
@@ -12,5 +25,18 @@ namespace Autodesk.Revit.UI
         }
 
         public Document Document { get; }
+    }
+
+    public class UIApplication
+    {
+        internal UIApplication(UIDocument activeUIDocument, string versionNumber)
+        {
+            ActiveUIDocument = activeUIDocument;
+            Application = new ApplicationServices.Application(versionNumber);
+        }
+
+        public IntPtr MainWindowHandle => IntPtr.Zero;
+        public ApplicationServices.Application Application { get; }
+        public UIDocument ActiveUIDocument { get; }
     }
 }

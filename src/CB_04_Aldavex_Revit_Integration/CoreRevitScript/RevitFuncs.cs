@@ -4,7 +4,7 @@ using VelmeBex;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static VelmeBex.BuildingVerticesCalculator;
+using VelmeBex.BuildingVerticesCalculator;
 
 namespace VelmeBex
 {
@@ -96,7 +96,7 @@ namespace VelmeBex
 
                 foreach (var roof in GetRoofVertixList())
                 {
-                    footPrintRoofs.Add(CreateRoofFootPrint(baseLevel, roof, -roofPitch, cladingType, offsetValue: RoofOffset));
+                    footPrintRoofs.Add(CreateRoofFootPrint(baseLevel, roof, -roofPitch, cladingType, RoofOffset));
                 }
                 PopulateRoofEdgeList(footPrintRoofs);
                 CreateGutters();
@@ -104,7 +104,7 @@ namespace VelmeBex
 
                 foreach (var skyPoints in GetRoofSkyLightVertixList())
                 {
-                    skyLines.Add(CreateRoofFootPrint(baseLevel, skyPoints, -roofPitch, skyLightType, offsetValue: RoofOffset));
+                    skyLines.Add(CreateRoofFootPrint(baseLevel, skyPoints, -roofPitch, skyLightType, RoofOffset));
                 }
                 foreach (var item in footPrintRoofs)
                 {
@@ -140,12 +140,12 @@ namespace VelmeBex
 
             var GirtsVertexCalculator = new GirtVertexCalculator(ShedFaces, _velmeBexDataModel.Girts,
                 VerticalColumnLocation,
-                topLevelMM: h2mm,
-                baseLevelMM: h1mm,
-                girtMDepthMM: gDepthFoot,
+                h2mm,
+                h1mm,
+                gDepthFoot,
                 VerticalBeamLocation,
                 isGable,
-                gHeightFootMMTrans: gHeightFootMM
+                gHeightFootMM
            );
 
             var girtLines = GirtsVertexCalculator.GetGirtsLines();
@@ -172,7 +172,7 @@ namespace VelmeBex
                 }
                 if (!selectedGirt.IsActive)
                     selectedGirt.Activate();
-                item.Value.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirt, roofAngle: null, rAngle: rotationAngle, StructuralInstanceUsage.HorizontalBracing, -_velmeBexDataModel.Girts.GirtEndGap_Lap.ConvertToFeet(), -_velmeBexDataModel.Girts.GirtEndGap_Lap.ConvertToFeet());
+                item.Value.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirt, null, rotationAngle, StructuralInstanceUsage.HorizontalBracing, -_velmeBexDataModel.Girts.GirtEndGap_Lap.ConvertToFeet(), -_velmeBexDataModel.Girts.GirtEndGap_Lap.ConvertToFeet());
             }
 
 
@@ -185,13 +185,13 @@ namespace VelmeBex
                     selectedGirtBlocking = fsOfClass.Where(o => o.FamilyName == _velmeBexDataModel.Girts.GirtBlockingFamilyName && o.Name == _velmeBexDataModel.Girts.GirtBlockingFamilyType).FirstOrDefault();
                 if (selectedGirtBlocking == null) return;
 
-                var girtBlockingObj = new GirtBlockingVertixCalculator(VerticalColumnLocation, topLevelMM: h2mm, baseLevelMM: h1mm, girtBlockingSpacing: _velmeBexDataModel.Girts.GirtBlockingSpacing, isGable, girtMDepthMM: ((double)gHeightMM).ConvertToMM());
+                var girtBlockingObj = new GirtBlockingVertixCalculator(VerticalColumnLocation, h2mm, h1mm, _velmeBexDataModel.Girts.GirtBlockingSpacing, isGable, ((double)gHeightMM).ConvertToMM());
 
                 var blockingLines = girtBlockingObj.GetGirtBlockingVertixLines(girtLines);
                 var ra1 = Math.PI / 2;
                 var ra2 = -Math.PI / 2;
-                blockingLines.Item1.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirtBlocking, baseLevel, rAngle: ra1, StructuralInstanceUsage.HorizontalBracing);
-                blockingLines.Item2.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirtBlocking, baseLevel, rAngle: ra2, StructuralInstanceUsage.HorizontalBracing);
+                blockingLines.Item1.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirtBlocking, baseLevel, ra1, StructuralInstanceUsage.HorizontalBracing);
+                blockingLines.Item2.ConvertToFeet().CreateFamilyInstances(_doc, selectedGirtBlocking, baseLevel, ra2, StructuralInstanceUsage.HorizontalBracing);
             }
         }
     }

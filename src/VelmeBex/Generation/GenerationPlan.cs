@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using VelmeBex.Tracking;
@@ -41,4 +42,29 @@ public sealed class GenerationResult
     public int CreatedCount { get; }
 
     public int DeletedCount { get; }
+}
+
+/// <summary>What a run will do: one change per desired phase, in phase order.</summary>
+public sealed class GenerationPlan
+{
+    public string RunId { get; set; } = string.Empty;
+
+    public bool IsFirstTrackedRun { get; set; }
+
+    public List<DesiredPhase> DesiredPhases { get; set; } = new();
+
+    public List<GenerationChange> Changes { get; } = new();
+
+    public bool HasChanges => Changes.Any(x => x.Kind != GenerationChangeKind.Unchanged);
+}
+
+public sealed class GenerationChange
+{
+    public string PhaseKey { get; set; } = string.Empty;
+
+    public GenerationChangeKind Kind { get; set; }
+
+    public string Description { get; set; } = string.Empty;
+
+    public int ExistingElementCount { get; set; }
 }

@@ -4,18 +4,13 @@ using System.Drawing;
 using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using MF.Utility.Constructions;
 using System.Windows;
 using System.Windows.Media.Animation;
-using Point = Autodesk.Revit.DB.Point;
 using Document = Autodesk.Revit.DB.Document;
 using Application = Autodesk.Revit.ApplicationServices.Application;
-using Autodesk.Revit.DB.IFC;
 using System.Windows.Documents;
 using System.Windows.Media.Media3D;
 using System.Xml.Linq;
-using Autodesk.Revit.DB.Plumbing;
-using VelmeBex.DataModels;
 namespace VelmeBex
 {
     internal partial class RevitFuncs

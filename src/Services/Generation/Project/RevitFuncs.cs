@@ -10,7 +10,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using System.Xml.Linq;
-using Point = Autodesk.Revit.DB.Point;
 
 namespace VelmeBex
 {
@@ -176,15 +175,15 @@ namespace VelmeBex
             var bracing = new BracingVertixCalculator(VerticalGridLines, VerticalColumnLocation, HorizontalGridLines, _Levels.Item2.Elevation.ConvertToMM(), _Levels.Item1.Elevation.ConvertToMM(), _velmeBexDataModel.ArchiticturalInfo.IsGable, _velmeBexDataModel.XGrids.ToList(), _velmeBexDataModel.YGrids.ToList(), WindPostLocations, VerticalBeamLocation, GirtsInfo, PurlinsInfo);
             if (_velmeBexDataModel.XGrids.Any(x => x.AddWallBracing))
             {
-                bracing.GetNorthSouthWallBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, Level: null, Math.PI / 2, StructuralInstanceUsage.TrussWeb);
+                bracing.GetNorthSouthWallBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, null, Math.PI / 2, StructuralInstanceUsage.TrussWeb);
             }
             if (_velmeBexDataModel.XGrids.Any(x => x.AddRoofBracing))
             {
-                bracing.GetEastWestRoofBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, Level: null, 0, StructuralInstanceUsage.TrussWeb);
+                bracing.GetEastWestRoofBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, null, 0, StructuralInstanceUsage.TrussWeb);
             }
             if (_velmeBexDataModel.YGrids.Any(x => x.AddWallBracing))
             {
-                bracing.GetEastWestWallBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, Level: null, Math.PI / 2, StructuralInstanceUsage.TrussWeb);
+                bracing.GetEastWestWallBracingLines().ExtendFromBothEnds(-250).ConvertToFeet().CreateFamilyInstances(_doc, BracingSymbol, null, Math.PI / 2, StructuralInstanceUsage.TrussWeb);
             }
         }
         private void SetWindPost()

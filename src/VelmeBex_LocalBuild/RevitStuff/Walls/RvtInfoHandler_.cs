@@ -1,10 +1,6 @@
-using VelmeBex.DataModels;
 using System.Security.RightsManagement;
-using MF.Utility.Constructions;
-using Autodesk.Revit;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.ApplicationServices;

@@ -1,8 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
-using VelmeBex.WindowCores;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using static VelmeBex.BuildingVerticesCalculator.RafterVertixCalculator;
-using static Std.RfPartQuantityCalc;
 
 namespace VelmeBex
 {
