@@ -11,6 +11,9 @@ namespace VelmeBex.Licensing.Models
         NotActivated,
         Deactivated,
         DeviceLimitReached,
-        NetworkUnavailable
+        NetworkUnavailable,
+        OfflineGrace,
+        TokenExpired,
+        OnlineRequired
     }
 }
