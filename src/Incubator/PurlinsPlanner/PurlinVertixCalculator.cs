@@ -304,6 +304,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             finalPointRoofLine = StartPointRoofLine;
             line.AddRange(GetPurlinLines(distToCenterLine + EdgePurlinWidth / 2, finalPointRoofLine.Z));
             keyValuePairs.Add(PurlinType.Edge, line.ToList());
+            line.Clear();
             if (overhangBottom != 0)
             {
                 line.Clear();

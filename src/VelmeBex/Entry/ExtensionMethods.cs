@@ -63,7 +63,7 @@ namespace VelmeBex
 
             var rafterTopLineDir = rafterTopLine.Direction.Normalize();
 
-            var direction = rafterTopLineDir.CrossProduct(XYZ.BasisZ).CrossProduct(rafterTopLineDir);
+            var direction = rafterTopLineDir.CrossProduct(XYZ.BasisZ).CrossProduct(rafterTopLineDir).Normalize();
             if (direction.Z > 0)
             {
                 direction = new XYZ(direction.X, -direction.Y, direction.Z * -1);
