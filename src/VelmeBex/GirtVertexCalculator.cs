@@ -402,7 +402,7 @@ namespace VelmeBex
             XYZ lameDirection = rafterLine.Direction.Normalize();
 
             // Calculer la normale au plan de l'extrusion
-            XYZ normale = lameDirection.CrossProduct(XYZ.BasisZ).CrossProduct(lameDirection);
+            XYZ normale = lameDirection.CrossProduct(XYZ.BasisZ).CrossProduct(lameDirection).Normalize();
 
             if (normale.Z > 0)
                 normale = new XYZ(normale.X, normale.Y, normale.Z * -1);

@@ -193,4 +193,34 @@ public class CalculatorTests
             At(apex[i], xs[i], 4000, shed.Apex);
         }
     }
+
+    [Theory]
+    [InlineData(true, new[] { 200.0, 1200, 2400, 3600 })]
+    [InlineData(false, new[] { 200.0, 1200, 1200 + 2500 / 3.0, 1200 + 5000 / 3.0, 3700 })]
+    public void GirtsRunBetweenTheColumnsOfEachWallAtPreciseOrEqualSpacing(bool precise, double[] rows)
+    {
+        // 200 up, 1000 to the second girt, then every 1200 (precise) or evenly up to 300 under the knee (equal)
+        var shed = new TestShed(gable: true);
+        var girts = new Girts { IsPrecise = precise, IsBetColumns = true, BottomSpacing = 200, Girt1_2_Spacing = 1000, GirtSpacing = 1200, TopSpacing = 300 };
+        var faces = new[] { ShedFaceType.West, ShedFaceType.North, ShedFaceType.East, ShedFaceType.South }
+            .Select(f => new ShedFace { shedFaceType = f, openingList = new List<OpeningInfo>() }).ToList();
+
+        var lines = new GirtVertexCalculator(faces, girts, shed.VerticalColumnLocation, Knee, shed.Apex, 150, shed.VerticalBeamLocation, true, 65).GetGirtsLines();
+
+        // north wall: on the columns' outer face (y 7920), one girt a bay between the column flanges, at every row
+        var north = lines[ShedFaceType.North];
+        static (double, double, double, double) Span(Line l) => (l.GetEndPoint(0).X, l.GetEndPoint(1).X, l.GetEndPoint(0).Y, l.GetEndPoint(0).Z);
+        Assert.Equal(rows.SelectMany(z => Bays(7920, z)).Select(Span), north.Select(Span), new TupleNear());
+        Assert.Equal(rows.Length * 2, lines[ShedFaceType.South].Count);
+        // end walls: from column face to column face across the span, at x 130 - 50 and 11870 + 50
+        Assert.All(lines[ShedFaceType.West], l => { At(l.GetEndPoint(0), 80, 280, l.GetEndPoint(0).Z); Assert.Equal(7720, l.GetEndPoint(1).Y, 1e-6); });
+        Assert.Equal(rows.Length, lines[ShedFaceType.East].Count(l => Math.Abs(l.GetEndPoint(0).X - 11920) < 1e-6));
+    }
+
+    sealed class TupleNear : IEqualityComparer<(double, double, double, double)>
+    {
+        public bool Equals((double, double, double, double) a, (double, double, double, double) b) =>
+            new[] { a.Item1 - b.Item1, a.Item2 - b.Item2, a.Item3 - b.Item3, a.Item4 - b.Item4 }.All(d => Math.Abs(d) < 1e-6);
+        public int GetHashCode((double, double, double, double) obj) => 0;
+    }
 }

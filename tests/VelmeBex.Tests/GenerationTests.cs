@@ -1,0 +1,191 @@
+using Autodesk.Revit.DB;
+using VelmeBex.Generation;
+using VelmeBex.Tracking;
+using Xunit;
+
+namespace VelmeBex.Tests;
+
+public class GenerationTests
+{
+    private static readonly double Tan5 = Math.Tan(5 * Math.PI / 180);
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void FirstRunBuildsTheShedWhereTheModelSaysAndTracksIt(bool gable)
+    {
+        var doc = ShedDocument.Create();
+        var service = new IncrementalGenerationService(doc, null, null);
+        var prepared = service.Plan(ShedDocument.Model(gable));
+        Assert.True(prepared.Plan.IsFirstTrackedRun);
+        Assert.Equal(RevitFuncs.GenerationPhaseOrder, prepared.Plan.Changes.Select(c => c.PhaseKey));
+        Assert.All(prepared.Plan.Changes, c => Assert.Equal(GenerationChangeKind.Create, c.Kind));
+
+        var result = service.Apply(prepared);
+
+        double apex = 4000 + (gable ? 4000 : 8000) * Tan5;
+        Assert.Equal(new[] { -150, 0, 4000, apex }, Of<Level>(doc).Select(l => l.Elevation * ShedDocument.Ft), Near);
+        Assert.Equal("SHED", doc.ProjectInformation.Name);
+        Assert.Equal(new[] { "1 x0", "2 x6000", "3 x12000", "A y8000", "B y4000", "C y0" }, Of<Grid>(doc).Select(g =>
+        {
+            var p = Mm(g.Curve.GetEndPoint(0));
+            return g.Curve.GetEndPoint(0).X == g.Curve.GetEndPoint(1).X ? $"{g.Name} x{p.X:0}" : $"{g.Name} y{p.Y:0}";
+        }));
+
+        // Roof sheets from the apex level down to the eave 70 mm (wall 50 + vermin gap 20) and 50 mm outside the walls.
+        var roofEdges = Of<FootPrintRoof>(doc).Where(r => r.Name == "Roof Sheet").SelectMany(Edges).ToList();
+        Assert.Equal(gable ? 2 : 1, Of<FootPrintRoof>(doc).Count(r => r.Name == "Roof Sheet"));
+        Assert.Equal(gable ? apex : apex + 70 * Tan5, roofEdges.Max(p => p.Z), 6);
+        Assert.Equal(gable ? apex - 4120 * Tan5 : apex + 70 * Tan5 - 8190 * Tan5, roofEdges.Min(p => p.Z), 6);
+        Assert.Equal(gable ? 2 : 1, Of<Autodesk.Revit.DB.Architecture.Gutter>(doc).Count());
+
+        // Walls on the cladding centre line, the slab edges on the outer grids, the door in the south wall.
+        Assert.Equal(new[] { "-45,-45", "-45,8045", "12045,8045", "12045,-45" }, Of<Wall>(doc).Select(w => Xy(Start(w))));
+        Assert.Equal(new[] { "0,0", "0,8000", "12000,8000", "12000,0" }, Of<SlabEdge>(doc).Select(e => Xy(Start(e))));
+        var door = Assert.Single(Of<FamilyInstance>(doc), i => i.Category.Name == "Doors");
+        Assert.Equal("3000,0", Xy(Mm(((LocationPoint)door.Location).Point)));
+
+        // Portal columns 100 mm packing plus half their 200 mm depth inside the side grids, less the vermin gap;
+        // end columns half their 100 mm width plus 100 mm packing inside the end grids.
+        Assert.Equal(new[] { "130,180", "130,7820", "6000,180", "6000,7820", "11870,180", "11870,7820" },
+            Instances(doc, "200UB").Select(i => Xy(Mm(((LocationPoint)i.Location).Point))).OrderBy(s => double.Parse(s.Split(',')[0])).ThenBy(s => s));
+        // Rafters on each frame, 20 mm clear of the columns' inner faces.
+        var rafters = Instances(doc, "250UB").Select(r => ((LocationCurve)r.Location).Curve).ToList();
+        Assert.Equal(gable ? 6 : 3, rafters.Count);
+        Assert.Equal(new[] { "130,300", "6000,300", "11870,300" }, rafters.Select(c => Xy(Mm(c.GetEndPoint(1)))).Where(xy => xy.EndsWith(",300")).OrderBy(xy => double.Parse(xy.Split(',')[0])));
+
+        // Purlins along the building; girts 200 mm up, 1000 mm above that, 300 mm under the knee and evenly between.
+        Assert.All(Instances(doc, "Z150").Select(i => ((LocationCurve)i.Location).Curve), c => Assert.Equal(c.GetEndPoint(0).Z, c.GetEndPoint(1).Z, 9));
+        var southGirts = Instances(doc, "C150").Select(Start).Where(p => Math.Abs(p.Y - 80) < 1e-6).Select(p => p.Z).Distinct();
+        // (the mono shed's top row, under its apex, is above its low south wall)
+        double top = (gable ? 4000 : apex) - 300, step = (top - 1200) / 3;
+        Assert.Equal(new[] { 200, 1200, 1200 + step, 1200 + 2 * step, top }.Take(gable ? 5 : 4), southGirts.OrderBy(z => z), Near);
+
+        // One wind post on the middle grid of each end wall, inside the end girts (x 80) by the girt depth and half its own.
+        Assert.Equal(new[] { "280,4000", "11720,4000" }, Instances(doc, "100SHS").Select(i => Xy(Mm(((LocationPoint)i.Location).Point))));
+        // Rod bracing: a cross in each wall of bay 1-2 and of span A-B, and in each roof side of bay 1-2.
+        Assert.Equal(gable ? 12 : 10, Instances(doc, "M12").Count());
+
+        Assert.True(result.Changed);
+        var manifest = new RevitTrackingStore(doc).Load();
+        Assert.Equal(result.CreatedCount, manifest!.Phases.Sum(p => p.Elements.Count));
+        Assert.Equal("grid/x/x2", manifest.Phases.Single(p => p.PhaseKey == "grids").Elements.Single(e => e.Role == "grids" && e.SourceKey.EndsWith("x2")).SourceKey);
+        var restored = new DesiredModelBuilder().DeserializeSnapshot(manifest.SourceSnapshot!);
+        Assert.Equal(new[] { "1:6000", "2:6000" }, restored.XGrids.Select(g => $"{g.Id}:{g.Spacing}"));
+        Assert.Equal("span 1 (Grid 1-2)", restored.OpeningAttachment.Single().PerpendicularGrid1);
+    }
+
+    [Fact]
+    public void SecondRunWithTheSameModelChangesNothing()
+    {
+        var (doc, service) = Generated();
+        int count = new FilteredElementCollector(doc).WhereElementIsNotElementType().Count();
+
+        var prepared = service.Plan(ShedDocument.Model(true));
+
+        Assert.False(prepared.Plan.IsFirstTrackedRun);
+        Assert.All(prepared.Plan.Changes, c => Assert.Equal(GenerationChangeKind.Unchanged, c.Kind));
+        Assert.False(service.Apply(prepared).Changed);
+        Assert.Equal(count, new FilteredElementCollector(doc).WhereElementIsNotElementType().Count());
+    }
+
+    [Fact]
+    public void ChangedPurlinSpacingRebuildsThePurlinsAndWhatDependsOnThemOnly()
+    {
+        var (doc, service) = Generated();
+        var columnsBefore = Instances(doc, "200UB").Select(c => c.UniqueId).ToList();
+        int purlinsBefore = Instances(doc, "Z150").Count();
+        var model = ShedDocument.Model(true);
+        model.Purlins.PurlinSpacing = 600;
+
+        var prepared = service.Plan(model);
+
+        Assert.Equal(new[] { "purlins:Update", "bracing:Replace" },
+            prepared.Plan.Changes.Where(c => c.Kind != GenerationChangeKind.Unchanged).Select(c => $"{c.PhaseKey}:{c.Kind}"));
+        var result = service.Apply(prepared);
+        Assert.True(Instances(doc, "Z150").Count() > purlinsBefore);
+        Assert.Equal(columnsBefore, Instances(doc, "200UB").Select(c => c.UniqueId));
+        Assert.Equal(result.CreatedCount, result.DeletedCount + Instances(doc, "Z150").Count() - purlinsBefore);
+        Assert.All(service.Plan(model).Plan.Changes, c => Assert.Equal(GenerationChangeKind.Unchanged, c.Kind));
+    }
+
+    [Fact]
+    public void DeletedOrMovedGeneratedElementsAreFoundAndRebuilt()
+    {
+        var (doc, service) = Generated();
+        using (var edit = new Transaction(doc, "user edits"))
+        {
+            edit.Start();
+            doc.Delete(Instances(doc, "200UB").First().Id);
+            ElementTransformUtils.MoveElements(doc, new[] { Instances(doc, "100SHS").First().Id }, new XYZ(1, 0, 0));
+            edit.Commit();
+        }
+
+        var plan = service.Plan(ShedDocument.Model(true)).Plan;
+
+        Assert.Equal(GenerationChangeKind.Missing, plan.Changes.Single(c => c.PhaseKey == "columns").Kind);
+        Assert.Equal(GenerationChangeKind.Replace, plan.Changes.Single(c => c.PhaseKey == "windposts").Kind);
+        Assert.Equal(GenerationChangeKind.Unchanged, plan.Changes.Single(c => c.PhaseKey == "walls").Kind);
+
+        service.Apply(service.Plan(ShedDocument.Model(true)));
+        Assert.Equal(6, Instances(doc, "200UB").Count());
+        Assert.All(service.Plan(ShedDocument.Model(true)).Plan.Changes, c => Assert.Equal(GenerationChangeKind.Unchanged, c.Kind));
+    }
+
+    [Fact]
+    public void AModifiedElementPlansModifiedAndAFailedRunLeavesTheDocumentAsItWas()
+    {
+        var (doc, service) = Generated();
+        using (var edit = new Transaction(doc, "user edits"))
+        {
+            edit.Start();
+            Instances(doc, "Z150").First().get_Parameter(BuiltInParameter.Z_JUSTIFICATION).Set(3);
+            edit.Commit();
+        }
+        var prepared = service.Plan(ShedDocument.Model(true));
+        Assert.Equal(new[] { "purlins:Modified", "bracing:Replace" },
+            prepared.Plan.Changes.Where(c => c.Kind != GenerationChangeKind.Unchanged).Select(c => $"{c.PhaseKey}:{c.Kind}"));
+
+        var ids = new FilteredElementCollector(doc).Select(e => e.UniqueId).ToList();
+        var broken = ShedDocument.Model(true);
+        broken.ArchiticturalInfo.SlabType = "No such slab";
+        Assert.ThrowsAny<Exception>(() => service.Apply(service.Plan(broken)));
+        Assert.Equal(ids, new FilteredElementCollector(doc).Select(e => e.UniqueId));
+    }
+
+    private static (Document, IncrementalGenerationService) Generated()
+    {
+        var doc = ShedDocument.Create();
+        var service = new IncrementalGenerationService(doc, null, null);
+        service.Apply(service.Plan(ShedDocument.Model(true)));
+        return (doc, service);
+    }
+
+    private static readonly IEqualityComparer<double> Near = new NearComparer();
+
+    private sealed class NearComparer : IEqualityComparer<double>
+    {
+        public bool Equals(double x, double y) => Math.Abs(x - y) < 1e-5;
+        public int GetHashCode(double obj) => 0;
+    }
+
+    private static IEnumerable<T> Of<T>(Document doc) where T : Element =>
+        new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>();
+
+    private static IEnumerable<FamilyInstance> Instances(Document doc, string type) =>
+        Of<FamilyInstance>(doc).Where(i => i.Name == type);
+
+    private static XYZ Mm(XYZ p) => p * ShedDocument.Ft;
+
+    private static XYZ Start(Element e) => Mm(((LocationCurve)e.Location).Curve.GetEndPoint(0));
+
+    private static string Xy(XYZ p) => $"{p.X:0.###},{p.Y:0.###}";
+
+    private static IEnumerable<XYZ> Edges(Element e)
+    {
+        var solid = e.get_Geometry(new Options()).OfType<Solid>().Single();
+        var edges = solid.Edges.ForwardIterator();
+        while (edges.MoveNext())
+            yield return Mm(((Edge)edges.Current).AsCurve().GetEndPoint(0));
+    }
+}
