@@ -1,5 +1,3 @@
-using VelmeBex.Gui;
-using VelmeBex.Revit.Gui.Widgets;
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
 using System;
@@ -7,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CB_Grid = VelmeBex.Core.Grid;
 
 namespace VelmeBex
 {
@@ -441,7 +438,9 @@ namespace VelmeBex
 
         private void Purlin_Blocking_Family_SelectionChanged_1(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-
+            Purlin_Blocking_Type.Items.Clear();
+            PoulateFamilyTypes(sender, Purlin_Blocking_Type, "Structural Framing");
+            Purlin_Blocking_Type.SelectedIndex = 0;
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using VelmeBex.Licensing;
@@ -72,7 +71,7 @@ namespace VelmeBex
 
         public void ShowForm(UIApplication uiapp)
         {
-            LicenseCheckResult status = LicenseManager.Current.EnsureLicensed(interactive: false);
+            LicenseCheckResult status = LicenseManager.Current.EnsureLicensed(false);
             if (!status.IsFeatureAllowed)
             {
                 string revitVersion = uiapp.Application?.VersionNumber;
@@ -85,7 +84,7 @@ namespace VelmeBex
                     return;
                 }
 
-                status = LicenseManager.Current.EnsureLicensed(interactive: false);
+                status = LicenseManager.Current.EnsureLicensed(false);
                 if (!status.IsFeatureAllowed)
                 {
                     TaskDialog.Show(

@@ -10,8 +10,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using MonitoredUndo;
 using VelmeBex;
-using VelmeBex.Core.Ingestion.DocumentAnalyzer;
-using VelmeBex.Core.Ingestion.DocumentAnalyzer.Models;
 
 namespace VelmeBex;
 
