@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
         {
             var missing = elementIds.FirstOrDefault(id => GetElement(id) is null);
-            if (elementIds.Count == 0 || missing is not null)
+            if (missing is not null)
                 throw new Exceptions.ArgumentException($"The element {missing} does not exist in the document.");
 
             var deleted = new List<ElementId>();

@@ -156,6 +156,7 @@ namespace Autodesk.Revit.DB
         {
             Put("family", familyName);
             Name = name;
+            document.Add(this);
         }
 
         public string FamilyName => Get<string>("family") ?? string.Empty;
@@ -188,7 +189,6 @@ namespace Autodesk.Revit.DB
         internal FamilySymbol(Family family, string name)
             : base(family.Document, family.FamilyCategory.Name, family.Name, name)
         {
-            Document.Add(this);
         }
 
         public bool IsActive => Get<bool>("active");
@@ -426,7 +426,6 @@ namespace Autodesk.Revit.DB
         internal WallType(Document document, string familyName, string name, double width) : base(document, "Walls", familyName, name)
         {
             Put("width", width);
-            document.Add(this);
         }
 
         public double Width => Get<double>("width");
@@ -436,7 +435,6 @@ namespace Autodesk.Revit.DB
     {
         internal RoofType(Document document, string familyName, string name) : base(document, "Roofs", familyName, name)
         {
-            document.Add(this);
         }
     }
 
@@ -444,7 +442,6 @@ namespace Autodesk.Revit.DB
     {
         internal FloorType(Document document, string familyName, string name) : base(document, "Floors", familyName, name)
         {
-            document.Add(this);
         }
     }
 
@@ -452,7 +449,6 @@ namespace Autodesk.Revit.DB
     {
         internal SlabEdgeType(Document document, string familyName, string name) : base(document, "Slab Edges", familyName, name)
         {
-            document.Add(this);
         }
     }
 
@@ -601,7 +597,6 @@ namespace Autodesk.Revit.DB.Architecture
     {
         internal GutterType(Document document, string familyName, string name) : base(document, "Gutters", familyName, name)
         {
-            document.Add(this);
         }
     }
 
@@ -609,7 +604,6 @@ namespace Autodesk.Revit.DB.Architecture
     {
         internal FasciaType(Document document, string familyName, string name) : base(document, "Fascias", familyName, name)
         {
-            document.Add(this);
         }
     }
 
