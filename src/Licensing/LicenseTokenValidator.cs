@@ -14,6 +14,9 @@ namespace VelmeBex.Licensing
     /// </summary>
     public sealed class LicenseTokenValidator
     {
+        /// <summary>The HS256 key of the product's build; never a setting. It ships empty here, so no token validates.</summary>
+        private const string TokenSigningSecret = "";
+
         private readonly LicensingConfiguration _configuration;
 
         public LicenseTokenValidator(LicensingConfiguration configuration)
@@ -27,7 +30,7 @@ namespace VelmeBex.Licensing
         /// </summary>
         public TokenValidationResult Validate(string token, string machineFingerprint, string deviceId)
         {
-            if (string.IsNullOrWhiteSpace(_configuration.TokenSigningSecret))
+            if (string.IsNullOrWhiteSpace(TokenSigningSecret))
             {
                 return Invalid("No license token signing key is configured.");
             }
@@ -40,7 +43,7 @@ namespace VelmeBex.Licensing
                     ValidIssuer = _configuration.TokenIssuer,
                     ValidateAudience = false,
                     ValidateLifetime = false,
-                    IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_configuration.TokenSigningSecret))
+                    IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(TokenSigningSecret))
                 };
                 new JwtSecurityTokenHandler().ValidateToken(token, parameters, out SecurityToken validated);
                 jwt = (JwtSecurityToken)validated;

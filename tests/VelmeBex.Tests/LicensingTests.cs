@@ -1,5 +1,9 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Claims;
+using System.Text;
+using Microsoft.IdentityModel.Tokens;
 using VelmeBex.Licensing;
 using VelmeBex.Licensing.Models;
 using VelmeBex.LicenseServer;
@@ -107,6 +111,35 @@ public class LicensingTests
         Assert.Equal(PluginLicenseStatus.Invalid, result.Status);
         Assert.Null(manager.CachedLicense);
         Assert.False(File.Exists(_environment.LicenseFile));
+    }
+
+    [Fact]
+    public void ASigningSecretWrittenIntoTheSettingsFileDoesNotOpenTheGate()
+    {
+        const string secret = "a-signing-secret-of-the-users-own-choosing";
+        string settings = Path.Combine(Path.GetDirectoryName(typeof(LicensingConfiguration).Assembly.Location)!, LicensingConfiguration.FileName);
+        string shipped = File.ReadAllText(settings);
+        File.WriteAllText(settings, $"{{\"TokenIssuer\": \"VelmeBex.Licensing\", \"TokenSigningSecret\": \"{secret}\"}}");
+        try
+        {
+            var data = Stored(MachineFingerprintService.Generate());
+            data.Token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(
+                "VelmeBex.Licensing",
+                claims: new[] { new Claim("machine_fingerprint", data.MachineFingerprint) },
+                expires: DateTime.UtcNow.AddDays(1),
+                signingCredentials: new SigningCredentials(
+                    new SymmetricSecurityKey(Encoding.UTF8.GetBytes(secret)), SecurityAlgorithms.HmacSha256)));
+            new LicenseStorageService().Save(data);
+
+            var result = new LicenseManager().EnsureLicensed(false);
+
+            Assert.Equal(PluginLicenseStatus.Invalid, result.Status);
+            Assert.False(result.IsFeatureAllowed);
+        }
+        finally
+        {
+            File.WriteAllText(settings, shipped);
+        }
     }
 
     [Theory]

@@ -15,7 +15,6 @@ namespace VelmeBex.Licensing.Models
 
         public string ServerBaseUrl { get; set; } = string.Empty;
         public string TokenIssuer { get; set; } = string.Empty;
-        public string TokenSigningSecret { get; set; } = string.Empty;
         public double OnlineValidationIntervalHours { get; set; } = 24;
         public int OfflineGracePeriodDays { get; set; } = 7;
 
