@@ -103,7 +103,7 @@ namespace VelmeBex
                 var x2 = (double.Parse(_velmeBexDataModel.XGrids.LastOrDefault().Id) + 1).ToString();
                 var y1 = _velmeBexDataModel.YGrids.FirstOrDefault().Id;
                 var y2 = GetFirstLetterAfter(_velmeBexDataModel.YGrids.Count + 1);
-                List<string> GridsId = new List<string>() { x1, y2, x2, y1 };
+                List<string> GridsId = new List<string>() { x1, y1, x2, y2 };
 
                 var gouped = vals.GroupBy(x => x.GridId);
 
@@ -159,6 +159,7 @@ namespace VelmeBex
                             hmm = UnitUtils.ConvertFromInternalUnits(hmm, UnitTypeId.Millimeters);
 
                             var t = opening.GetOpeningLocationFromZero(First ? _velmeBexDataModel.XGrids : _velmeBexDataModel.YGrids);
+                            if (!First) t = TotalY - t - hmm; // the Y grids run down from grid A at y TotalY
                             w = w.Value.ConvertToMM();
 
                             double headerHeight = opening.HeaderHeight;
@@ -278,7 +279,7 @@ namespace VelmeBex
         private void TryAttachWallTopToRoofs(Wall wall)
         {
             if (wall == null) return;
-            var roofs = footPrintRoofs?.Any() == true
+            var roofs = footPrintRoofs?.Any(r => r.IsValidObject) == true
                 ? footPrintRoofs
                 : new FilteredElementCollector(_doc).OfClass(typeof(FootPrintRoof)).Cast<RoofBase>();
             foreach (var roof in roofs)

@@ -39,11 +39,11 @@ public class GenerationTests
         Assert.Equal(gable ? apex - 4120 * Tan5 : apex + 70 * Tan5 - 8190 * Tan5, roofEdges.Min(p => p.Z), 6);
         Assert.Equal(gable ? 2 : 1, Of<Autodesk.Revit.DB.Architecture.Gutter>(doc).Count());
 
-        // Walls on the cladding centre line, the slab edges on the outer grids, the door in the south wall.
+        // Walls on the cladding centre line, the slab edges on the outer grids, the door in grid A's wall (north, y 8000).
         Assert.Equal(new[] { "-45,-45", "-45,8045", "12045,8045", "12045,-45" }, Of<Wall>(doc).Select(w => Xy(Start(w))));
         Assert.Equal(new[] { "0,0", "0,8000", "12000,8000", "12000,0" }, Of<SlabEdge>(doc).Select(e => Xy(Start(e))));
         var door = Assert.Single(Of<FamilyInstance>(doc), i => i.Category.Name == "Doors");
-        Assert.Equal("3000,0", Xy(Mm(((LocationPoint)door.Location).Point)));
+        Assert.Equal("3000,8000", Xy(Mm(((LocationPoint)door.Location).Point)));
 
         // Portal columns 100 mm packing plus half their 200 mm depth inside the side grids, less the vermin gap;
         // end columns half their 100 mm width plus 100 mm packing inside the end grids.
@@ -153,11 +153,72 @@ public class GenerationTests
         Assert.Equal(ids, new FilteredElementCollector(doc).Select(e => e.UniqueId));
     }
 
-    private static (Document, IncrementalGenerationService) Generated()
+    [Fact]
+    public void AnOpeningOnAYGridOrAnEndWallStandsOnItsWallInItsSpan()
+    {
+        var model = ShedDocument.Model(true);
+        foreach (var (grid, span, offset) in new[] { ("C", "span 2 (Grid 2-3)", 1000), ("3", "span 2 (Grid B-C)", 500) })
+            model.OpeningAttachment.Add(new OpeningAttachment
+            {
+                GridId = grid, PerpendicularGrid1 = span, Offset = offset, OpeningFamily = "Roller Door", OpeningType = "3000x3000",
+                HeaderHeight = 3200, StudsQty = "1", HeaderQty = "1", HeaderOrientation = "Horizontal"
+            });
+        var (doc, _) = Generated(model);
+
+        // Grid C is the south wall (y 0); span B-C of grid 3's end wall runs from y 4000 (B) down to 0, the door 500 below B.
+        Assert.Equal(new[] { "3000,8000", "12000,2000", "8500,0" },
+            Of<FamilyInstance>(doc).Where(i => i.Category.Name == "Doors").Select(i => Xy(Mm(((LocationPoint)i.Location).Point))));
+    }
+
+    [Fact]
+    public void DoubleMainRaftersWithSingleEndRaftersAreAllPlaced()
+    {
+        var model = ShedDocument.Model(true);
+        model.MainPortal.IsSingleRafter = false;
+
+        var (doc, _) = Generated(model);
+
+        // Main rafters either side of grid 2, half the 125 mm rafter width off it, on both roof sides.
+        Assert.Equal(new[] { 130, 130, 5937.5, 5937.5, 6062.5, 6062.5, 11870, 11870 },
+            Instances(doc, "250UB").Select(r => Mm(((LocationCurve)r.Location).Curve.GetEndPoint(0)).X).OrderBy(x => x), Near);
+    }
+
+    [Fact]
+    public void TheModelRestoredFromTheDocumentPlansNoChangeWhenPurlinsSitOverTheRafters()
+    {
+        var model = ShedDocument.Model(true);
+        model.Purlins.IsBetRafters = false;
+        var (doc, service) = Generated(model);
+
+        var restored = new DesiredModelBuilder().DeserializeSnapshot(new RevitTrackingStore(doc).Load()!.SourceSnapshot!);
+
+        Assert.All(service.Plan(restored).Plan.Changes, c => Assert.Equal(GenerationChangeKind.Unchanged, c.Kind));
+    }
+
+    [Fact]
+    public void RebuiltWallsAttachToTheRoofsInTheDocument()
+    {
+        var (doc, service) = Generated();
+        using (var edit = new Transaction(doc, "user edits"))
+        {
+            edit.Start();
+            doc.Delete(Of<Wall>(doc).First().Id);
+            edit.Commit();
+        }
+
+        Assert.Equal(GenerationChangeKind.Missing, service.Plan(ShedDocument.Model(true)).Plan.Changes.Single(c => c.PhaseKey == "walls").Kind);
+        service.Apply(service.Plan(ShedDocument.Model(true)));
+
+        // The end walls (west, east) reach up to both roof sheets.
+        var sheets = Of<FootPrintRoof>(doc).Where(r => r.Name == "Roof Sheet").Select(r => r.Id).ToList();
+        Assert.All(Of<Wall>(doc).Where((w, i) => i % 2 == 0), w => Assert.Superset(sheets.ToHashSet(), w.GetAttachmentIds(AttachmentLocation.Top).ToHashSet()));
+    }
+
+    private static (Document, IncrementalGenerationService) Generated(VelmeBexDataModel? model = null)
     {
         var doc = ShedDocument.Create();
         var service = new IncrementalGenerationService(doc, null, null);
-        service.Apply(service.Plan(ShedDocument.Model(true)));
+        service.Apply(service.Plan(model ?? ShedDocument.Model(true)));
         return (doc, service);
     }
 

@@ -58,6 +58,8 @@ public sealed class IncrementalGenerationService
         var currentPhases = new List<TrackedPhase>();
         var createdCount = 0;
         var deletedCount = 0;
+        // The phases change the model (RafterPacking); keep it as the plan was made from it.
+        var sourceSnapshot = _desiredBuilder.SerializeSnapshot(prepared.Snapshot);
         var generator = new RevitFuncs(
             _document, _uiDocument!, _application!, prepared.Snapshot);
         var firstChangedIndex = RevitFuncs.GenerationPhaseOrder
@@ -153,7 +155,7 @@ public sealed class IncrementalGenerationService
 
             manifest.LastRunId = prepared.Plan.RunId;
             manifest.LastSuccessfulRunUtc = DateTime.UtcNow;
-            manifest.SourceSnapshot = _desiredBuilder.SerializeSnapshot(prepared.Snapshot);
+            manifest.SourceSnapshot = sourceSnapshot;
             manifest.Phases = currentPhases;
             using (var transaction = new Transaction(_document, "VelmeBex: save tracking manifest"))
             {

@@ -21,6 +21,7 @@ namespace VelmeBex
         List<Tuple<XYZ, XYZ, string>> VerticalGridLines = new List<Tuple<XYZ, XYZ, string>>();
         List<Tuple<Line, Line, double, double>> VerticalBeamLocation = new List<Tuple<Line, Line, double, double>>();
         (Level, Level, Level, Level) _levels;
+        int EndRafterLines => _velmeBexDataModel.EndPortal.IsSingleRafter ? 1 : 2;
         public RvtRafterCreator(Document doc, VelmeBexDataModel velmeBexDataModel, List<Tuple<XYZ, XYZ, double, double>> verticalColumnLocation, List<Tuple<XYZ, XYZ, string>> verticalGridLines, (Level, Level, Level, Level) _Levels)
         {
             _doc = doc;
@@ -236,7 +237,7 @@ namespace VelmeBex
             Autodesk.Revit.DB.Structure.ZJustification zj = this.IsMainRafter_C_Channel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
             double rotate = this.IsMainRafter_C_Channel ? Math.PI : 0;
 
-            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(2).Take(VerticalBeamLocation.Count - 4).ToList();
+            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList();
             for (int i = 0; i < tupleLineList.Count; i += 2)
             {
                 tupleLineList.ElementAt(i).Item1.ConvertToFeet().
@@ -317,7 +318,7 @@ namespace VelmeBex
             Autodesk.Revit.DB.Structure.ZJustification zj = this.IsMainRafter_C_Channel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
             double rotate = this.IsMainRafter_C_Channel ? Math.PI : 0;
 
-            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(2).Take(VerticalBeamLocation.Count - 4).ToList();
+            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList();
             for (int i = 0; i < tupleLineList.Count; i += 2)
             {
                 tupleLineList.ElementAt(i).Item1.ConvertToFeet().
