@@ -52,7 +52,7 @@ namespace VelmeBex
             _mExternalMethodWpfArg = wpfArgHandler;
 
             var settings = LoadSettings();
-            _lengthDisplayFormat = LengthFormatService.ParseFormatName(settings.GetValueOrDefault("LengthDisplayFormat"));
+            var savedFormat = LengthFormatService.ParseFormatName(settings.GetValueOrDefault("LengthDisplayFormat"));
             ThemeManager.SetPreference(ThemeManager.ParsePreference(settings.GetValueOrDefault("Theme")));
 
             DataContext = this;
@@ -61,12 +61,15 @@ namespace VelmeBex
             Help.RichToolTipService.Enable(this);
 
             LengthFormatCmbox.ItemsSource = Enum.GetNames(typeof(LengthDisplayFormat));
-            LengthFormatCmbox.SelectedItem = _lengthDisplayFormat.ToString();
+            LengthFormatCmbox.SelectedItem = savedFormat.ToString();
             ThemeCmbox.ItemsSource = Enum.GetNames(typeof(ThemePreference));
             ThemeCmbox.SelectedItem = ThemeManager.Preference.ToString();
 
             PopulateCheckBoxesAndRadioButtons();
             PopulateWithData();
+            var defaults = GetVelmeBexDataModel();
+            _lengthDisplayFormat = savedFormat;
+            ApplyVelmeBexDataModel(defaults);
             XGrids.CollectionChanged += ContentCollectionChanged;
             YGrids.CollectionChanged += ContentCollectionChanged;
             TryRestoreFromTrackingSnapshot();
@@ -131,7 +134,7 @@ namespace VelmeBex
             AddTypes(Roof_CladdingCmbox, "Roofs");
             AddTypes(Skylight_TypeCmbox, "Roofs");
             AddTypes(Gutter_TypeCmbox, "Gutters");
-            AddTypes(Slab_TypeCmbox, "Floors");
+            AddTypes(Slab_TypeCmbox, "Structural Foundations");
             AddTypes(SlabEdge_TypeCmbox, "Slab Edges");
 
             var connections = Categ_Family_FTypes.TryGetValue("Structural Connections", out var families)

@@ -230,6 +230,7 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         OST_Floors,
+        OST_StructuralFoundation,
         OST_Grids,
         OST_ProfileFamilies
     }
@@ -256,6 +257,7 @@ namespace Autodesk.Revit.DB
                     var builtIn = name switch
                     {
                         "Floors" => BuiltInCategory.OST_Floors,
+                        "Structural Foundations" => BuiltInCategory.OST_StructuralFoundation,
                         "Grids" => BuiltInCategory.OST_Grids,
                         "Profiles" => BuiltInCategory.OST_ProfileFamilies,
                         _ => BuiltInCategory.INVALID

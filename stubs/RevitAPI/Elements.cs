@@ -440,7 +440,7 @@ namespace Autodesk.Revit.DB
 
     public class FloorType : ElementType
     {
-        internal FloorType(Document document, string familyName, string name) : base(document, "Floors", familyName, name)
+        internal FloorType(Document document, string familyName, string name, string categoryName = "Floors") : base(document, categoryName, familyName, name)
         {
         }
     }

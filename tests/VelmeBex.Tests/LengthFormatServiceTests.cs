@@ -32,6 +32,18 @@ public class LengthFormatServiceTests
     }
 
     [Theory]
+    [InlineData("10", 3048)]
+    [InlineData("12.5", 3810)]
+    [InlineData("7'-6\"", 2286)]
+    [InlineData("7-6", 2286)]
+    [InlineData("7 6", 2286)]
+    public void FeetAndInchesTakesPlainNumbersAsDecimalFeet(string text, double expected)
+    {
+        Assert.True(LengthFormatService.TryParse(text, LengthDisplayFormat.FeetAndInches, out double millimeters));
+        Assert.Equal(expected, millimeters, 6);
+    }
+
+    [Theory]
     [InlineData("")]
     [InlineData("   ")]
     [InlineData("abc")]

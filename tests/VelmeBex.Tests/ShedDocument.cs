@@ -22,7 +22,7 @@ internal static class ShedDocument
         new RoofType(doc, "Basic Roof", "Roof Sheet");
         new RoofType(doc, "Basic Roof", "Skylight Sheet");
         new GutterType(doc, "Gutter", "Quad Gutter");
-        new FloorType(doc, "Floor", "Slab 100");
+        new FloorType(doc, "Foundation Slab", "Slab 100", "Structural Foundations");
         new SlabEdgeType(doc, "Slab Edge", "Thickening 300");
         new FasciaType(doc, "Fascia", "Flashing Apex Base");
         new FasciaType(doc, "Fascia", "Flashing Mono Base");

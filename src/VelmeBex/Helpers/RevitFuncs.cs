@@ -11,7 +11,7 @@ namespace VelmeBex
         {
             FloorType floorType = new FilteredElementCollector(_doc)
 .OfClass(typeof(FloorType))
-.OfCategory(BuiltInCategory.OST_Floors)
+.OfCategory(BuiltInCategory.OST_StructuralFoundation)
 .FirstOrDefault(x => x.Name == _velmeBexDataModel.ArchiticturalInfo.SlabType) as FloorType;
             Level level = _Levels.Item3;
             CurveLoop curveArray = new CurveLoop();

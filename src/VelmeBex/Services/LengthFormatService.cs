@@ -128,7 +128,7 @@ public static class LengthFormatService
         {
             Match simpleMatch = Regex.Match(
                 text,
-                @"^\s*(?<feet>-?\d+)\s*['\-]?\s*(?<inches>" + InchValuePattern + @")\s*""?\s*$");
+                @"^\s*(?<feet>-?\d+)\s*['\-\s]\s*(?<inches>" + InchValuePattern + @")\s*""?\s*$");
             if (!simpleMatch.Success)
                 return false;
 
