@@ -19,7 +19,7 @@ public class LengthFormatServiceTests
     }
 
     [Fact]
-    public void MillimetersRoundTripAndFeetInchesTakeFractions()
+    public void MillimetersRoundTripAndFeetInchesTakeFractionsAndPlainNumbers()
     {
         Assert.True(LengthFormatService.TryParse(LengthFormatService.Format(6000, LengthDisplayFormat.Millimeters), LengthDisplayFormat.Millimeters, out double mm));
         Assert.Equal(6000, mm, 6);
@@ -29,18 +29,13 @@ public class LengthFormatServiceTests
         Assert.Equal(368.3, parsed, 6);
         Assert.True(LengthFormatService.TryParse("250 mm", LengthDisplayFormat.DecimalFeet, out double explicitMm));
         Assert.Equal(250, explicitMm, 6);
-    }
 
-    [Theory]
-    [InlineData("10", 3048)]
-    [InlineData("12.5", 3810)]
-    [InlineData("7'-6\"", 2286)]
-    [InlineData("7-6", 2286)]
-    [InlineData("7 6", 2286)]
-    public void FeetAndInchesTakesPlainNumbersAsDecimalFeet(string text, double expected)
-    {
-        Assert.True(LengthFormatService.TryParse(text, LengthDisplayFormat.FeetAndInches, out double millimeters));
-        Assert.Equal(expected, millimeters, 6);
+        // In feet-and-inches a plain number is decimal feet; a separator makes feet and inches.
+        foreach (var (plain, expected) in new[] { ("10", 3048.0), ("12.5", 3810), ("7'-6\"", 2286), ("7-6", 2286), ("7 6", 2286) })
+        {
+            Assert.True(LengthFormatService.TryParse(plain, LengthDisplayFormat.FeetAndInches, out double feet));
+            Assert.Equal(expected, feet, 6);
+        }
     }
 
     [Theory]
