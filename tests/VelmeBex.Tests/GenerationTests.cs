@@ -113,13 +113,11 @@ public class GenerationTests
     public void DeletedOrMovedGeneratedElementsAreFoundAndRebuilt()
     {
         var (doc, service) = Generated();
-        using (var edit = new Transaction(doc, "user edits"))
+        UserEdit(doc, () =>
         {
-            edit.Start();
             doc.Delete(Instances(doc, "200UB").First().Id);
             ElementTransformUtils.MoveElements(doc, new[] { Instances(doc, "100SHS").First().Id }, new XYZ(1, 0, 0));
-            edit.Commit();
-        }
+        });
 
         var plan = service.Plan(ShedDocument.Model(true)).Plan;
 
@@ -136,12 +134,7 @@ public class GenerationTests
     public void AModifiedElementPlansModifiedAndAFailedRunLeavesTheDocumentAsItWas()
     {
         var (doc, service) = Generated();
-        using (var edit = new Transaction(doc, "user edits"))
-        {
-            edit.Start();
-            Instances(doc, "Z150").First().get_Parameter(BuiltInParameter.Z_JUSTIFICATION).Set(3);
-            edit.Commit();
-        }
+        UserEdit(doc, () => Instances(doc, "Z150").First().get_Parameter(BuiltInParameter.Z_JUSTIFICATION).Set(3));
         var prepared = service.Plan(ShedDocument.Model(true));
         Assert.Equal(new[] { "purlins:Modified", "bracing:Replace" },
             prepared.Plan.Changes.Where(c => c.Kind != GenerationChangeKind.Unchanged).Select(c => $"{c.PhaseKey}:{c.Kind}"));
@@ -199,12 +192,7 @@ public class GenerationTests
     public void RebuiltWallsAttachToTheRoofsInTheDocument()
     {
         var (doc, service) = Generated();
-        using (var edit = new Transaction(doc, "user edits"))
-        {
-            edit.Start();
-            doc.Delete(Of<Wall>(doc).First().Id);
-            edit.Commit();
-        }
+        UserEdit(doc, () => doc.Delete(Of<Wall>(doc).First().Id));
 
         Assert.Equal(GenerationChangeKind.Missing, service.Plan(ShedDocument.Model(true)).Plan.Changes.Single(c => c.PhaseKey == "walls").Kind);
         service.Apply(service.Plan(ShedDocument.Model(true)));
@@ -220,6 +208,14 @@ public class GenerationTests
         var service = new IncrementalGenerationService(doc, null, null);
         service.Apply(service.Plan(model ?? ShedDocument.Model(true)));
         return (doc, service);
+    }
+
+    private static void UserEdit(Document doc, Action edit)
+    {
+        using var transaction = new Transaction(doc, "user edits");
+        transaction.Start();
+        edit();
+        transaction.Commit();
     }
 
     private static readonly IEqualityComparer<double> Near = new NearComparer();
