@@ -163,17 +163,20 @@ public class GenerationTests
             Of<FamilyInstance>(doc).Where(i => i.Category.Name == "Doors").Select(i => Xy(Mm(((LocationPoint)i.Location).Point))));
     }
 
-    [Fact]
-    public void DoubleMainRaftersWithSingleEndRaftersAreAllPlaced()
+    [Theory]
+    [InlineData(true, false, true, new[] { 130, 130, 5937.5, 5937.5, 6062.5, 6062.5, 11870, 11870 })]
+    [InlineData(true, true, false, new[] { 67.5, 67.5, 192.5, 192.5, 6000, 6000, 11807.5, 11807.5, 11932.5, 11932.5 })]
+    [InlineData(false, true, false, new[] { 67.5, 192.5, 6000, 11807.5, 11932.5 })]
+    public void MainRaftersArePlacedOnTheMainFramesWhateverTheEndRafters(bool gable, bool singleMain, bool singleEnd, double[] rafterX)
     {
-        var model = ShedDocument.Model(true);
-        model.MainPortal.IsSingleRafter = false;
+        var model = ShedDocument.Model(gable);
+        (model.MainPortal.IsSingleRafter, model.EndPortal.IsSingleRafter) = (singleMain, singleEnd);
 
         var (doc, _) = Generated(model);
 
-        // Main rafters either side of grid 2, half the 125 mm rafter width off it, on both roof sides.
-        Assert.Equal(new[] { 130, 130, 5937.5, 5937.5, 6062.5, 6062.5, 11870, 11870 },
-            Instances(doc, "250UB").Select(r => Mm(((LocationCurve)r.Location).Curve.GetEndPoint(0)).X).OrderBy(x => x), Near);
+        // Rafters on each roof sheet: main ones either side of grid 2 when double (half the 125 mm width off it), on it when single;
+        // double end rafters 125 mm apart inside each end.
+        Assert.Equal(rafterX, Instances(doc, "250UB").Select(r => Mm(((LocationCurve)r.Location).Curve.GetEndPoint(0)).X).OrderBy(x => x), Near);
     }
 
     [Fact]

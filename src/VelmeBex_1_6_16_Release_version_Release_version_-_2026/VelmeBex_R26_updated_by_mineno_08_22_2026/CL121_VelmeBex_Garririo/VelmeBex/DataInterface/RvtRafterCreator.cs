@@ -201,7 +201,7 @@ namespace VelmeBex
         private void CreateGableMainRafterInSingleMode()
         {
             List<Line> LineList = new List<Line>();
-            VerticalBeamLocation.Skip(1).Take(VerticalBeamLocation.Count - 2).ToList().ForEach(t =>
+            VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList().ForEach(t =>
             {
                 LineList.AddRange(new List<Line> { t.Item1, t.Item2 });
             });
@@ -292,7 +292,7 @@ namespace VelmeBex
 
         private void CreateMonoMainRafterInSingleMode()
         {
-            VerticalBeamLocation.Skip(1).Take(VerticalBeamLocation.Count - 2).ToList().Select(t => t.Item1).ToList().ConvertToFeet().
+            VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList().Select(t => t.Item1).ToList().ConvertToFeet().
                 CreateFamilyInstances(_doc, MainRafterFamilysymbol, null, 0, Autodesk.Revit.DB.Structure.StructuralInstanceUsage.Girder, 0, 0, Autodesk.Revit.DB.Structure.ZJustification.Top);
         }
 
