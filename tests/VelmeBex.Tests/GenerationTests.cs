@@ -176,7 +176,7 @@ public class GenerationTests
 
         // Rafters on each roof sheet: main ones either side of grid 2 when double (half the 125 mm width off it), on it when single;
         // double end rafters 125 mm apart inside each end.
-        Assert.Equal(rafterX, Instances(doc, "250UB").Select(r => Mm(((LocationCurve)r.Location).Curve.GetEndPoint(0)).X).OrderBy(x => x), Near);
+        Assert.Equal(rafterX, Instances(doc, "250UB").Select(r => Start(r).X).OrderBy(x => x), Near);
     }
 
     [Fact]

@@ -22,6 +22,7 @@ namespace VelmeBex
         List<Tuple<Line, Line, double, double>> VerticalBeamLocation = new List<Tuple<Line, Line, double, double>>();
         (Level, Level, Level, Level) _levels;
         int EndRafterLines => _velmeBexDataModel.EndPortal.IsSingleRafter ? 1 : 2;
+        List<Tuple<Line, Line, double, double>> MainRafterLines => VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList();
         public RvtRafterCreator(Document doc, VelmeBexDataModel velmeBexDataModel, List<Tuple<XYZ, XYZ, double, double>> verticalColumnLocation, List<Tuple<XYZ, XYZ, string>> verticalGridLines, (Level, Level, Level, Level) _Levels)
         {
             _doc = doc;
@@ -201,7 +202,7 @@ namespace VelmeBex
         private void CreateGableMainRafterInSingleMode()
         {
             List<Line> LineList = new List<Line>();
-            VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList().ForEach(t =>
+            MainRafterLines.ForEach(t =>
             {
                 LineList.AddRange(new List<Line> { t.Item1, t.Item2 });
             });
@@ -237,7 +238,7 @@ namespace VelmeBex
             Autodesk.Revit.DB.Structure.ZJustification zj = this.IsMainRafter_C_Channel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
             double rotate = this.IsMainRafter_C_Channel ? Math.PI : 0;
 
-            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList();
+            List<Tuple<Line, Line, double, double>> tupleLineList = MainRafterLines;
             for (int i = 0; i < tupleLineList.Count; i += 2)
             {
                 tupleLineList.ElementAt(i).Item1.ConvertToFeet().
@@ -292,7 +293,7 @@ namespace VelmeBex
 
         private void CreateMonoMainRafterInSingleMode()
         {
-            VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList().Select(t => t.Item1).ToList().ConvertToFeet().
+            MainRafterLines.Select(t => t.Item1).ToList().ConvertToFeet().
                 CreateFamilyInstances(_doc, MainRafterFamilysymbol, null, 0, Autodesk.Revit.DB.Structure.StructuralInstanceUsage.Girder, 0, 0, Autodesk.Revit.DB.Structure.ZJustification.Top);
         }
 
@@ -318,7 +319,7 @@ namespace VelmeBex
             Autodesk.Revit.DB.Structure.ZJustification zj = this.IsMainRafter_C_Channel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
             double rotate = this.IsMainRafter_C_Channel ? Math.PI : 0;
 
-            List<Tuple<Line, Line, double, double>> tupleLineList = VerticalBeamLocation.Skip(EndRafterLines).Take(VerticalBeamLocation.Count - 2 * EndRafterLines).ToList();
+            List<Tuple<Line, Line, double, double>> tupleLineList = MainRafterLines;
             for (int i = 0; i < tupleLineList.Count; i += 2)
             {
                 tupleLineList.ElementAt(i).Item1.ConvertToFeet().
