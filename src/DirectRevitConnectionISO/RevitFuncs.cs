@@ -88,7 +88,7 @@ namespace VelmeBex
                         FamilySymbol sym = og.Duplicate(o.Name) as FamilySymbol;
                         if (!sym.IsActive)
                         {
-                            og.Activate();
+                            sym.Activate();
                         }
                         sym.LookupParameter("Width")?.Set(o.Width.ConvertToFeet());
                         sym.LookupParameter("Height")?.Set(o.Height.ConvertToFeet());
@@ -146,6 +146,8 @@ namespace VelmeBex
                                  .WhereElementIsElementType()
                                  .Cast<FamilySymbol>()
                                  .Where(o => o.FamilyName == opening.OpeningFamily && o.Name == opening.OpeningType)?.FirstOrDefault();
+                            if (fam == null)
+                                continue;
 
                             if (!fam.IsActive)
                             {
@@ -177,7 +179,7 @@ namespace VelmeBex
                                 : Helpers.ConvertToFeet(new XYZ(t + hmm / 2 + OffsetX + d[i].X, 0 + OffsetY + d[i].Y, 0));
 
                             var a = _doc.Create.NewFamilyInstance(xyz, fam, ws[i], fl_bot, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                            a.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).Set(firstStudHight);
+                            a.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).Set(headerHeight.ConvertToFeet());
                             a.LookupParameter("Header 1")?.Set(0);
                             a.LookupParameter("Header 2")?.Set(0);
                             a.LookupParameter("Stud 1")?.Set(0);

@@ -45,8 +45,8 @@ namespace VelmeBex
                 gableWidth = EndRafterFamily?.LookupParameter("bf")?.AsDouble();
             }
 
-            double eaveWidthValue = UnitUtils.ConvertFromInternalUnits(eaveWidth.Value, UnitTypeId.Millimeters);
-            double gableWidthValue = UnitUtils.ConvertFromInternalUnits(gableWidth.Value, UnitTypeId.Millimeters);
+            double eaveWidthValue = UnitUtils.ConvertFromInternalUnits(eaveWidth ?? 0, UnitTypeId.Millimeters);
+            double gableWidthValue = UnitUtils.ConvertFromInternalUnits(gableWidth ?? 0, UnitTypeId.Millimeters);
 
             var purlin = familySymbols
                 .Where(o => o.FamilyName == _velmeBexDataModel.Purlins.PurlinFamilyName && o.Name == _velmeBexDataModel.Purlins.PurlinFamilyType)

@@ -150,10 +150,10 @@ public class GenerationTests
     public void AnOpeningOnAYGridOrAnEndWallStandsOnItsWallInItsSpan()
     {
         var model = ShedDocument.Model(true);
-        foreach (var (grid, span, offset) in new[] { ("C", "span 2 (Grid 2-3)", 1000), ("3", "span 2 (Grid B-C)", 500) })
+        foreach (var (grid, span, offset) in new[] { ("C", "span 2 (Grid 2-3)", 1000), ("3", "span 2 (Grid B-C)", 500), ("1", "span 1 (Grid A-B)", 0) })
             model.OpeningAttachment.Add(new OpeningAttachment
             {
-                GridId = grid, PerpendicularGrid1 = span, Offset = offset, OpeningFamily = "Roller Door", OpeningType = "3000x3000",
+                GridId = grid, PerpendicularGrid1 = span, Offset = offset, OpeningFamily = "Roller Door", OpeningType = grid == "1" ? "No such door" : "3000x3000",
                 HeaderHeight = 3200, StudsQty = "1", HeaderQty = "1", HeaderOrientation = "Horizontal"
             });
         var (doc, _) = Generated(model);
@@ -161,6 +161,71 @@ public class GenerationTests
         // Grid C is the south wall (y 0); span B-C of grid 3's end wall runs from y 4000 (B) down to 0, the door 500 below B.
         Assert.Equal(new[] { "3000,8000", "12000,2000", "8500,0" },
             Of<FamilyInstance>(doc).Where(i => i.Category.Name == "Doors").Select(i => Xy(Mm(((LocationPoint)i.Location).Point))));
+        // A door's head is at its height; an opening whose type is not loaded is left out.
+        Assert.All(Of<FamilyInstance>(doc).Where(i => i.Category.Name == "Doors"), d => Assert.Equal(3000, d.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).AsDouble() * ShedDocument.Ft, 6));
+    }
+
+    [Fact]
+    public void EachElevationViewIsMovedToItsOwnGrid()
+    {
+        var views = new List<ViewSheet>();
+
+        Generated(seed: doc =>
+        {
+            Of<Level>(doc).Single(l => l.Name == "GL").Name = "GL - GROUND";
+            // The template's elevations, each with a marker in it: "99" and "Z" stand for the last grid of each direction (3 and C here).
+            views.AddRange(new[] { "10", "1", "2", "99", "B", "A", "Z" }.Select(id =>
+            {
+                var view = new ViewSection(doc, "ELEVATION @ GRID " + id, new XYZ(0, 0, 0), char.IsDigit(id[0]) ? XYZ.BasisX : XYZ.BasisY);
+                view.AddParameter("Series", "Output");
+                var marker = new ViewSheet(doc, "marker " + id);
+                marker.Put("host", view.Id);
+                marker.Put("point", new XYZ(0, 0, 0));
+                return marker;
+            }));
+        });
+
+        // Each view's content moves to 150 mm short of its grid (150 mm past it for the end grids 3 and A); grid 10 is not in this shed.
+        Assert.Equal(new[] { 0, -150, 5850, 12150, 3850, 8150, -150.0 },
+            views.Select(m => Mm(((LocationPoint)m.Location).Point)).Select((p, i) => i < 4 ? p.X : p.Y), Near);
+    }
+
+    [Theory]
+    [InlineData("Base Plate", new[] { "BP 200", "BP 200", "BP 250 D", "BP 250 D", "BP 250 D", "BP 250 D" })]
+    [InlineData("Base Cleat", new string[0])]
+    public void BasePlatesMatchTheirColumnsDepthAndWhetherThePortalHasDoubleColumns(string plateFamily, string[] placed)
+    {
+        var model = ShedDocument.Model(true);
+        (model.EndPortal.ColumnFamily, model.EndPortal.ColumnType, model.EndPortal.IsSingleColumn) = ("UC Column", "250UC", false);
+        model.Connections.BasePlateFamilyName = plateFamily;
+
+        var (doc, _) = Generated(model, doc =>
+        {
+            foreach (var type in new[] { "BP 200", "BP 1250 D", "BP 250", "BP 250 D" })
+                new FamilySymbol(Of<Family>(doc).Single(f => f.Name == "Base Plate"), type);
+            var column = new FamilySymbol(new Family(doc, "UC Column", "Structural Columns"), "250UC");
+            column.AddParameter("b", 250 / ShedDocument.Ft);
+            column.AddParameter("d", 250 / ShedDocument.Ft);
+        });
+
+        // Single 200 mm main columns: one plate each; double 250 mm end columns: one double plate a pair; no cleats when none is loaded.
+        Assert.Equal(placed, Of<FamilyInstance>(doc).Where(i => i.Category.Name == "Structural Connections").Select(i => i.Name).OrderBy(n => n));
+    }
+
+    [Theory]
+    [InlineData("No such rafter", 0)]
+    [InlineData("250UB without depth", 6)]
+    public void AnEndRafterTypeNotLoadedOrWithoutDepthDoesNotAbortTheRun(string endRafterType, int rafters)
+    {
+        var model = ShedDocument.Model(true);
+        // (no bracing chosen: its calculator needs the end columns, which a missing end rafter type leaves out)
+        (model.EndPortal.RafterType, model.Bracing.BracingType) = (endRafterType, null);
+
+        var (doc, _) = Generated(model, doc =>
+            new FamilySymbol(Of<Family>(doc).Single(f => f.Name == "UB Rafter"), "250UB without depth").AddParameter("b", 125 / ShedDocument.Ft));
+
+        Assert.Equal(rafters, Of<FamilyInstance>(doc).Count(i => i.Name.StartsWith("250UB")));
+        Assert.NotEmpty(Instances(doc, "Z150"));
     }
 
     [Theory]
@@ -205,9 +270,10 @@ public class GenerationTests
         Assert.All(Of<Wall>(doc).Where((w, i) => i % 2 == 0), w => Assert.Superset(sheets.ToHashSet(), w.GetAttachmentIds(AttachmentLocation.Top).ToHashSet()));
     }
 
-    private static (Document, IncrementalGenerationService) Generated(VelmeBexDataModel? model = null)
+    private static (Document, IncrementalGenerationService) Generated(VelmeBexDataModel? model = null, Action<Document>? seed = null)
     {
         var doc = ShedDocument.Create();
+        seed?.Invoke(doc);
         var service = new IncrementalGenerationService(doc, null, null);
         service.Apply(service.Plan(model ?? ShedDocument.Model(true)));
         return (doc, service);

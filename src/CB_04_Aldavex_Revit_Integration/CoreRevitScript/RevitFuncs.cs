@@ -134,8 +134,8 @@ namespace VelmeBex
             var gHeightMM = selectedGirt?.LookupParameter("b")?.AsDouble();
             var gLengthFoot = selectedGirt?.LookupParameter("Foot Length")?.AsDouble() ?? 0;
 
-            var gDepthFoot = UnitUtils.ConvertFromInternalUnits((double)gMdepthMM, UnitTypeId.Millimeters);
-            var gHeightFootMM = UnitUtils.ConvertFromInternalUnits((double)gHeightMM + (gLengthFoot * 2), UnitTypeId.Millimeters);
+            var gDepthFoot = UnitUtils.ConvertFromInternalUnits(gMdepthMM ?? 0, UnitTypeId.Millimeters);
+            var gHeightFootMM = UnitUtils.ConvertFromInternalUnits((gHeightMM ?? 0) + (gLengthFoot * 2), UnitTypeId.Millimeters);
             var isGable = _velmeBexDataModel.ArchiticturalInfo.IsGable;
 
             var GirtsVertexCalculator = new GirtVertexCalculator(ShedFaces, _velmeBexDataModel.Girts,

@@ -21,7 +21,7 @@ namespace VelmeBex
                 .ToList();
                 var GL = levels.Where(x => x.Name.ToUpper().Contains("GL")).FirstOrDefault();
                 var FFL = levels.Where(x => x.Name.ToUpper().Contains("FFL") || x.Name.ToUpper().Contains("GFL")).FirstOrDefault();
-                var Knee = levels.Where(x => x.Name.ToUpper().Contains("KNEE") || x.Name.ToUpper().Contains("EL")).FirstOrDefault();
+                var Knee = levels.Where(x => x != GL && x != FFL).Where(x => x.Name.ToUpper().Contains("KNEE") || x.Name.ToUpper().Contains("EL")).FirstOrDefault();
                 var Apex = levels.Where(x => x.Name.ToUpper().Contains("APEX") || x.Name.ToUpper().Contains("AL")).FirstOrDefault();
 
 
@@ -125,7 +125,7 @@ namespace VelmeBex
             foreach (var VLGrid in VerticalGridLines)
             {
                 
-                    var currentview = viewlongitudesSnumber.Where(x => x.Name.Contains(VLGrid.Item3)).FirstOrDefault();
+                    var currentview = viewlongitudesSnumber.Where(x => x.Name.Split(' ', '@').Last() == VLGrid.Item3).FirstOrDefault();
                     if (currentview != null)
                     {
 
@@ -148,7 +148,7 @@ namespace VelmeBex
             foreach (var VLGrid in HorizontalGridLines)
             {
 
-                var currentview = viewLongitudesSchar.Where(x => x.Name.Contains(VLGrid.Item3)).FirstOrDefault();
+                var currentview = viewLongitudesSchar.Where(x => x.Name.Split(' ', '@').Last() == VLGrid.Item3).FirstOrDefault();
                 if (currentview != null)
                 {
 
@@ -191,11 +191,7 @@ namespace VelmeBex
             Ymin = UnitUtils.ConvertFromInternalUnits(points.Min(x => x.Y), UnitTypeId.Millimeters) - 500;
             Ymax = UnitUtils.ConvertFromInternalUnits(points.Max(x => x.Y), UnitTypeId.Millimeters) + 500;
 
-            var GL = new FilteredElementCollector(_doc)
-                .OfClass(typeof(Level))
-                .Cast<Level>()
-                .Where(x => x.Name == "GL")
-                .FirstOrDefault();
+            var GL = _Levels.Item4;
             Zmin = UnitUtils.ConvertFromInternalUnits(GL.Elevation, UnitTypeId.Millimeters) - 500;
 
             var Apex = _Levels.Item1;

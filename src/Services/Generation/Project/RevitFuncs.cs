@@ -108,6 +108,8 @@ namespace VelmeBex
                 .Cast<FamilySymbol>()
                 .Where(o => o.FamilyName == "Quabetra Knee Plates Set")
                 .FirstOrDefault();
+            if (kneeplateType == null)
+                return;
             var con = new ConnectionVertixCalculator(VerticalColumnLocation, VerticalBeamLocation, VerticalGridLines, _Levels);
             var locs = con.GetSouthKneeLocations().ConvertToFeet();
             int i = 0;
@@ -148,7 +150,7 @@ namespace VelmeBex
                .WhereElementIsElementType()
                .Cast<FamilySymbol>()
                .Where(x => x.FamilyName.Contains("Apex") && x.Name.Contains("@" + _velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString()) && x.Name.Contains("SS200")).ToList();
-            if (_velmeBexDataModel.ArchiticturalInfo.IsGable)
+            if (_velmeBexDataModel.ArchiticturalInfo.IsGable && apexPlateTypes.Any())
             {
                 locs = con.GetApexLocations().ConvertToFeet();
                 foreach (var loc in locs)
@@ -226,7 +228,7 @@ namespace VelmeBex
 
             locs = locs.Select(x => (x.Item1.ConvertToFeet(), x.Item2.ConvertToFeet())).ToList();
 
-            var baseplate = GetBasePlateFamilySymbol(pw.Value.ConvertToMM(), _velmeBexDataModel.WindPost.BasePlateFamilyName);
+            var baseplate = GetBasePlateFamilySymbol(pw.Value.ConvertToMM(), _velmeBexDataModel.WindPost.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
             for (int i = 0; i < locs.Count; i++)
             {
                 var loc = locs[i];

@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace VelmeBex
 {
@@ -43,7 +44,7 @@ namespace VelmeBex
             if (MainColumn != null && MainRafter != null)
             {
                 var rtDepth = MainRafter?.LookupParameter("d")?.AsDouble();
-                double mmInrtDepth = UnitUtils.ConvertFromInternalUnits(rtDepth.Value, UnitTypeId.Millimeters);
+                double mmInrtDepth = UnitUtils.ConvertFromInternalUnits(rtDepth ?? 0, UnitTypeId.Millimeters);
 
                 if (!MainColumn.IsActive)
                 {
@@ -59,7 +60,7 @@ namespace VelmeBex
                 double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)ColumnDepthMM.Value), UnitTypeId.Millimeters);
                 
 
-                FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName);
+                FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
 
                 double KneeTopOffset = GetColumnTopOffset(mmInrtDepth, KneeLevel, mmInColumnDepth, false);
                 double ApexTopOffset = GetColumnTopOffset(mmInrtDepth, ApexLevel, mmInColumnDepth, true);
@@ -123,8 +124,8 @@ namespace VelmeBex
 
             if (EndColumn != null && EndRafter != null)
             {
-                var rtDepth = EndRafter?.LookupParameter("d").AsDouble();
-                double mmInrtDepth = UnitUtils.ConvertFromInternalUnits(rtDepth.Value, UnitTypeId.Millimeters);
+                var rtDepth = EndRafter?.LookupParameter("d")?.AsDouble();
+                double mmInrtDepth = UnitUtils.ConvertFromInternalUnits(rtDepth ?? 0, UnitTypeId.Millimeters);
 
                 if (!EndColumn.IsActive) 
                 {
@@ -139,7 +140,7 @@ namespace VelmeBex
                 double columndepthinmm = UnitUtils.ConvertFromInternalUnits(((double)ColumnWidthMM.Value), UnitTypeId.Millimeters);
                 double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)ColumnDepthMM.Value), UnitTypeId.Millimeters);
 
-                FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName);
+                FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.EndPortal.IsSingleColumn);
                 
                 double KneeTopOffset = GetColumnTopOffset(mmInrtDepth, KneeLevel, mmInColumnDepth, false);
                 double ApexTopOffset = GetColumnTopOffset(mmInrtDepth, ApexLevel, mmInColumnDepth, true);
@@ -247,9 +248,11 @@ namespace VelmeBex
                 }
             }
         }
-        private FamilySymbol GetBasePlateFamilySymbol(double ColumnDepthInMM,string baseFamilyName)
+        private FamilySymbol GetBasePlateFamilySymbol(double ColumnDepthInMM,string baseFamilyName, bool isSingleColumn)
         {
             double ColumnDepthInFeet = UnitUtils.ConvertToInternalUnits(ColumnDepthInMM, UnitTypeId.Millimeters);
+            ColumnDepthInMM = Math.Round(ColumnDepthInMM, 3);
+            bool IsOfDepth(FamilySymbol o) => Regex.IsMatch(o.Name, $@"(?<![\d.]){Regex.Escape(ColumnDepthInMM.ToString())}(?!\.?\d)");
             var isUsingColumnNestedConnections = _velmeBexDataModel.Connections.IsUsingColumnNestedConnections;
             IEnumerable<FamilySymbol> columnTypes = new FilteredElementCollector(_doc).OfClass(typeof(FamilySymbol))
             .WhereElementIsElementType().Cast<FamilySymbol>();
@@ -264,13 +267,13 @@ namespace VelmeBex
             if (isBaseCleat)
             {
                 Plate = columnTypes.Where(o => o.FamilyName == baseFamilyName
-                && o.Name.Contains(ColumnDepthInMM.ToString()))?.FirstOrDefault();
+                && IsOfDepth(o))?.FirstOrDefault();
                 if (Plate == null && !isUsingColumnNestedConnections)
                 {
                     Plate = columnTypes.Where(o => o.FamilyName == baseFamilyName)
-                        .FirstOrDefault().Duplicate(GetUnRepeatedName($"000_Base Cleat {ColumnDepthInMM}")) as FamilySymbol;
-                    Plate.LookupParameter("Width")?.Set(ColumnDepthInFeet);
-                    Plate.LookupParameter("BP Offset")?.Set(ColumnDepthInFeet / 2);
+                        .FirstOrDefault()?.Duplicate(GetUnRepeatedName($"000_Base Cleat {ColumnDepthInMM}")) as FamilySymbol;
+                    Plate?.LookupParameter("Width")?.Set(ColumnDepthInFeet);
+                    Plate?.LookupParameter("BP Offset")?.Set(ColumnDepthInFeet / 2);
                 }
                 else
                 {
@@ -280,13 +283,13 @@ namespace VelmeBex
             else
             {
                 Plate = columnTypes.Where(o => o.FamilyName == baseFamilyName
-                                        && o.Name.Contains(ColumnDepthInMM.ToString()) &&
-                                         (_velmeBexDataModel.MainPortal.IsSingleColumn ? true : o.Name.Contains("D")))?
+                                        && IsOfDepth(o) &&
+                                         (isSingleColumn ? true : o.Name.Contains("D")))?
                                         .FirstOrDefault();
                 if (Plate == null && !isUsingColumnNestedConnections)
                 {
                     Plate = columnTypes.Where(o => o.FamilyName == baseFamilyName &&
-                     (_velmeBexDataModel.MainPortal.IsSingleColumn ? true : o.Name.Contains("D")))
+                     (isSingleColumn ? true : o.Name.Contains("D")))
                         .FirstOrDefault();
                 }
             }
@@ -306,7 +309,7 @@ namespace VelmeBex
             Options geomOptions = new Options { ComputeReferences = true };
             foreach (var geometryObject in Column.get_Geometry(geomOptions))
             {
-                foreach (var SymbolGeometry in (geometryObject as GeometryInstance).SymbolGeometry)
+                foreach (var SymbolGeometry in geometryObject is GeometryInstance instance ? instance.SymbolGeometry : new[] { geometryObject }.AsEnumerable())
                 {
                     Solid solid = SymbolGeometry as Solid;
                     if (solid != null && solid.Faces.Size > 0)

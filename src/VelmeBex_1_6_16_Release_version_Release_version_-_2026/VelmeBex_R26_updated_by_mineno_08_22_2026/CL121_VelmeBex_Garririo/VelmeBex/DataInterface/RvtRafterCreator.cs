@@ -34,7 +34,7 @@ namespace VelmeBex
         public void CreateRafters(out List<Tuple<Line, Line, double, double>> BeamsLocation)
         {
             string WallType = _velmeBexDataModel.ArchiticturalInfo.WallCladdingType;
-            double Wall_Thickness = (new FilteredElementCollector(_doc).OfClass(typeof(WallType)).Where(x => x.Name == WallType).FirstOrDefault() as WallType).Width.ConvertToMM();
+            double Wall_Thickness = (new FilteredElementCollector(_doc).OfClass(typeof(WallType)).Where(x => x.Name == WallType).FirstOrDefault() as WallType)?.Width.ConvertToMM() ?? 0;
 
             double PanelOffset = _velmeBexDataModel.ArchiticturalInfo.VerminGap;
             double OverhangToFarContinued = _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
@@ -47,7 +47,7 @@ namespace VelmeBex
             MainRafterFamilysymbol = allFamilySymbols.GetFamilySymbol(_velmeBexDataModel.MainPortal.RafterFamily, _velmeBexDataModel.MainPortal.RafterType);
             EndRafterFamilysymbol = allFamilySymbols.GetFamilySymbol(_velmeBexDataModel.EndPortal.RafterFamily, _velmeBexDataModel.EndPortal.RafterType);
             
-            double mainRafterHeight = MainRafterFamilysymbol != null ? UnitUtils.ConvertFromInternalUnits(MainRafterFamilysymbol?.LookupParameter("d").AsDouble() ?? 0, UnitTypeId.Millimeters) : 0;
+            double mainRafterHeight = MainRafterFamilysymbol != null ? UnitUtils.ConvertFromInternalUnits(MainRafterFamilysymbol?.LookupParameter("d")?.AsDouble() ?? 0, UnitTypeId.Millimeters) : 0;
             double mainRafterWidth;
             if (MainRafterFamilysymbol?.LookupParameter("b") != null)
             {
@@ -59,7 +59,7 @@ namespace VelmeBex
                 IsMainRafter_C_Channel = true;
             }
 
-            double endRafterHeight = EndRafterFamilysymbol != null ? UnitUtils.ConvertFromInternalUnits(EndRafterFamilysymbol?.LookupParameter("d").AsDouble() ?? 0, UnitTypeId.Millimeters) : 0 ;
+            double endRafterHeight = EndRafterFamilysymbol != null ? UnitUtils.ConvertFromInternalUnits(EndRafterFamilysymbol?.LookupParameter("d")?.AsDouble() ?? 0, UnitTypeId.Millimeters) : 0 ;
             double endRafterWidth;
             if (EndRafterFamilysymbol?.LookupParameter("b") != null)
             {
