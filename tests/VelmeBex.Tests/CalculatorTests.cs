@@ -54,11 +54,17 @@ public class CalculatorTests
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void PurlinRowsKeepTheirSpacingsOnEachRoofSide(bool gable)
+    [InlineData(true, 2, 0)]
+    [InlineData(false, 2, 0)]
+    [InlineData(true, 1, 0)]
+    public void PurlinRowsKeepTheirSpacingsOnEachRoofSide(bool gable, int bays, double overhang)
     {
-        var shed = new TestShed(gable);
+        // one bay: grid A 12000 wide; the overhang front and back alike
+        var shed = new TestShed(gable, true, m =>
+        {
+            if (bays == 1) m.XGrids.RemoveAt(1);
+            (m.XGrids[0].Spacing, m.ArchiticturalInfo.OverhangToFront, m.ArchiticturalInfo.OverhangToBack) = (12000 / bays, overhang, overhang);
+        });
         var purlins = shed.Purlins();
 
         // from the eave purlin (200 up the slope from the wall face y 80) to the purlin 1000 down from the ridge (gable,
@@ -67,6 +73,10 @@ public class CalculatorTests
         var rows = gable ? Steps(eave, 4000 - 1000 * C, 3).Append(4000 - 100 * C) : Steps(eave, 7920 - 900 * C, 6);
         // edge purlins (60 wide) lie flat against the inside of the wall faces at the faces' roof height
         var edgeFaces = gable ? new[] { 80.0 } : new[] { 80.0, 7920 };
+        // (gable) rafters run on past the walls by the overhang: an edge purlin against their ends too, and purlins over
+        // the overhang in equal steps of at most 1200 on the slope (here one, halfway)
+        var overhangs = overhang > 0 ? new[] { 80 - overhang / 2 } : new double[0];
+        if (overhang > 0) edgeFaces = edgeFaces.Append(80 - overhang).ToArray();
 
         // gable: Top is the south half (y < 4000), Bottom its mirror over the ridge; mono: Bottom is the whole roof
         var sides = gable ? new[] { (RoofPlanLocation.Top, false), (RoofPlanLocation.Bottom, true) } : new[] { (RoofPlanLocation.Bottom, false) };
@@ -76,16 +86,16 @@ public class CalculatorTests
             double Y(double y) => mirrored ? 8000 - y : y;
             var normal = rows.Select(y => (Y(y), shed.Roof(Y(y))));
             var edge = edgeFaces.Select(Y).Select(f => (f < 4000 ? f + 30 : f - 30, shed.Roof(f)));
-            AssertRows(purlins[side][PurlinType.Normal], normal);
-            AssertRows(purlins[side][PurlinType.Edge], edge);
-            Assert.Empty(purlins[side][PurlinType.OverHang]);
+            AssertRows(purlins[side][PurlinType.Normal], normal, bays);
+            AssertRows(purlins[side][PurlinType.Edge], edge, bays);
+            AssertRows(purlins[side][PurlinType.OverHang], overhangs.Select(Y).Select(y => (y, shed.Roof(y))), bays);
         }
     }
 
-    // each row is one purlin per bay between the rafters, ordered by y
-    static void AssertRows(List<Line> lines, IEnumerable<(double y, double z)> rows)
+    // each row is one purlin per bay between the rafters (one bay: from end rafter to end rafter), ordered by y
+    static void AssertRows(List<Line> lines, IEnumerable<(double y, double z)> rows, int bays)
     {
-        var expected = rows.OrderBy(r => r.y).SelectMany(r => Bays(r.y, r.z)).ToList();
+        var expected = rows.OrderBy(r => r.y).SelectMany(r => bays == 1 ? new[] { Line.CreateBound(new XYZ(180, r.y, r.z), new XYZ(11820, r.y, r.z)) } : Bays(r.y, r.z)).ToList();
         Assert.Equal(expected.Count, lines.Count);
         foreach (var (line, e) in lines.Zip(expected))
             for (int i = 0; i < 2; i++)
@@ -147,7 +157,7 @@ public class CalculatorTests
     public void WindPostsStandOnTheInnerGridLinesUpToTheRafters(bool single, bool endGridsOnly)
     {
         // gable shed with grids every 2000 across the span: posts on y 2000, 4000, 6000
-        var shed = new TestShed(true, true, 2000, 2000, 2000, 2000);
+        var shed = new TestShed(true, true, null, 2000, 2000, 2000, 2000);
         var girtsInfo = (Girts(new[] { 1000.0 }, new[] { 1000.0 }), 150.0, 60.0);
         var posts = new WindPostVertixCalculator(single, endGridsOnly, shed.VerticalColumnLocation, shed.VerticalBeamLocation,
             shed.HorizontalGridLines, shed.VerticalGridLines, 150, 100, girtsInfo, true).GetWindPostVertex();

@@ -23,7 +23,7 @@ internal sealed class TestShed
     public readonly List<Tuple<XYZ, XYZ, double, double>> VerticalColumnLocation = new();
     public readonly List<Tuple<Line, Line, double, double>> VerticalBeamLocation;
 
-    public TestShed(bool gable, bool singleMainRafter = true, params double[] ySpacings)
+    public TestShed(bool gable, bool singleMainRafter = true, Action<VelmeBexDataModel> edit = null, params double[] ySpacings)
     {
         Gable = gable;
         var arch = Model.ArchiticturalInfo;
@@ -35,18 +35,19 @@ internal sealed class TestShed
         Model.XGrids.Add(new VelmeBex.Core.Grid("B") { Spacing = 6000 });
         foreach (var (s, i) in (ySpacings.Length == 0 ? new[] { 8000.0 } : ySpacings).Select((s, i) => (s, i)))
             Model.YGrids.Add(new VelmeBex.Core.Grid((i + 1).ToString()) { Spacing = s });
+        edit?.Invoke(Model);
         // RevitFuncs.GetApexHeight
         double span = Model.YGrids.Sum(g => g.Spacing);
         Apex = Knee + (gable ? span / 2 : span) * T;
 
-        // CreateNewGrids (offsets 0): vertical grids run north (Item1) to south (Item2); horizontal ones west to east, by Y
-        double x = 0;
+        // CreateNewGrids (x offset 0): vertical grids run north (Item1) to south (Item2); horizontal ones west to east, by Y
+        double x = 0, y0 = arch.OffsetY;
         foreach (var g in Model.XGrids.OrderBy(g => g.Id).Append(null))
         {
-            VerticalGridLines.Add(Tuple.Create(new XYZ(x, span, 0), new XYZ(x, 0, 0), g?.Id ?? "C"));
+            VerticalGridLines.Add(Tuple.Create(new XYZ(x, span + y0, 0), new XYZ(x, y0, 0), g?.Id ?? "C"));
             x += g?.Spacing ?? 0;
         }
-        double y = span;
+        double y = span + y0;
         foreach (var g in Model.YGrids.OrderBy(g => g.Id).Append(null))
         {
             HorizontalGridLines.Add(Tuple.Create(new XYZ(0, y, 0), new XYZ(x, y, 0), g?.Id ?? "0"));
@@ -74,7 +75,7 @@ internal sealed class TestShed
     /// <summary>SetPurlins: apex level, knee level, purlin 75 and edge purlin 60 wide, main and end rafter widths, back and front overhang.</summary>
     public Dictionary<RoofPlanLocation, Dictionary<PurlinType, List<Line>>> Purlins() =>
         new PurlinVertixCalculator(Model.Purlins, VerticalGridLines, VerticalColumnLocation, VerticalBeamLocation, HorizontalGridLines,
-            Apex, Knee, Gable, 5, 75, 60, 150, 100, 0, 0).GetPurlinsLinesDict();
+            Apex, Knee, Gable, 5, 75, 60, 150, 100, Model.ArchiticturalInfo.OverhangToBack, Model.ArchiticturalInfo.OverhangToFront).GetPurlinsLinesDict();
 
     /// <summary>Girt lines as GirtVertexCalculator gives them (girts between columns): side walls per bay on the column faces, end walls at x 80 / 11920.</summary>
     public static Dictionary<ShedFaceType, List<Line>> Girts(double[] northZ, double[] southZ) => new()

@@ -97,7 +97,7 @@ namespace VelmeBex.BuildingVerticesCalculator
                     if(i == 0)
                     {
                         p1 = new XYZ(VerticalColumnLocation.FirstOrDefault().Item1.X + End_mmWidth / 2.0, Y, Z);
-                        p2 = new XYZ(VerticalGridLines[i + 1].Item1.X - Main_mmWidth / 2, Y, Z);
+                        p2 = i == VerticalGridLines.Count - 2 ? new XYZ(VerticalColumnLocation.LastOrDefault().Item1.X - End_mmWidth / 2.0, Y, Z) : new XYZ(VerticalGridLines[i + 1].Item1.X - Main_mmWidth / 2, Y, Z);
                     }
                     else if(i == VerticalGridLines.Count - 2)
                     {
