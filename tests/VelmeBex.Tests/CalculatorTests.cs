@@ -57,6 +57,7 @@ public class CalculatorTests
     [InlineData(true, 2, 0)]
     [InlineData(false, 2, 0)]
     [InlineData(true, 1, 0)]
+    [InlineData(true, 2, 1500)]
     public void PurlinRowsKeepTheirSpacingsOnEachRoofSide(bool gable, int bays, double overhang)
     {
         // one bay: grid A 12000 wide; the overhang front and back alike

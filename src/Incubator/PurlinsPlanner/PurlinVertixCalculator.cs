@@ -208,9 +208,10 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ pt1 = VerticalBeamLocation.FirstOrDefault().Item1.GetEndPoint(1);
                 Additionals.AddRange(GetPurlinLines(pt1.Y+EdgePurlinWidth / 2, pt1.Z));
-                dummy[PurlinType.Edge].AddRange(Additionals);
+                keyValuePairs[PurlinType.Edge].AddRange(Additionals);
             }
-            dummy.Add(PurlinType.OverHang, Lines.ToList());
+            keyValuePairs.Add(PurlinType.OverHang, Lines.ToList());
+            dummy.Add(PurlinType.OverHang, new List<Line>());
             dummy[PurlinType.Normal] = dummy[PurlinType.Normal].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
             dummy[PurlinType.Edge] = dummy[PurlinType.Edge].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
             dummy[PurlinType.OverHang] = dummy[PurlinType.OverHang].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
@@ -234,9 +235,9 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ pt1 = VerticalBeamLocation.FirstOrDefault().Item2.GetEndPoint(0);
                 Additionals.AddRange(GetPurlinLines(pt1.Y-EdgePurlinWidth / 2, pt1.Z));
-                keyValuePairs[PurlinType.Edge].AddRange(Additionals);
+                dummy[PurlinType.Edge].AddRange(Additionals);
             }
-            keyValuePairs.Add(PurlinType.OverHang, Lines.ToList());
+            dummy[PurlinType.OverHang].AddRange(Lines);
             keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
             keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
             keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
