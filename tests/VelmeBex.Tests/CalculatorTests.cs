@@ -176,8 +176,8 @@ public class CalculatorTests
             foreach (var (p, x) in vertices.Zip(xs))
                 At(p, x, y, 0);
             // up to the underside of the end rafter (250 deep, below the roof by 250/cos(pitch)); the middle row of
-            // the other layouts up to that of the main rafter (360 deep)
-            double depth = grid == 4000 && !(single && endGridsOnly) ? 360 : 250;
+            // the layouts at all grids up to that of the main rafter (360 deep)
+            double depth = grid == 4000 && !endGridsOnly ? 360 : 250;
             Assert.Equal(shed.Roof(y) - depth / C, elevation, 1e-6);
         }
     }

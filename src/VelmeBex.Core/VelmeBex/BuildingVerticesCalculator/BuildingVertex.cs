@@ -161,8 +161,8 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 double value = YStations[i] + postWidth / 2;
                 double value2 = YStations[i] - postWidth / 2;
-                result.Add((new List<XYZ>() { new XYZ(VertexX1, value, 0), new XYZ(VertexX2, value, 0) }, GetColumnHeight(value, i == 0 || i == YStations.Count - 1)));
-                result.Add((new List<XYZ>() { new XYZ(VertexX1, value2, 0), new XYZ(VertexX2, value2, 0) }, GetColumnHeight(value2, i == 0 || i == YStations.Count - 1)));
+                result.Add((new List<XYZ>() { new XYZ(VertexX1, value, 0), new XYZ(VertexX2, value, 0) }, GetColumnHeight(value, true)));
+                result.Add((new List<XYZ>() { new XYZ(VertexX1, value2, 0), new XYZ(VertexX2, value2, 0) }, GetColumnHeight(value2, true)));
 
             }
 
