@@ -123,18 +123,23 @@ public class CalculatorTests
         Assert.Equal(8935, blocking[10].GetEndPoint(0).X, 1e-6);
     }
 
-    [Fact]
-    public void GirtBlockingFillsTheWallsBetweenGirtsUpToTheEaves()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(false, true)]
+    [InlineData(true, true)]
+    public void GirtBlockingFillsTheWallsBetweenGirtsUpToTheEaves(bool gable, bool northGirtAtEaves)
     {
-        var shed = new TestShed(false);
-        var (north, south) = new GirtBlockingVertixCalculator(shed.VerticalColumnLocation, Knee, shed.Apex, 2000, false, 60)
-            .GetGirtBlockingVertixLines(Girts(new[] { 1000.0, 2500, 4000 }, new[] { 1000.0, 2500 }));
+        var shed = new TestShed(gable);
+        var northGirts = (gable ? new[] { 1000.0, 2500 } : new[] { 1000.0, 2500, 4000 }).Concat(northGirtAtEaves ? new[] { gable ? Knee : shed.Apex } : new double[0]);
+        var (north, south) = new GirtBlockingVertixCalculator(shed.VerticalColumnLocation, Knee, shed.Apex, 2000, gable, 60)
+            .GetGirtBlockingVertixLines(Girts(northGirts.ToArray(), new[] { 1000.0, 2500 }));
 
         // bays of 5870 split in 3: stations 130 + 1956.67·j and 6000 + 1956.67·j; mono: the high north wall goes up to
-        // the apex level, the south one to the knee; each piece is cut back by half the 60 mm girt at a girt
+        // the apex level, the south one to the knee (gable: both to the knee); each piece is cut back by half the 60 mm
+        // girt at a girt, the top one not, whether or not a girt lies at its top already
         double[] stations = { 130 + 5870 / 3.0, 130 + 2 * 5870 / 3.0, 6000 + 5870 / 3.0, 6000 + 2 * 5870 / 3.0 };
-        var northZ = new[] { (0.0, 970.0), (1030, 2470), (2530, 3970), (4030, shed.Apex) };
         var southZ = new[] { (0.0, 970.0), (1030, 2470), (2530, Knee) };
+        var northZ = gable ? southZ : new[] { (0.0, 970.0), (1030, 2470), (2530, 3970), (4030, shed.Apex) };
         AssertPieces(north, 7920, northZ);
         AssertPieces(south, 80, southZ);
 

@@ -80,6 +80,9 @@ namespace VelmeBex.BuildingVerticesCalculator
                 if (grpNorthGirtsByZHeight.LastOrDefault() != KneeLevel)
                 {
                     grpNorthGirtsByZHeight.Add(KneeLevel);
+                }
+                if (grpSouthGirtsByZHeight.LastOrDefault() != KneeLevel)
+                {
                     grpSouthGirtsByZHeight.Add(KneeLevel);
                 }
             }
@@ -88,6 +91,9 @@ namespace VelmeBex.BuildingVerticesCalculator
                 if (grpNorthGirtsByZHeight.LastOrDefault() != ApexLevel)
                 {
                     grpNorthGirtsByZHeight.Add(ApexLevel);
+                }
+                if (grpSouthGirtsByZHeight.LastOrDefault() != KneeLevel)
+                {
                     grpSouthGirtsByZHeight.Add(KneeLevel);
                 }
             }
