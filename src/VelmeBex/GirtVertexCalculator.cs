@@ -405,7 +405,7 @@ namespace VelmeBex
             XYZ normale = lameDirection.CrossProduct(XYZ.BasisZ).CrossProduct(lameDirection).Normalize();
 
             if (normale.Z > 0)
-                normale = new XYZ(normale.X, normale.Y, normale.Z * -1);
+                normale = new XYZ(normale.X * -1, normale.Y * -1, normale.Z * -1);
 
             // Calculer les vertices une fois l'épaisseur plus grand de la lame
             XYZ pt1Plus = pt1 + normale * rafterDepth;

@@ -211,13 +211,14 @@ public class CalculatorTests
     }
 
     [Theory]
-    [InlineData(true, new[] { 200.0, 1200, 2400, 3600 })]
-    [InlineData(false, new[] { 200.0, 1200, 1200 + 2500 / 3.0, 1200 + 5000 / 3.0, 3700 })]
-    public void GirtsRunBetweenTheColumnsOfEachWallAtPreciseOrEqualSpacing(bool precise, double[] rows)
+    [InlineData(true, 300, new[] { 200.0, 1200, 2400, 3600 })]
+    [InlineData(false, 300, new[] { 200.0, 1200, 1200 + 2500 / 3.0, 1200 + 5000 / 3.0, 3700 })]
+    [InlineData(false, 250, new[] { 200.0, 1200, 2050, 2900, 3750 })]
+    public void GirtsRunBetweenTheColumnsOfEachWallAtPreciseOrEqualSpacing(bool precise, double top, double[] rows)
     {
-        // 200 up, 1000 to the second girt, then every 1200 (precise) or evenly up to 300 under the knee (equal)
+        // 200 up, 1000 to the second girt, then every 1200 (precise) or evenly up to 300 / 250 under the knee (equal)
         var shed = new TestShed(gable: true);
-        var girts = new Girts { IsPrecise = precise, IsBetColumns = true, BottomSpacing = 200, Girt1_2_Spacing = 1000, GirtSpacing = 1200, TopSpacing = 300 };
+        var girts = new Girts { IsPrecise = precise, IsBetColumns = true, BottomSpacing = 200, Girt1_2_Spacing = 1000, GirtSpacing = 1200, TopSpacing = top };
         var faces = new[] { ShedFaceType.West, ShedFaceType.North, ShedFaceType.East, ShedFaceType.South }
             .Select(f => new ShedFace { shedFaceType = f, openingList = new List<OpeningInfo>() }).ToList();
 
@@ -228,8 +229,10 @@ public class CalculatorTests
         static (double, double, double, double) Span(Line l) => (l.GetEndPoint(0).X, l.GetEndPoint(1).X, l.GetEndPoint(0).Y, l.GetEndPoint(0).Z);
         Assert.Equal(rows.SelectMany(z => Bays(7920, z)).Select(Span), north.Select(Span), new TupleNear());
         Assert.Equal(rows.Length * 2, lines[ShedFaceType.South].Count);
-        // end walls: from column face to column face across the span, at x 130 - 50 and 11870 + 50
-        Assert.All(lines[ShedFaceType.West], l => { At(l.GetEndPoint(0), 80, 280, l.GetEndPoint(0).Z); Assert.Equal(7720, l.GetEndPoint(1).Y, 1e-6); });
+        // end walls: from column face to column face across the span, at x 130 - 50 and 11870 + 50; a girt whose top
+        // (half its 65 depth up) is above the end rafter's underside (250 deep, below the roof by 250/cos) there stops at it
+        static double Face(double z) => Math.Max(280, (z + 32.5 + 250 / C - Knee) / T);
+        Assert.All(lines[ShedFaceType.West], l => { double z = l.GetEndPoint(0).Z; At(l.GetEndPoint(0), 80, Face(z), z); Assert.Equal(8000 - Face(z), l.GetEndPoint(1).Y, 1e-6); });
         Assert.Equal(rows.Length, lines[ShedFaceType.East].Count(l => Math.Abs(l.GetEndPoint(0).X - 11920) < 1e-6));
     }
 
