@@ -66,7 +66,7 @@ namespace VelmeBex
             var direction = rafterTopLineDir.CrossProduct(XYZ.BasisZ).CrossProduct(rafterTopLineDir).Normalize();
             if (direction.Z > 0)
             {
-                direction = new XYZ(direction.X, -direction.Y, direction.Z * -1);
+                direction = new XYZ(-direction.X, -direction.Y, direction.Z * -1);
             }
 
             var rafterBottomLinePoint1 = rafterTopLinePoint1 + direction * rafterDepth;
