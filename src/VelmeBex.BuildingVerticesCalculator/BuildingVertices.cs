@@ -372,13 +372,13 @@ namespace VelmeBex.BuildingVerticesCalculator
             for (int i = 0; i < noOfDivisions - 1; i++)
             {
                 var dist = minY + (distanceY) * (i + 1);
-                var grid = yStations.OrderBy(x => Math.Abs(x - dist)).FirstOrDefault();
+                var grid = yStations.OrderBy(x => Math.Abs(x - dist)).FirstOrDefault(minY);
                 distanceYList.Add(grid);
                 yStations.Remove(grid);
             }
 
             distanceYList.Add(maxY); distanceYList.Add(minY);
-            return distanceYList.Distinct().Where(x => x != 0).OrderByDescending(x => x).ToList();
+            return distanceYList.Distinct().OrderByDescending(x => x).ToList();
         }
 
         private bool IsValidAngle(Line sloped, Line VlLine, out double angle)

@@ -187,6 +187,32 @@ public class CalculatorTests
         }
     }
 
+    [Theory]
+    [InlineData(false)]
+    public void RoofBracingCrossesTheBracedBayInStepsAtPurlinsNearTheMiddleOfEachSide(bool gable)
+    {
+        // spans too long for one cross at 30-60° over the bay from x 130 to 6000: mono 12000, moved 180 south by the origin
+        // offset so that its south column line lies at y 0; gable 24000
+        var shed = new TestShed(gable, true, m => (m.XGrids[0].AddRoofBracing, m.ArchiticturalInfo.OffsetY) = (true, gable ? 0 : -180), gable ? 24000 : 12000);
+        var lines = new BracingVertixCalculator(shed.VerticalGridLines, shed.VerticalColumnLocation, shed.HorizontalGridLines, Knee, shed.Apex, gable,
+            shed.Model.XGrids.ToList(), shed.Model.YGrids.ToList(), new(), shed.VerticalBeamLocation, (Girts(new[] { 1000.0 }, new[] { 1000.0 }), 150, 60), shed.Purlins())
+            .GetEastWestRoofBracingLines();
+
+        // each side is split at the purlin nearest its middle: the eave purlin (200 up the slope from the wall face) and 5
+        // of the 9 equal steps up to the purlin 1000 down from the ridge (gable) or 900 down from the north face (mono)
+        double eave = 80 + 200 * C, split = eave + 5 * ((gable ? 12000 - 1000 * C : 11920 - 900 * C) - eave) / 9;
+        // from the north column line to the south one (y 11820 / 180 before the move; gable through the ridge), on the roof
+        var ys = gable ? new[] { 23820, 24000 - split, 12000, split, 180 } : new[] { 11640, split - 180, 0 };
+        double Z(double y) => Knee + T * (gable ? Math.Min(y, 24000 - y) : y + 180);
+        Assert.Equal(2 * (ys.Length - 1), lines.Count);
+        for (int i = 0; i < ys.Length - 1; i++)
+            foreach (var (l, x0, x1) in new[] { (lines[2 * i], 130.0, 6000.0), (lines[2 * i + 1], 6000, 130) })
+            {
+                At(l.GetEndPoint(0), x0, ys[i], Z(ys[i]));
+                At(l.GetEndPoint(1), x1, ys[i + 1], Z(ys[i + 1]));
+            }
+    }
+
     [Fact]
     public void KneeAndApexConnectionsSitWhereTheEndRafterMeetsTheColumnFacesAndTheRidge()
     {
