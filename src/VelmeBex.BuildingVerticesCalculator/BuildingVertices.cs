@@ -247,7 +247,7 @@ namespace VelmeBex.BuildingVerticesCalculator
                     if (IsGable)
                     {
                         List<double> gridt, YStationsRoofTop;
-                        gridt = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), (topVLGridLInes[0] + topVLGridLInes[1]) / 2, out YStationsRoofTop, RoofPlanLocation.Top);
+                        gridt = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), (topVLGridLInes[0] + topVLGridLInes[1]) / 2, out YStationsRoofTop, RoofPlanLocation.Bottom);
 
                         for (int YStationsLoc = 0; YStationsLoc < gridt.Count - 1; YStationsLoc++)
                         {
@@ -263,7 +263,7 @@ namespace VelmeBex.BuildingVerticesCalculator
                         }
 
                         List<double> gridb, YStationsRoofBottom;
-                        gridb = GetYStations(xGrid1, xGrid2, (topVLGridLInes[0] + topVLGridLInes[1]) / 2, topVLGridLInes.LastOrDefault(), out YStationsRoofBottom, RoofPlanLocation.Bottom);
+                        gridb = GetYStations(xGrid1, xGrid2, (topVLGridLInes[0] + topVLGridLInes[1]) / 2, topVLGridLInes.LastOrDefault(), out YStationsRoofBottom, RoofPlanLocation.Top);
                         for (int YStationsLoc = 0; YStationsLoc < gridb.Count - 1; YStationsLoc++)
                         {
                             var currYStation = gridb[YStationsLoc];

@@ -189,6 +189,7 @@ public class CalculatorTests
 
     [Theory]
     [InlineData(false)]
+    [InlineData(true)]
     public void RoofBracingCrossesTheBracedBayInStepsAtPurlinsNearTheMiddleOfEachSide(bool gable)
     {
         // spans too long for one cross at 30-60° over the bay from x 130 to 6000: mono 12000, moved 180 south by the origin
