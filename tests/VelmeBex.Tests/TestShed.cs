@@ -9,6 +9,7 @@ namespace VelmeBex.Tests;
 /// bays A, B of 6000 mm by an 8000 mm span, 5° pitch, knee 4000 mm. Single columns 300x150 (main) and 200x100 (end),
 /// rafters 360x150 (main) and 250x100 (end), side/end wall packing 100, vermin gap 20, so every column's outer face is
 /// at y 80 / 7920 and the end columns stand at x 130 / 11870. Purlins 75 wide (edge purlins 60) sit between the rafters.
+/// A test may edit the model (bays, overhangs, origin offset) before the shed is built from it.
 /// </summary>
 internal sealed class TestShed
 {
