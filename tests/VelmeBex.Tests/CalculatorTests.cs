@@ -54,11 +54,18 @@ public class CalculatorTests
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void PurlinRowsKeepTheirSpacingsOnEachRoofSide(bool gable)
+    [InlineData(true, 2, 0)]
+    [InlineData(false, 2, 0)]
+    [InlineData(true, 1, 0)]
+    [InlineData(true, 2, 1500)]
+    public void PurlinRowsKeepTheirSpacingsOnEachRoofSide(bool gable, int bays, double overhang)
     {
-        var shed = new TestShed(gable);
+        // one bay: grid A 12000 wide; the overhang front and back alike
+        var shed = new TestShed(gable, true, m =>
+        {
+            if (bays == 1) m.XGrids.RemoveAt(1);
+            (m.XGrids[0].Spacing, m.ArchiticturalInfo.OverhangToFront, m.ArchiticturalInfo.OverhangToBack) = (12000 / bays, overhang, overhang);
+        });
         var purlins = shed.Purlins();
 
         // from the eave purlin (200 up the slope from the wall face y 80) to the purlin 1000 down from the ridge (gable,
@@ -67,6 +74,10 @@ public class CalculatorTests
         var rows = gable ? Steps(eave, 4000 - 1000 * C, 3).Append(4000 - 100 * C) : Steps(eave, 7920 - 900 * C, 6);
         // edge purlins (60 wide) lie flat against the inside of the wall faces at the faces' roof height
         var edgeFaces = gable ? new[] { 80.0 } : new[] { 80.0, 7920 };
+        // (gable) rafters run on past the walls by the overhang: an edge purlin against their ends too, and purlins over
+        // the overhang in equal steps of at most 1200 on the slope (here one, halfway)
+        var overhangs = overhang > 0 ? new[] { 80 - overhang / 2 } : new double[0];
+        if (overhang > 0) edgeFaces = edgeFaces.Append(80 - overhang).ToArray();
 
         // gable: Top is the south half (y < 4000), Bottom its mirror over the ridge; mono: Bottom is the whole roof
         var sides = gable ? new[] { (RoofPlanLocation.Top, false), (RoofPlanLocation.Bottom, true) } : new[] { (RoofPlanLocation.Bottom, false) };
@@ -76,16 +87,16 @@ public class CalculatorTests
             double Y(double y) => mirrored ? 8000 - y : y;
             var normal = rows.Select(y => (Y(y), shed.Roof(Y(y))));
             var edge = edgeFaces.Select(Y).Select(f => (f < 4000 ? f + 30 : f - 30, shed.Roof(f)));
-            AssertRows(purlins[side][PurlinType.Normal], normal);
-            AssertRows(purlins[side][PurlinType.Edge], edge);
-            Assert.Empty(purlins[side][PurlinType.OverHang]);
+            AssertRows(purlins[side][PurlinType.Normal], normal, bays);
+            AssertRows(purlins[side][PurlinType.Edge], edge, bays);
+            AssertRows(purlins[side][PurlinType.OverHang], overhangs.Select(Y).Select(y => (y, shed.Roof(y))), bays);
         }
     }
 
-    // each row is one purlin per bay between the rafters, ordered by y
-    static void AssertRows(List<Line> lines, IEnumerable<(double y, double z)> rows)
+    // each row is one purlin per bay between the rafters (one bay: from end rafter to end rafter), ordered by y
+    static void AssertRows(List<Line> lines, IEnumerable<(double y, double z)> rows, int bays)
     {
-        var expected = rows.OrderBy(r => r.y).SelectMany(r => Bays(r.y, r.z)).ToList();
+        var expected = rows.OrderBy(r => r.y).SelectMany(r => bays == 1 ? new[] { Line.CreateBound(new XYZ(180, r.y, r.z), new XYZ(11820, r.y, r.z)) } : Bays(r.y, r.z)).ToList();
         Assert.Equal(expected.Count, lines.Count);
         foreach (var (line, e) in lines.Zip(expected))
             for (int i = 0; i < 2; i++)
@@ -112,18 +123,23 @@ public class CalculatorTests
         Assert.Equal(8935, blocking[10].GetEndPoint(0).X, 1e-6);
     }
 
-    [Fact]
-    public void GirtBlockingFillsTheWallsBetweenGirtsUpToTheEaves()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(false, true)]
+    [InlineData(true, true)]
+    public void GirtBlockingFillsTheWallsBetweenGirtsUpToTheEaves(bool gable, bool northGirtAtEaves)
     {
-        var shed = new TestShed(false);
-        var (north, south) = new GirtBlockingVertixCalculator(shed.VerticalColumnLocation, Knee, shed.Apex, 2000, false, 60)
-            .GetGirtBlockingVertixLines(Girts(new[] { 1000.0, 2500, 4000 }, new[] { 1000.0, 2500 }));
+        var shed = new TestShed(gable);
+        var northGirts = (gable ? new[] { 1000.0, 2500 } : new[] { 1000.0, 2500, 4000 }).Concat(northGirtAtEaves ? new[] { gable ? Knee : shed.Apex } : new double[0]);
+        var (north, south) = new GirtBlockingVertixCalculator(shed.VerticalColumnLocation, Knee, shed.Apex, 2000, gable, 60)
+            .GetGirtBlockingVertixLines(Girts(northGirts.ToArray(), new[] { 1000.0, 2500 }));
 
         // bays of 5870 split in 3: stations 130 + 1956.67·j and 6000 + 1956.67·j; mono: the high north wall goes up to
-        // the apex level, the south one to the knee; each piece is cut back by half the 60 mm girt at a girt
+        // the apex level, the south one to the knee (gable: both to the knee); each piece is cut back by half the 60 mm
+        // girt at a girt, the top one not, whether or not a girt lies at its top already
         double[] stations = { 130 + 5870 / 3.0, 130 + 2 * 5870 / 3.0, 6000 + 5870 / 3.0, 6000 + 2 * 5870 / 3.0 };
-        var northZ = new[] { (0.0, 970.0), (1030, 2470), (2530, 3970), (4030, shed.Apex) };
         var southZ = new[] { (0.0, 970.0), (1030, 2470), (2530, Knee) };
+        var northZ = gable ? southZ : new[] { (0.0, 970.0), (1030, 2470), (2530, 3970), (4030, shed.Apex) };
         AssertPieces(north, 7920, northZ);
         AssertPieces(south, 80, southZ);
 
@@ -147,7 +163,7 @@ public class CalculatorTests
     public void WindPostsStandOnTheInnerGridLinesUpToTheRafters(bool single, bool endGridsOnly)
     {
         // gable shed with grids every 2000 across the span: posts on y 2000, 4000, 6000
-        var shed = new TestShed(true, true, 2000, 2000, 2000, 2000);
+        var shed = new TestShed(true, true, null, 2000, 2000, 2000, 2000);
         var girtsInfo = (Girts(new[] { 1000.0 }, new[] { 1000.0 }), 150.0, 60.0);
         var posts = new WindPostVertixCalculator(single, endGridsOnly, shed.VerticalColumnLocation, shed.VerticalBeamLocation,
             shed.HorizontalGridLines, shed.VerticalGridLines, 150, 100, girtsInfo, true).GetWindPostVertex();
@@ -165,10 +181,37 @@ public class CalculatorTests
             foreach (var (p, x) in vertices.Zip(xs))
                 At(p, x, y, 0);
             // up to the underside of the end rafter (250 deep, below the roof by 250/cos(pitch)); the middle row of
-            // the other layouts up to that of the main rafter (360 deep)
-            double depth = grid == 4000 && !(single && endGridsOnly) ? 360 : 250;
+            // the layouts at all grids up to that of the main rafter (360 deep)
+            double depth = grid == 4000 && !endGridsOnly ? 360 : 250;
             Assert.Equal(shed.Roof(y) - depth / C, elevation, 1e-6);
         }
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void RoofBracingCrossesTheBracedBayInStepsAtPurlinsNearTheMiddleOfEachSide(bool gable)
+    {
+        // spans too long for one cross at 30-60° over the bay from x 130 to 6000: mono 12000, moved 180 south by the origin
+        // offset so that its south column line lies at y 0; gable 24000
+        var shed = new TestShed(gable, true, m => (m.XGrids[0].AddRoofBracing, m.ArchiticturalInfo.OffsetY) = (true, gable ? 0 : -180), gable ? 24000 : 12000);
+        var lines = new BracingVertixCalculator(shed.VerticalGridLines, shed.VerticalColumnLocation, shed.HorizontalGridLines, Knee, shed.Apex, gable,
+            shed.Model.XGrids.ToList(), shed.Model.YGrids.ToList(), new(), shed.VerticalBeamLocation, (Girts(new[] { 1000.0 }, new[] { 1000.0 }), 150, 60), shed.Purlins())
+            .GetEastWestRoofBracingLines();
+
+        // each side is split at the purlin nearest its middle: the eave purlin (200 up the slope from the wall face) and 5
+        // of the 9 equal steps up to the purlin 1000 down from the ridge (gable) or 900 down from the north face (mono)
+        double eave = 80 + 200 * C, split = eave + 5 * ((gable ? 12000 - 1000 * C : 11920 - 900 * C) - eave) / 9;
+        // from the north column line to the south one (y 11820 / 180 before the move; gable through the ridge), on the roof
+        var ys = gable ? new[] { 23820, 24000 - split, 12000, split, 180 } : new[] { 11640, split - 180, 0 };
+        double Z(double y) => Knee + T * (gable ? Math.Min(y, 24000 - y) : y + 180);
+        Assert.Equal(2 * (ys.Length - 1), lines.Count);
+        for (int i = 0; i < ys.Length - 1; i++)
+            foreach (var (l, x0, x1) in new[] { (lines[2 * i], 130.0, 6000.0), (lines[2 * i + 1], 6000, 130) })
+            {
+                At(l.GetEndPoint(0), x0, ys[i], Z(ys[i]));
+                At(l.GetEndPoint(1), x1, ys[i + 1], Z(ys[i + 1]));
+            }
     }
 
     [Fact]
@@ -195,13 +238,14 @@ public class CalculatorTests
     }
 
     [Theory]
-    [InlineData(true, new[] { 200.0, 1200, 2400, 3600 })]
-    [InlineData(false, new[] { 200.0, 1200, 1200 + 2500 / 3.0, 1200 + 5000 / 3.0, 3700 })]
-    public void GirtsRunBetweenTheColumnsOfEachWallAtPreciseOrEqualSpacing(bool precise, double[] rows)
+    [InlineData(true, 300, new[] { 200.0, 1200, 2400, 3600 })]
+    [InlineData(false, 300, new[] { 200.0, 1200, 1200 + 2500 / 3.0, 1200 + 5000 / 3.0, 3700 })]
+    [InlineData(false, 250, new[] { 200.0, 1200, 2050, 2900, 3750 })]
+    public void GirtsRunBetweenTheColumnsOfEachWallAtPreciseOrEqualSpacing(bool precise, double top, double[] rows)
     {
-        // 200 up, 1000 to the second girt, then every 1200 (precise) or evenly up to 300 under the knee (equal)
+        // 200 up, 1000 to the second girt, then every 1200 (precise) or evenly up to 300 / 250 under the knee (equal)
         var shed = new TestShed(gable: true);
-        var girts = new Girts { IsPrecise = precise, IsBetColumns = true, BottomSpacing = 200, Girt1_2_Spacing = 1000, GirtSpacing = 1200, TopSpacing = 300 };
+        var girts = new Girts { IsPrecise = precise, IsBetColumns = true, BottomSpacing = 200, Girt1_2_Spacing = 1000, GirtSpacing = 1200, TopSpacing = top };
         var faces = new[] { ShedFaceType.West, ShedFaceType.North, ShedFaceType.East, ShedFaceType.South }
             .Select(f => new ShedFace { shedFaceType = f, openingList = new List<OpeningInfo>() }).ToList();
 
@@ -212,8 +256,10 @@ public class CalculatorTests
         static (double, double, double, double) Span(Line l) => (l.GetEndPoint(0).X, l.GetEndPoint(1).X, l.GetEndPoint(0).Y, l.GetEndPoint(0).Z);
         Assert.Equal(rows.SelectMany(z => Bays(7920, z)).Select(Span), north.Select(Span), new TupleNear());
         Assert.Equal(rows.Length * 2, lines[ShedFaceType.South].Count);
-        // end walls: from column face to column face across the span, at x 130 - 50 and 11870 + 50
-        Assert.All(lines[ShedFaceType.West], l => { At(l.GetEndPoint(0), 80, 280, l.GetEndPoint(0).Z); Assert.Equal(7720, l.GetEndPoint(1).Y, 1e-6); });
+        // end walls: from column face to column face across the span, at x 130 - 50 and 11870 + 50; a girt whose top
+        // (half its 65 depth up) is above the end rafter's underside (250 deep, below the roof by 250/cos) there stops at it
+        static double Face(double z) => Math.Max(280, (z + 32.5 + 250 / C - Knee) / T);
+        Assert.All(lines[ShedFaceType.West], l => { double z = l.GetEndPoint(0).Z; At(l.GetEndPoint(0), 80, Face(z), z); Assert.Equal(8000 - Face(z), l.GetEndPoint(1).Y, 1e-6); });
         Assert.Equal(rows.Length, lines[ShedFaceType.East].Count(l => Math.Abs(l.GetEndPoint(0).X - 11920) < 1e-6));
     }
 
