@@ -312,7 +312,8 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             bool CustomOpeningParsedValue =
                 CustomOpeningTypechkBox.IsChecked == true ? IsParsedWidth && IsParsedHeight : true;
 
-            if (GridsCmbox.SelectedItem != null && IsParsedOffset && PerpendicularGrid1cmbox.SelectedItem != null && IsParsedHeaderHeight && CustomOpeningParsedValue)
+            if (GridsCmbox.SelectedItem != null && IsParsedOffset && PerpendicularGrid1cmbox.SelectedItem != null && IsParsedHeaderHeight && CustomOpeningParsedValue
+                && WindowsDoorsFamilyCmbox.SelectedItem != null && (CustomOpeningTypechkBox.IsChecked == true || WindowsDoorsTypeCmbox.SelectedItem != null))
             {
                 GridAttachments.Add(
                 new OpeningAttachment()

@@ -121,7 +121,9 @@ namespace VelmeBex
         private void AddGridAttachments_Click(object sender, RoutedEventArgs e)
         {
             if (GridsCmbox.SelectedItem != null &&
-                double.TryParse(OffsettxtBox.Text, out double Offset) && PerpendicularGrid1cmbox.SelectedItem != null && PerpendicularGrid2cmbox.SelectedItem != null)
+                double.TryParse(OffsettxtBox.Text, out double Offset) && PerpendicularGrid1cmbox.SelectedItem != null && PerpendicularGrid2cmbox.SelectedItem != null &&
+                WindowsDoorsFamilyCmbox.SelectedItem != null && WindowsDoorsTypeCmbox.SelectedItem != null &&
+                FramingFamilyCmbox.SelectedItem != null && FramingTypeCmbox.SelectedItem != null)
             {
                 GridAttachments.Add(new OpeningAttachment
                 {
