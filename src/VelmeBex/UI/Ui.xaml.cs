@@ -238,7 +238,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
         }
     }
 
-    private string? GetFirstLetterAfter(int Number)
+    private string GetFirstLetterAfter(int Number)
     {
         int number = 0;
         for (char alphabet = 'A'; alphabet <= 'Z'; alphabet++)
@@ -249,7 +249,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
                 return alphabet.ToString();
             }
         }
-        return null;
+        return "";
     }
 
     private void PopulateDoorsAndWindows()
