@@ -438,7 +438,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
                 Grids.AddRange(YGrids);
 
 
-                string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.FirstOrDefault().ToString() ?? null;
+                string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
 
                 double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
                 double halfOpening = width;
@@ -469,7 +469,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             Grids.AddRange(YGrids);
 
 
-            string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.FirstOrDefault().ToString() ?? null;
+            string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
 
             double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
             double? diffBetwOpeningandGridByHalfOpening = (grid1Num) - halfOpening;
