@@ -78,6 +78,7 @@ namespace VelmeBex.Help
 
             var window = new TooltipConfiguratorWindow(ownerWindow)
             {
+                Owner = ownerWindow,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 ShowInTaskbar = true
             };
