@@ -238,7 +238,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
         }
     }
 
-    private string? GetFirstLetterAfter(int Number)
+    private string GetFirstLetterAfter(int Number)
     {
         int number = 0;
         for (char alphabet = 'A'; alphabet <= 'Z'; alphabet++)
@@ -249,7 +249,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
                 return alphabet.ToString();
             }
         }
-        return null;
+        return "";
     }
 
     private void PopulateDoorsAndWindows()
@@ -312,7 +312,8 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             bool CustomOpeningParsedValue =
                 CustomOpeningTypechkBox.IsChecked == true ? IsParsedWidth && IsParsedHeight : true;
 
-            if (GridsCmbox.SelectedItem != null && IsParsedOffset && PerpendicularGrid1cmbox.SelectedItem != null && IsParsedHeaderHeight && CustomOpeningParsedValue)
+            if (GridsCmbox.SelectedItem != null && IsParsedOffset && PerpendicularGrid1cmbox.SelectedItem != null && IsParsedHeaderHeight && CustomOpeningParsedValue
+                && WindowsDoorsFamilyCmbox.SelectedItem != null && (CustomOpeningTypechkBox.IsChecked == true || WindowsDoorsTypeCmbox.SelectedItem != null))
             {
                 GridAttachments.Add(
                 new OpeningAttachment()
@@ -437,7 +438,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
                 Grids.AddRange(YGrids);
 
 
-                string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.FirstOrDefault().ToString() ?? null;
+                string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
 
                 double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
                 double halfOpening = width;
@@ -468,7 +469,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             Grids.AddRange(YGrids);
 
 
-            string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.FirstOrDefault().ToString() ?? null;
+            string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
 
             double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
             double? diffBetwOpeningandGridByHalfOpening = (grid1Num) - halfOpening;
