@@ -1,5 +1,3 @@
-using Autodesk.Revit.DB;
-
 namespace VelmeBex.Generation
 {
     public enum GenerationChangeKind

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB;
 using VelmeBex.Tracking;
 
 namespace VelmeBex.Generation;

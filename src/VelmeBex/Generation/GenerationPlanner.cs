@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB;
 using VelmeBex.Tracking;
 
 namespace VelmeBex.Generation;
