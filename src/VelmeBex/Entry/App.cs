@@ -1,10 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows.Media.Imaging;
-using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using VelmeBex.Licensing;
 using VelmeBex.Licensing.Models;
@@ -30,9 +27,9 @@ namespace VelmeBex
         /// This method is called by Revit when the external application
         /// is loaded. This happens upon launching Revit.
         /// </summary>
-        /// <param name="a">Controlled application is the interface into Revit.</param>
+        /// <param name="application">Controlled application is the interface into Revit.</param>
 
-        public Autodesk.Revit.UI.Result OnStartup(Autodesk.Revit.UI.UIControlledApplication a)
+        public Autodesk.Revit.UI.Result OnStartup(Autodesk.Revit.UI.UIControlledApplication application)
         {
             m_MyForm = null; // no dialog needed yet; the command will bring it
             ThisApp = this;  // static accesser for this instance class
@@ -47,7 +44,7 @@ namespace VelmeBex
             }
 
             // Add ribbon panel
-            RibbonPanel ribbonPanel = a.CreateRibbonPanel("VelmeBex");
+            RibbonPanel ribbonPanel = application.CreateRibbonPanel("VelmeBex");
             string thisAssemblyPath = Assembly.GetExecutingAssembly().Location;
             var iconButtonImage = new BitmapImage(new Uri("pack://application:,,,/VelmeBex;component/Resources/IconButton.png"));
 
@@ -64,7 +61,7 @@ namespace VelmeBex
             return Autodesk.Revit.UI.Result.Succeeded;
         }
 
-        public Autodesk.Revit.UI.Result OnShutdown(Autodesk.Revit.UI.UIControlledApplication a)
+        public Autodesk.Revit.UI.Result OnShutdown(Autodesk.Revit.UI.UIControlledApplication application)
         {
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -115,9 +112,9 @@ namespace VelmeBex
             }
             try
             {
-                var myHandler = new EventHandlerWithStringArg();
-                var enventHandlerWithWpfArg = new EventHandlerWithWpfArg();
-                m_MyForm = new Ui(uiapp, myHandler, enventHandlerWithWpfArg);
+                var stringArgHandler = new EventHandlerWithStringArg();
+                var wpfArgHandler = new EventHandlerWithWpfArg();
+                m_MyForm = new Ui(uiapp, stringArgHandler, wpfArgHandler);
                 m_MyForm.Closed += OnFormClose;
                 m_MyForm.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                 m_MyForm.ShowInTaskbar = true;
