@@ -61,7 +61,7 @@ public sealed class IncrementalGenerationService
         var sourceSnapshot = _desiredBuilder.SerializeSnapshot(prepared.Snapshot);
         var generator = new RevitFuncs(
             _document, _uiDocument!, _application!, prepared.Snapshot);
-        var firstChangedIndex = RevitFuncs.GenerationPhaseOrder
+        var lastChangedIndex = RevitFuncs.GenerationPhaseOrder
             .Select((phase, index) => new { phase, index })
             .Where(x => changed.Contains(x.phase))
             .Select(x => x.index)
@@ -85,7 +85,7 @@ public sealed class IncrementalGenerationService
                     // dependency phase inside a rolled-back transaction to
                     // route execution down its required unchanged branch
                     // without changing the document.
-                    if (phaseIndex < firstChangedIndex && phaseKey != "project")
+                    if (phaseIndex < lastChangedIndex && phaseKey != "project")
                         PrepareGeneratorContext(generator, phaseKey, existingPhase);
                     continue;
                 }
