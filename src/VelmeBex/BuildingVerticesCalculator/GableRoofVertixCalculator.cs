@@ -1,5 +1,3 @@
-using Autodesk.Revit.DB;
-
 namespace VelmeBex.BuildingVerticesCalculator
 {
     class GableRoofVertixCalculator

@@ -1,4 +1,3 @@
-using Autodesk.Revit.DB;
 using VelmeBex.RoofGenerator;
 
 namespace VelmeBex.BuildingVerticesCalculator
