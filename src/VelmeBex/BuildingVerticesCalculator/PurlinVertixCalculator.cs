@@ -75,12 +75,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             double xStart = VerticalGridLines.FirstOrDefault().Item1.X;
             double xEnd = VerticalGridLines.FirstOrDefault().Item2.X;
 
-            double yPoint1 = yStart;
-            double yPoint2 = yEnd;
-            double zPoint1 = mmApexLevel;
-            double zPoint2 = mmKneeLevel;
-
-            return Line.CreateBound(new XYZ(xStart, yPoint1, zPoint1), new XYZ(xEnd, yPoint2, zPoint2));
+            return Line.CreateBound(new XYZ(xStart, yStart, mmApexLevel), new XYZ(xEnd, yEnd, mmKneeLevel));
         }
 
         private List<Line> GetPurlinLines(double Y, double Z)
@@ -211,9 +206,9 @@ namespace VelmeBex.BuildingVerticesCalculator
             }
             keyValuePairs.Add(PurlinType.OverHang, Lines.ToList());
             dummy.Add(PurlinType.OverHang, new List<Line>());
-            dummy[PurlinType.Normal] = dummy[PurlinType.Normal].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            dummy[PurlinType.Edge] = dummy[PurlinType.Edge].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            dummy[PurlinType.OverHang] = dummy[PurlinType.OverHang].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
+            dummy[PurlinType.Normal] = dummy[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            dummy[PurlinType.Edge] = dummy[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            dummy[PurlinType.OverHang] = dummy[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
             dict.Add(RoofPlanLocation.Bottom, dummy);
             Lines.Clear();
             //GetEdge Purlins at Top
@@ -237,11 +232,11 @@ namespace VelmeBex.BuildingVerticesCalculator
                 dummy[PurlinType.Edge].AddRange(Additionals);
             }
             dummy[PurlinType.OverHang].AddRange(Lines);
-            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
             dict.Add(RoofPlanLocation.Top, keyValuePairs);
-            return dict; // Return the dictionary instance
+            return dict;
         }
 
         private Dictionary<RoofPlanLocation, Dictionary<PurlinType, List<Line>>> GetMonoPurlinDict()
@@ -342,11 +337,11 @@ namespace VelmeBex.BuildingVerticesCalculator
                 keyValuePairs[PurlinType.Edge].AddRange(Additionals);
             }
             keyValuePairs.Add(PurlinType.OverHang, line.ToList());
-            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => (x as Line).GetEndPoint(0).Y).ThenBy(x => (x as Line).GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
             dict.Add(RoofPlanLocation.Bottom, keyValuePairs);
-            return dict; // Return the dictionary instance
+            return dict;
         }
 
 
