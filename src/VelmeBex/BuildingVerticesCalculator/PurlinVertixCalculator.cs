@@ -137,7 +137,7 @@ namespace VelmeBex.BuildingVerticesCalculator
 
             double differenceHeight = Purlins.IsLowerFace ? NormalPurlinWidth / 2 : 0;
             List<Line> Lines = new List<Line>();
-            Dictionary<PurlinType, List<Line>> keyValuePairs = new Dictionary<PurlinType, List<Line>>();
+            Dictionary<PurlinType, List<Line>> topPurlins = new Dictionary<PurlinType, List<Line>>();
             Plane MirrorPlane = Plane.CreateByThreePoints(new XYZ(xStart, higherFace, 0), new XYZ(xEnd, higherFace, 0), new XYZ(xStart, higherFace, Zapex));
 
             double DistInXY = ApexSpacing * Math.Cos(Pitch * Math.PI / 180) - differenceHeight * Math.Cos(Pitch * Math.PI / 180);
@@ -147,29 +147,29 @@ namespace VelmeBex.BuildingVerticesCalculator
 
             DistInXY = DistInXY + TopSpacing * Math.Cos(Pitch * Math.PI / 180);
             purlinZ = Zapex - DistInXY * Math.Tan(Pitch * Math.PI / 180);
-            double purlinKnee_RefPtLocationX = higherFace - DistInXY;
+            double purlinKnee_RefPtLocationY = higherFace - DistInXY;
             double purlinKnee_RefPtLocationZ = purlinZ;
             Lines.AddRange(GetPurlinLines(higherFace - DistInXY, purlinZ));
 
 
             DistInXY = higherFace - lowerFace - BottomSpacing * Math.Cos(Pitch * Math.PI / 180) - differenceHeight * Math.Cos(Pitch * Math.PI / 180);
             purlinZ = Zapex - DistInXY * Math.Tan(Pitch * Math.PI / 180);
-            double purlinEave_RefPtLocationX = higherFace - DistInXY;
+            double purlinEave_RefPtLocationY = higherFace - DistInXY;
             Lines.AddRange(GetPurlinLines(higherFace - DistInXY, purlinZ));
 
             double totalPurlinCount = 1;
-            double distPerPurlinXY = purlinKnee_RefPtLocationX - purlinEave_RefPtLocationX;
+            double distPerPurlinXY = purlinKnee_RefPtLocationY - purlinEave_RefPtLocationY;
             while (distPerPurlinXY > (PurlinSpacing * Math.Cos(Pitch * Math.PI / 180)))
             {
                 totalPurlinCount = totalPurlinCount + 1;
-                distPerPurlinXY = (purlinKnee_RefPtLocationX - purlinEave_RefPtLocationX) / totalPurlinCount;
+                distPerPurlinXY = (purlinKnee_RefPtLocationY - purlinEave_RefPtLocationY) / totalPurlinCount;
             }
             for (int i = 0; i < totalPurlinCount - 1; i++)
             {
                 DistInXY = purlinKnee_RefPtLocationZ - ((i + 1) * distPerPurlinXY * Math.Tan(Pitch * Math.PI / 180));
-                Lines.AddRange(GetPurlinLines(purlinKnee_RefPtLocationX - ((i + 1) * distPerPurlinXY), DistInXY));
+                Lines.AddRange(GetPurlinLines(purlinKnee_RefPtLocationY - ((i + 1) * distPerPurlinXY), DistInXY));
             }
-            keyValuePairs.Add(PurlinType.Normal, Lines.ToList());
+            topPurlins.Add(PurlinType.Normal, Lines.ToList());
             //GetEdge Purlins at Bottom
             Lines.Clear();
             Line GridLine = GetBottomRoofLine();
@@ -179,11 +179,11 @@ namespace VelmeBex.BuildingVerticesCalculator
             XYZ MidPointOfRoof = ((VerticalGridLines.FirstOrDefault().Item1 + VerticalGridLines.FirstOrDefault().Item2) / 2) + XYZ.BasisZ * mmApexLevel;
             XYZ StartPointRoofLine = (MidPointOfRoof + (RoofLineBottom * distPurlinLowerFace));
             Lines.AddRange(GetPurlinLines(lowerFaceColumn + EdgePurlinWidth / 2, StartPointRoofLine.Z));
-            keyValuePairs.Add(PurlinType.Edge, Lines.ToList());
+            topPurlins.Add(PurlinType.Edge, Lines.ToList());
             //Mirror over Ridge
-            Dictionary<PurlinType, List<Line>> dummy = new Dictionary<PurlinType, List<Line>>();
-            dummy.Add(PurlinType.Normal, keyValuePairs[PurlinType.Normal].Mirror(MirrorPlane).ToList());
-            dummy.Add(PurlinType.Edge, keyValuePairs[PurlinType.Edge].Mirror(MirrorPlane).ToList());
+            Dictionary<PurlinType, List<Line>> bottomPurlins = new Dictionary<PurlinType, List<Line>>();
+            bottomPurlins.Add(PurlinType.Normal, topPurlins[PurlinType.Normal].Mirror(MirrorPlane).ToList());
+            bottomPurlins.Add(PurlinType.Edge, topPurlins[PurlinType.Edge].Mirror(MirrorPlane).ToList());
             Lines.Clear();
             //overhang Bottom
             if (this.overhangBottom != 0)
@@ -202,14 +202,14 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ pt1 = VerticalBeamLocation.FirstOrDefault().Item1.GetEndPoint(1);
                 Additionals.AddRange(GetPurlinLines(pt1.Y+EdgePurlinWidth / 2, pt1.Z));
-                keyValuePairs[PurlinType.Edge].AddRange(Additionals);
+                topPurlins[PurlinType.Edge].AddRange(Additionals);
             }
-            keyValuePairs.Add(PurlinType.OverHang, Lines.ToList());
-            dummy.Add(PurlinType.OverHang, new List<Line>());
-            dummy[PurlinType.Normal] = dummy[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            dummy[PurlinType.Edge] = dummy[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            dummy[PurlinType.OverHang] = dummy[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            dict.Add(RoofPlanLocation.Bottom, dummy);
+            topPurlins.Add(PurlinType.OverHang, Lines.ToList());
+            bottomPurlins.Add(PurlinType.OverHang, new List<Line>());
+            bottomPurlins[PurlinType.Normal] = bottomPurlins[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            bottomPurlins[PurlinType.Edge] = bottomPurlins[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            bottomPurlins[PurlinType.OverHang] = bottomPurlins[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            dict.Add(RoofPlanLocation.Bottom, bottomPurlins);
             Lines.Clear();
             //GetEdge Purlins at Top
             if (this.overhangTop != 0)
@@ -229,13 +229,13 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ pt1 = VerticalBeamLocation.FirstOrDefault().Item2.GetEndPoint(0);
                 Additionals.AddRange(GetPurlinLines(pt1.Y-EdgePurlinWidth / 2, pt1.Z));
-                dummy[PurlinType.Edge].AddRange(Additionals);
+                bottomPurlins[PurlinType.Edge].AddRange(Additionals);
             }
-            dummy[PurlinType.OverHang].AddRange(Lines);
-            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            dict.Add(RoofPlanLocation.Top, keyValuePairs);
+            bottomPurlins[PurlinType.OverHang].AddRange(Lines);
+            topPurlins[PurlinType.Normal] = topPurlins[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            topPurlins[PurlinType.Edge] = topPurlins[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            topPurlins[PurlinType.OverHang] = topPurlins[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            dict.Add(RoofPlanLocation.Top, topPurlins);
             return dict;
         }
 
@@ -256,14 +256,14 @@ namespace VelmeBex.BuildingVerticesCalculator
 
             double differenceHeight = Purlins.IsLowerFace ? NormalPurlinWidth / 2 : 0;
             List<Line> line = new List<Line>();
-            Dictionary<PurlinType, List<Line>> keyValuePairs = new Dictionary<PurlinType, List<Line>>();
+            Dictionary<PurlinType, List<Line>> bottomPurlins = new Dictionary<PurlinType, List<Line>>();
             double currZ = Zapex;
             double currY = VerticalGridLines.FirstOrDefault().Item1.Y - (VerticalColumnLocation.FirstOrDefault().Item1.Y + (VerticalColumnLocation.FirstOrDefault().Item3 / 2));
             Zapex -= currY * Math.Tan(Pitch * Math.PI / 180);
             currY = 0;
             currY += TopSpacing * Math.Cos(Pitch * Math.PI / 180) - differenceHeight * Math.Cos(Pitch * Math.PI / 180);
             currZ = Zapex - (currY * Math.Tan(Pitch * Math.PI / 180));
-            double purlinKnee_RefPtLocationX = higherFace - currY;
+            double purlinKnee_RefPtLocationY = higherFace - currY;
             double purlinKnee_RefPtLocationZ = currZ;
             line.AddRange(GetPurlinLines(higherFace - currY, currZ));
 
@@ -271,22 +271,22 @@ namespace VelmeBex.BuildingVerticesCalculator
 
             currY = higherFace - lowerFace - BottomSpacing * Math.Cos(Pitch * Math.PI / 180) - differenceHeight * Math.Cos(Pitch * Math.PI / 180);
             currZ = Zapex - (currY * Math.Tan(Pitch * Math.PI / 180));
-            double purlinEave_RefPtLocationX = higherFace - currY;
+            double purlinEave_RefPtLocationY = higherFace - currY;
             line.AddRange(GetPurlinLines(higherFace - currY, currZ));
 
             double totalPurlinCount = 1;
-            double distPerPurlinXY = purlinKnee_RefPtLocationX - purlinEave_RefPtLocationX;
+            double distPerPurlinXY = purlinKnee_RefPtLocationY - purlinEave_RefPtLocationY;
             while (distPerPurlinXY > (PurlinSpacing * Math.Cos(Pitch * Math.PI / 180)))
             {
                 totalPurlinCount = totalPurlinCount + 1;
-                distPerPurlinXY = (purlinKnee_RefPtLocationX - purlinEave_RefPtLocationX) / totalPurlinCount;
+                distPerPurlinXY = (purlinKnee_RefPtLocationY - purlinEave_RefPtLocationY) / totalPurlinCount;
             }
             for (int i = 0; i < totalPurlinCount - 1; i++)
             {
                 currZ = purlinKnee_RefPtLocationZ - ((i + 1) * distPerPurlinXY * Math.Tan(Pitch * Math.PI / 180));
-                line.AddRange(GetPurlinLines(purlinKnee_RefPtLocationX - ((i + 1) * distPerPurlinXY), currZ));
+                line.AddRange(GetPurlinLines(purlinKnee_RefPtLocationY - ((i + 1) * distPerPurlinXY), currZ));
             }
-            keyValuePairs.Add(PurlinType.Normal, line.ToList());
+            bottomPurlins.Add(PurlinType.Normal, line.ToList());
             //GetEdge Purlins at Bottom
             line.Clear();
             double distToCenterLine = VerticalColumnLocation.FirstOrDefault().Item2.Y - (VerticalColumnLocation.FirstOrDefault().Item3 / 2);
@@ -298,7 +298,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             distToCenterLine = (VerticalColumnLocation.FirstOrDefault().Item1.Y) + ((VerticalColumnLocation.FirstOrDefault().Item3 / 2) - EdgePurlinWidth);
             finalPointRoofLine = StartPointRoofLine;
             line.AddRange(GetPurlinLines(distToCenterLine + EdgePurlinWidth / 2, finalPointRoofLine.Z));
-            keyValuePairs.Add(PurlinType.Edge, line.ToList());
+            bottomPurlins.Add(PurlinType.Edge, line.ToList());
             line.Clear();
             if (overhangBottom != 0)
             {
@@ -317,7 +317,7 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ pt1 = VerticalBeamLocation.FirstOrDefault().Item1.GetEndPoint(1);
                 Additionals.AddRange(GetPurlinLines(pt1.Y+EdgePurlinWidth / 2, pt1.Z));
-                keyValuePairs[PurlinType.Edge].AddRange(Additionals);
+                bottomPurlins[PurlinType.Edge].AddRange(Additionals);
             }
             if (overhangTop != 0)
             {
@@ -334,13 +334,13 @@ namespace VelmeBex.BuildingVerticesCalculator
                 List<Line> Additionals = new List<Line>();
                 XYZ  pt1 = VerticalBeamLocation.FirstOrDefault().Item2.GetEndPoint(0);
                 Additionals.AddRange(GetPurlinLines(pt1.Y-EdgePurlinWidth / 2, pt1.Z));
-                keyValuePairs[PurlinType.Edge].AddRange(Additionals);
+                bottomPurlins[PurlinType.Edge].AddRange(Additionals);
             }
-            keyValuePairs.Add(PurlinType.OverHang, line.ToList());
-            keyValuePairs[PurlinType.Normal] = keyValuePairs[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.Edge] = keyValuePairs[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            keyValuePairs[PurlinType.OverHang] = keyValuePairs[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
-            dict.Add(RoofPlanLocation.Bottom, keyValuePairs);
+            bottomPurlins.Add(PurlinType.OverHang, line.ToList());
+            bottomPurlins[PurlinType.Normal] = bottomPurlins[PurlinType.Normal].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            bottomPurlins[PurlinType.Edge] = bottomPurlins[PurlinType.Edge].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            bottomPurlins[PurlinType.OverHang] = bottomPurlins[PurlinType.OverHang].OrderBy(x => x.GetEndPoint(0).Y).ThenBy(x => x.GetEndPoint(0).X).ToList();
+            dict.Add(RoofPlanLocation.Bottom, bottomPurlins);
             return dict;
         }
 
