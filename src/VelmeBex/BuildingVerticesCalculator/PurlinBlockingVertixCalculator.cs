@@ -7,7 +7,7 @@ namespace VelmeBex.BuildingVerticesCalculator;
 
 internal class PurlinBlockingVertixCalculator
 {
-    double GirtBlockingSpacing { get; set; }
+    double PurlinBlockingSpacing { get; set; }
     double KneeLevel { get; set; }
     double ApexLevel { get; set; }
     double EdgePurlinWidth { get; set; }
@@ -16,12 +16,12 @@ internal class PurlinBlockingVertixCalculator
     bool IsGable { get; set; } = false;
     List<Tuple<XYZ, XYZ, double, double>> VerticalColumnLocation = new List<Tuple<XYZ, XYZ, double, double>>();
 
-    public PurlinBlockingVertixCalculator(List<Tuple<XYZ, XYZ, double, double>> VerticalColumnLocation, double mmKneeLevel, double mmApexLevel, double GirtBlockingSpacing, bool IsGable, Dictionary<RoofPlanLocation, Dictionary<PurlinType, List<Line>>> roofLocation_Purlins, double EdgePurlinWidth, double NormalPurlinWidth)
+    public PurlinBlockingVertixCalculator(List<Tuple<XYZ, XYZ, double, double>> VerticalColumnLocation, double mmKneeLevel, double mmApexLevel, double PurlinBlockingSpacing, bool IsGable, Dictionary<RoofPlanLocation, Dictionary<PurlinType, List<Line>>> roofLocation_Purlins, double EdgePurlinWidth, double NormalPurlinWidth)
     {
         this.VerticalColumnLocation = VerticalColumnLocation;
         this.KneeLevel = mmKneeLevel;
         this.ApexLevel = mmApexLevel;
-        this.GirtBlockingSpacing = GirtBlockingSpacing;
+        this.PurlinBlockingSpacing = PurlinBlockingSpacing;
         this.IsGable = IsGable;
         this.roofLocation_Purlins = roofLocation_Purlins;
         this.EdgePurlinWidth = EdgePurlinWidth;
@@ -54,34 +54,34 @@ internal class PurlinBlockingVertixCalculator
         for (int i = 0; i < VerticalColumnLocation.Count - 1; i++)
         {
             double remainingDistance = VerticalColumnLocation[i + 1].Item1.X - VerticalColumnLocation[i].Item1.X;
-            double k = Math.Ceiling(remainingDistance / GirtBlockingSpacing);
+            double k = Math.Ceiling(remainingDistance / PurlinBlockingSpacing);
             double xValueToAdd = remainingDistance / k;
             for (int j = 1; j < k; j++)
             {
                 double xCorLine = (VerticalColumnLocation[i].Item1 + XYZ.BasisX * xValueToAdd * j).X;
                 if (!IsGable)
                 {
-                    result.AddRange(GetBlockingLnes(lowDic, xCorLine, false));
+                    result.AddRange(GetBlockingLines(lowDic, xCorLine, false));
                     continue;
                 }
-                result.AddRange(GetBlockingLnes(topDic, xCorLine, true));
-                result.AddRange(GetBlockingLnes(lowDic, xCorLine, false));
+                result.AddRange(GetBlockingLines(topDic, xCorLine, true));
+                result.AddRange(GetBlockingLines(lowDic, xCorLine, false));
             }
         }
         return result;
     }
 
-    List<Line> GetBlockingLnes(Dictionary<(double, PurlinType), List<Line>> PurlinLinesDic, double X, bool IsTopPurlins)
+    List<Line> GetBlockingLines(Dictionary<(double, PurlinType), List<Line>> PurlinLinesDic, double X, bool IsTopPurlins)
     {
         List<Line> linesToAdd = new List<Line>();
         for (int i = 0; i < PurlinLinesDic.Count - 1; i++)
         {
             bool edgePurlinFlag = false;
-            var UpperPoint = PurlinLinesDic.ElementAt(i);
-            var LowerPoint = PurlinLinesDic.ElementAt(i + 1);
-            XYZ upperXYZ = UpperPoint.Key.Item2 == PurlinType.Edge ? new XYZ(X, UpperPoint.Value.FirstOrDefault().GetEndPoint(0).Y + EdgePurlinWidth / 2, UpperPoint.Key.Item1) : new XYZ(X, UpperPoint.Value.FirstOrDefault().GetEndPoint(0).Y, UpperPoint.Key.Item1);
-            XYZ LowerXYZ = LowerPoint.Key.Item2 == PurlinType.Edge ? IsTopPurlins ? new XYZ(X, LowerPoint.Value.FirstOrDefault().GetEndPoint(0).Y + EdgePurlinWidth / 2, LowerPoint.Key.Item1) : new XYZ(X, LowerPoint.Value.FirstOrDefault().GetEndPoint(0).Y - EdgePurlinWidth / 2, LowerPoint.Key.Item1) : new XYZ(X, PurlinLinesDic.ElementAt(i + 1).Value.FirstOrDefault().GetEndPoint(0).Y, LowerPoint.Key.Item1);
-            if (LowerPoint.Key.Item2 == PurlinType.Edge)
+            var upperPurlins = PurlinLinesDic.ElementAt(i);
+            var lowerPurlins = PurlinLinesDic.ElementAt(i + 1);
+            XYZ upperXYZ = upperPurlins.Key.Item2 == PurlinType.Edge ? new XYZ(X, upperPurlins.Value.FirstOrDefault().GetEndPoint(0).Y + EdgePurlinWidth / 2, upperPurlins.Key.Item1) : new XYZ(X, upperPurlins.Value.FirstOrDefault().GetEndPoint(0).Y, upperPurlins.Key.Item1);
+            XYZ LowerXYZ = lowerPurlins.Key.Item2 == PurlinType.Edge ? IsTopPurlins ? new XYZ(X, lowerPurlins.Value.FirstOrDefault().GetEndPoint(0).Y + EdgePurlinWidth / 2, lowerPurlins.Key.Item1) : new XYZ(X, lowerPurlins.Value.FirstOrDefault().GetEndPoint(0).Y - EdgePurlinWidth / 2, lowerPurlins.Key.Item1) : new XYZ(X, PurlinLinesDic.ElementAt(i + 1).Value.FirstOrDefault().GetEndPoint(0).Y, lowerPurlins.Key.Item1);
+            if (lowerPurlins.Key.Item2 == PurlinType.Edge)
                 edgePurlinFlag = true;
             linesToAdd.Add(GetLineOnFaceOfPurlins(Line.CreateBound(upperXYZ, LowerXYZ), edgePurlinFlag));
         }
