@@ -32,20 +32,20 @@ namespace VelmeBex.BuildingVerticesCalculator
             var num = VerticalColumnLocation.Count;
             var x1 = VerticalColumnLocation.FirstOrDefault().Item2 - XYZ.BasisY * VerticalColumnLocation.FirstOrDefault().Item3/2;
 
-            var page = Line.CreateBound(x1, x1 + XYZ.BasisZ * (_Levels.Item1.Elevation.ConvertToMM() + 5000));
+            var verticalLine = Line.CreateBound(x1, x1 + XYZ.BasisZ * (_Levels.Item1.Elevation.ConvertToMM() + 5000));
             var datumnLine = VerticalBeamLocation.FirstOrDefault().Item1;
-            AlignLineToInX(datumnLine, ref page);
+            AlignLineToInX(datumnLine, ref verticalLine);
             var extendeddatumnline = datumnLine.ExtendFromBothEnds(5000);
 
-            var midpoint = extendeddatumnline.GetFirstIntersectionPoint(page);
+            var kneePoint = extendeddatumnline.GetFirstIntersectionPoint(verticalLine);
 
-            double midvalue = midpoint?.Z ?? default;
+            double kneeZ = kneePoint?.Z ?? default;
 
 
             for (int i = 0; i < num; i++)
             {
                 var x = VerticalColumnLocation[i].Item2 - XYZ.BasisY * (VerticalColumnLocation[i].Item3 / 2);
-                verticessouthknee.Add(x + XYZ.BasisZ * midvalue);
+                verticessouthknee.Add(x + XYZ.BasisZ * kneeZ);
             }
 
             return verticessouthknee;
@@ -60,19 +60,19 @@ namespace VelmeBex.BuildingVerticesCalculator
             var num = VerticalColumnLocation.Count;
             var x1 = VerticalColumnLocation.FirstOrDefault().Item1 + XYZ.BasisY * VerticalColumnLocation.FirstOrDefault().Item3 / 2;
 
-            var page = Line.CreateBound(x1, x1 + XYZ.BasisZ * (_Levels.Item1.Elevation.ConvertToMM() + 5000));
+            var verticalLine = Line.CreateBound(x1, x1 + XYZ.BasisZ * (_Levels.Item1.Elevation.ConvertToMM() + 5000));
             var datumnLine = VerticalBeamLocation.FirstOrDefault().Item2;
-            AlignLineToInX(datumnLine, ref page);
+            AlignLineToInX(datumnLine, ref verticalLine);
             var extendeddatumnline = datumnLine.ExtendFromBothEnds(5000);
 
-            var midpoint = extendeddatumnline.GetFirstIntersectionPoint(page);
+            var kneePoint = extendeddatumnline.GetFirstIntersectionPoint(verticalLine);
 
-            double midvalue = midpoint?.Z ?? default;
+            double kneeZ = kneePoint?.Z ?? default;
 
             for (int i = 0; i < num; i++)
             {
                 var x = VerticalColumnLocation[i].Item1 + XYZ.BasisY * VerticalColumnLocation[i].Item3 / 2;
-                verticesnorthknee.Add(x + XYZ.BasisZ * midvalue);
+                verticesnorthknee.Add(x + XYZ.BasisZ * kneeZ);
             }
 
             return verticesnorthknee;
