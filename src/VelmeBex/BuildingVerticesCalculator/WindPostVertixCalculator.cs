@@ -45,7 +45,7 @@ namespace VelmeBex.BuildingVerticesCalculator
 
 
 
-        public List<(List<XYZ> verteices, double elevation)> GetWindPostVertex()
+        public List<(List<XYZ> vertices, double elevation)> GetWindPostVertex()
         {
             this.NoOfPostsPerVerticalGrid = this.HorizontalGridLines.Count - 2;
             if (this.NoOfPostsPerVerticalGrid == 0)
@@ -74,7 +74,7 @@ namespace VelmeBex.BuildingVerticesCalculator
         }
 
 
-        private List<(List<XYZ> verteices, double elevation)> GetWindSinglePostVertexAtEndGrids()
+        private List<(List<XYZ> vertices, double elevation)> GetWindSinglePostVertexAtEndGrids()
         {
 
             Line WestGirts = GirtsInfo.Item1[ShedFaceType.West].FirstOrDefault();
@@ -89,7 +89,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             double VertexX1 = WestGirts.GetEndPoint(0).X + overhang + postDepth / 2;
             double VertexX2 = EastGirts.GetEndPoint(0).X - overhang - postDepth / 2;
 
-            var result = new List<(List<XYZ> verteices, double elevation)>();
+            var result = new List<(List<XYZ> vertices, double elevation)>();
             for (int i = 0; i < YStations.Count; i++)
             {
                 result.Add((
@@ -131,9 +131,9 @@ namespace VelmeBex.BuildingVerticesCalculator
                 }
             }
 
-            var Leder = Line.CreateBound(new XYZ(TopOfGrid.GetEndPoint(0).X, Ystation, 0), new XYZ(TopOfGrid.GetEndPoint(0).X, Ystation, 100000));
+            var verticalLine = Line.CreateBound(new XYZ(TopOfGrid.GetEndPoint(0).X, Ystation, 0), new XYZ(TopOfGrid.GetEndPoint(0).X, Ystation, 100000));
 
-            var point = TopOfGrid.ExtendFromBothEnds(2000).GetFirstIntersectionPoint(Leder);
+            var point = TopOfGrid.ExtendFromBothEnds(2000).GetFirstIntersectionPoint(verticalLine);
 
             if (point != null)
             {
@@ -142,7 +142,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             return 10;
         }
 
-        private List<(List<XYZ> verteices, double elevation)> GetWindDoublePostVertexAtEndGrids()
+        private List<(List<XYZ> vertices, double elevation)> GetWindDoublePostVertexAtEndGrids()
         {
             Line WestGirts = GirtsInfo.Item1[ShedFaceType.West].FirstOrDefault();
 
@@ -156,13 +156,13 @@ namespace VelmeBex.BuildingVerticesCalculator
             double VertexX2 = EastGirts.GetEndPoint(0).X - overhang - postDepth / 2;
 
 
-            var result = new List<(List<XYZ> verteices, double elevation)>();
+            var result = new List<(List<XYZ> vertices, double elevation)>();
             for (int i = 0; i < YStations.Count; i++)
             {
-                double value = YStations[i] + postWidth / 2;
-                double value2 = YStations[i] - postWidth / 2;
-                result.Add((new List<XYZ>() { new XYZ(VertexX1, value, 0), new XYZ(VertexX2, value, 0) }, GetColumnHeight(value, true)));
-                result.Add((new List<XYZ>() { new XYZ(VertexX1, value2, 0), new XYZ(VertexX2, value2, 0) }, GetColumnHeight(value2, true)));
+                double northPostY = YStations[i] + postWidth / 2;
+                double southPostY = YStations[i] - postWidth / 2;
+                result.Add((new List<XYZ>() { new XYZ(VertexX1, northPostY, 0), new XYZ(VertexX2, northPostY, 0) }, GetColumnHeight(northPostY, true)));
+                result.Add((new List<XYZ>() { new XYZ(VertexX1, southPostY, 0), new XYZ(VertexX2, southPostY, 0) }, GetColumnHeight(southPostY, true)));
 
             }
 
@@ -170,7 +170,7 @@ namespace VelmeBex.BuildingVerticesCalculator
 
         }
 
-        private List<(List<XYZ> verteices, double elevation)> GetWindSinglePostVertexAtAllGrids()
+        private List<(List<XYZ> vertices, double elevation)> GetWindSinglePostVertexAtAllGrids()
         {
 
             Line WestGirts = GirtsInfo.Item1[ShedFaceType.West].FirstOrDefault();
@@ -190,7 +190,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             XStations.Insert(0, VertexX1);
             XStations.Add(VertexX2);
 
-            var result = new List<(List<XYZ> verteices, double elevation)>();
+            var result = new List<(List<XYZ> vertices, double elevation)>();
 
             for (int i = 0; i < YStations.Count; i++)
             {
@@ -207,7 +207,7 @@ namespace VelmeBex.BuildingVerticesCalculator
 
         }
 
-        private List<(List<XYZ> verteices, double elevation)> GetWindDoublePostVertexAtAllGrids()
+        private List<(List<XYZ> vertices, double elevation)> GetWindDoublePostVertexAtAllGrids()
         {
 
             Line WestGirts = GirtsInfo.Item1[ShedFaceType.West].FirstOrDefault();
@@ -225,27 +225,27 @@ namespace VelmeBex.BuildingVerticesCalculator
             XStations.Insert(0, VertexX1);
             XStations.Add(VertexX2);
 
-            var result = new List<(List<XYZ> verteices, double elevation)>();
+            var result = new List<(List<XYZ> vertices, double elevation)>();
 
             for (int i = 0; i < YStations.Count; i++)
             {
 
-                double value = YStations[i] + postWidth / 2;
-                double value2 = YStations[i] - postWidth / 2;
+                double northPostY = YStations[i] + postWidth / 2;
+                double southPostY = YStations[i] - postWidth / 2;
 
                 List<XYZ> vertices = new List<XYZ>();
                 foreach (var XStation in XStations)
                 {
-                    vertices.Add(new XYZ(XStation, value, 0));
+                    vertices.Add(new XYZ(XStation, northPostY, 0));
                 }
-                result.Add((vertices, GetColumnHeight(value, i == 0 || i == YStations.Count - 1)));
+                result.Add((vertices, GetColumnHeight(northPostY, i == 0 || i == YStations.Count - 1)));
 
                 vertices = new List<XYZ>();
                 foreach (var XStation in XStations)
                 {
-                    vertices.Add(new XYZ(XStation, value2, 0));
+                    vertices.Add(new XYZ(XStation, southPostY, 0));
                 }
-                result.Add((vertices, GetColumnHeight(value2, i == 0 || i == YStations.Count - 1)));
+                result.Add((vertices, GetColumnHeight(southPostY, i == 0 || i == YStations.Count - 1)));
 
             }
 
