@@ -65,8 +65,8 @@ namespace VelmeBex.BuildingVerticesCalculator
             if (shedFaceType == ShedFaceType.East || shedFaceType == ShedFaceType.West)
             {
                 Line VL = Line.CreateBound(new XYZ(0, grid1, maxZ1), new XYZ(0, grid1, 0));
-                int angleChack = 2;
-                int gridCheck = 2;
+                int stationDivisions = 2;
+                int gridDivisions = 2;
                 while (true)
                 {
                     var localcount = zStations1.Count;
@@ -88,20 +88,20 @@ namespace VelmeBex.BuildingVerticesCalculator
                     {
                         if (angle < 30)
                         {
-                            zStations1 = GetZStationsWithRespectToGirts(angleChack, maxZ1, shedFaceType);
-                            angleChack++;
+                            zStations1 = GetZStationsWithRespectToGirts(stationDivisions, maxZ1, shedFaceType);
+                            stationDivisions++;
                             if (localcount == zStations1.Count)
                                 break;
                         }
                         else if (angle > 60)
                         {
-                            var distance = Math.Abs(grid2 - grid1) / gridCheck;
+                            var distance = Math.Abs(grid2 - grid1) / gridDivisions;
                             Grids = new List<double>();
-                            var Grid1 = Math.Min(grid1, grid2);
-                            Grids.Add(Grid1);
-                            for (int i = 0; i < gridCheck; i++)
-                                Grids.Add(Grid1 + (i + 1) * distance);
-                            gridCheck++;
+                            var startGrid = Math.Min(grid1, grid2);
+                            Grids.Add(startGrid);
+                            for (int i = 0; i < gridDivisions; i++)
+                                Grids.Add(startGrid + (i + 1) * distance);
+                            gridDivisions++;
                         }
                     }
 
@@ -110,8 +110,8 @@ namespace VelmeBex.BuildingVerticesCalculator
             else
             {
                 Line VL = Line.CreateBound(new XYZ(grid1, 0, maxZ1), new XYZ(grid1, 0, 0));
-                int angleChack = 2;
-                int gridCheck = 2;
+                int stationDivisions = 2;
+                int gridDivisions = 2;
                 while (true)
                 {
                     var localcount = zStations1.Count;
@@ -125,19 +125,19 @@ namespace VelmeBex.BuildingVerticesCalculator
                     {
                         if (angle < 30)
                         {
-                            zStations1 = GetZStationsWithRespectToGirts(angleChack, maxZ1, shedFaceType);
-                            angleChack++;
+                            zStations1 = GetZStationsWithRespectToGirts(stationDivisions, maxZ1, shedFaceType);
+                            stationDivisions++;
                             if (localcount == zStations1.Count)
                                 break;
                         }
                         else if (angle > 60)
                         {
-                            var distance = (grid2 - grid1) / gridCheck;
+                            var distance = (grid2 - grid1) / gridDivisions;
                             Grids = new List<double>();
                             Grids.Add(grid1);
-                            for (int i = 0; i < gridCheck; i++)
+                            for (int i = 0; i < gridDivisions; i++)
                                 Grids.Add(grid1 + (i + 1) * distance);
-                            gridCheck++;
+                            gridDivisions++;
                         }
                     }
                 }
@@ -153,8 +153,8 @@ namespace VelmeBex.BuildingVerticesCalculator
 
             Grids = new List<double>() { grid1, grid2 };
             Line VL = Line.CreateBound(new XYZ(grid1, maxY1, 0), new XYZ(grid1, minY1, 0));
-            int angleChack = 2;
-            int gridCheck = 2;
+            int stationDivisions = 2;
+            int gridDivisions = 2;
             while (true)
             {
                 var localcount = yStations1.Count;
@@ -166,19 +166,19 @@ namespace VelmeBex.BuildingVerticesCalculator
                 {
                     if (angle < 30)
                     {
-                        yStations1 = GetYStationsWithRespectToPurlins(angleChack, maxY1, minY1, roofPlanLocation);
-                        angleChack++;
+                        yStations1 = GetYStationsWithRespectToPurlins(stationDivisions, maxY1, minY1, roofPlanLocation);
+                        stationDivisions++;
                         if (localcount == yStations1.Count)
                             break;
                     }
                     else if (angle > 60)
                     {
-                        var distance = (grid2 - grid1) / gridCheck;
+                        var distance = (grid2 - grid1) / gridDivisions;
                         Grids = new List<double>();
                         Grids.Add(grid1);
-                        for (int i = 0; i < gridCheck; i++)
+                        for (int i = 0; i < gridDivisions; i++)
                             Grids.Add(grid1 + (i + 1) * distance);
-                        gridCheck++;
+                        gridDivisions++;
                     }
                 }
             }
@@ -193,7 +193,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 if (Xgrids[i].AddWallBracing)
                 {
-                    var grids = Get2GridLines2(i, true);
+                    var grids = GetBayBoundaryLines(i, true);
                     var grid1 = grids.Item1.GetEndPoint(0).X;
                     var grid2 = grids.Item2.GetEndPoint(0).X;
 
@@ -238,57 +238,57 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 if (Xgrids[i].AddRoofBracing)
                 {
-                    var grids = Get2GridLines2(i, true);
+                    var grids = GetBayBoundaryLines(i, true);
                     var xGrid1 = grids.Item1.GetEndPoint(0).X;
                     var xGrid2 = grids.Item2.GetEndPoint(0).X;
 
 
                     if (IsGable)
                     {
-                        List<double> gridt, YStationsRoofTop;
-                        gridt = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), (topVLGridLInes[0] + topVLGridLInes[1]) / 2, out YStationsRoofTop, RoofPlanLocation.Bottom);
+                        List<double> roofTopYStations, roofTopGrids;
+                        roofTopYStations = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), (topVLGridLInes[0] + topVLGridLInes[1]) / 2, out roofTopGrids, RoofPlanLocation.Bottom);
 
-                        for (int YStationsLoc = 0; YStationsLoc < gridt.Count - 1; YStationsLoc++)
+                        for (int YStationsLoc = 0; YStationsLoc < roofTopYStations.Count - 1; YStationsLoc++)
                         {
-                            var currYStation = gridt[YStationsLoc];
-                            var nextYStation = gridt[YStationsLoc + 1];
+                            var currYStation = roofTopYStations[YStationsLoc];
+                            var nextYStation = roofTopYStations[YStationsLoc + 1];
                             var currZstation = GetZAtY(currYStation);
                             var nextZStation = GetZAtY(nextYStation);
-                            for (int gr = 0; gr < YStationsRoofTop.Count - 1; gr++)
+                            for (int gr = 0; gr < roofTopGrids.Count - 1; gr++)
                             {
-                                ls.Add(Line.CreateBound(new XYZ(YStationsRoofTop[gr], currYStation, currZstation), new XYZ(YStationsRoofTop[gr + 1], nextYStation, nextZStation)));
-                                ls.Add(Line.CreateBound(new XYZ(YStationsRoofTop[gr + 1], currYStation, currZstation), new XYZ(YStationsRoofTop[gr], nextYStation, nextZStation)));
+                                ls.Add(Line.CreateBound(new XYZ(roofTopGrids[gr], currYStation, currZstation), new XYZ(roofTopGrids[gr + 1], nextYStation, nextZStation)));
+                                ls.Add(Line.CreateBound(new XYZ(roofTopGrids[gr + 1], currYStation, currZstation), new XYZ(roofTopGrids[gr], nextYStation, nextZStation)));
                             }
                         }
 
-                        List<double> gridb, YStationsRoofBottom;
-                        gridb = GetYStations(xGrid1, xGrid2, (topVLGridLInes[0] + topVLGridLInes[1]) / 2, topVLGridLInes.LastOrDefault(), out YStationsRoofBottom, RoofPlanLocation.Top);
-                        for (int YStationsLoc = 0; YStationsLoc < gridb.Count - 1; YStationsLoc++)
+                        List<double> roofBottomYStations, roofBottomGrids;
+                        roofBottomYStations = GetYStations(xGrid1, xGrid2, (topVLGridLInes[0] + topVLGridLInes[1]) / 2, topVLGridLInes.LastOrDefault(), out roofBottomGrids, RoofPlanLocation.Top);
+                        for (int YStationsLoc = 0; YStationsLoc < roofBottomYStations.Count - 1; YStationsLoc++)
                         {
-                            var currYStation = gridb[YStationsLoc];
-                            var nextYStation = gridb[YStationsLoc + 1];
+                            var currYStation = roofBottomYStations[YStationsLoc];
+                            var nextYStation = roofBottomYStations[YStationsLoc + 1];
                             var currZstation = GetZAtY(currYStation);
                             var nextZStation = GetZAtY(nextYStation);
-                            for (int gr = 0; gr < YStationsRoofBottom.Count - 1; gr++)
+                            for (int gr = 0; gr < roofBottomGrids.Count - 1; gr++)
                             {
-                                ls.Add(Line.CreateBound(new XYZ(YStationsRoofBottom[gr], currYStation, currZstation), new XYZ(YStationsRoofBottom[gr + 1], nextYStation, nextZStation)));
-                                ls.Add(Line.CreateBound(new XYZ(YStationsRoofBottom[gr + 1], currYStation, currZstation), new XYZ(YStationsRoofBottom[gr], nextYStation, nextZStation)));
+                                ls.Add(Line.CreateBound(new XYZ(roofBottomGrids[gr], currYStation, currZstation), new XYZ(roofBottomGrids[gr + 1], nextYStation, nextZStation)));
+                                ls.Add(Line.CreateBound(new XYZ(roofBottomGrids[gr + 1], currYStation, currZstation), new XYZ(roofBottomGrids[gr], nextYStation, nextZStation)));
                             }
                         }
                         continue;
                     }
-                    List<double> grid, YStations;
-                    grid = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), topVLGridLInes.LastOrDefault(), out YStations, RoofPlanLocation.Bottom);
-                    for (int YStationsLoc = 0; YStationsLoc < grid.Count - 1; YStationsLoc++)
+                    List<double> roofYStations, roofGrids;
+                    roofYStations = GetYStations(xGrid1, xGrid2, topVLGridLInes.FirstOrDefault(), topVLGridLInes.LastOrDefault(), out roofGrids, RoofPlanLocation.Bottom);
+                    for (int YStationsLoc = 0; YStationsLoc < roofYStations.Count - 1; YStationsLoc++)
                     {
-                        var currYStation = grid[YStationsLoc];
-                        var nextYStation = grid[YStationsLoc + 1];
+                        var currYStation = roofYStations[YStationsLoc];
+                        var nextYStation = roofYStations[YStationsLoc + 1];
                         var currZstation = GetZAtY(currYStation);
                         var nextZStation = GetZAtY(nextYStation);
-                        for (int gr = 0; gr < YStations.Count - 1; gr++)
+                        for (int gr = 0; gr < roofGrids.Count - 1; gr++)
                         {
-                            ls.Add(Line.CreateBound(new XYZ(YStations[gr], currYStation, currZstation), new XYZ(YStations[gr + 1], nextYStation, nextZStation)));
-                            ls.Add(Line.CreateBound(new XYZ(YStations[gr + 1], currYStation, currZstation), new XYZ(YStations[gr], nextYStation, nextZStation)));
+                            ls.Add(Line.CreateBound(new XYZ(roofGrids[gr], currYStation, currZstation), new XYZ(roofGrids[gr + 1], nextYStation, nextZStation)));
+                            ls.Add(Line.CreateBound(new XYZ(roofGrids[gr + 1], currYStation, currZstation), new XYZ(roofGrids[gr], nextYStation, nextZStation)));
                         }
                     }
                 }
@@ -306,7 +306,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 if (Ygrids[i].AddWallBracing)
                 {
-                    var grids = Get2GridLines2(i, false);
+                    var grids = GetBayBoundaryLines(i, false);
                     var grid1 = grids.Item1.GetEndPoint(0).Y;
                     var grid2 = grids.Item2.GetEndPoint(0).Y;
 
@@ -495,7 +495,7 @@ namespace VelmeBex.BuildingVerticesCalculator
         {
             var outerLine = VerticalBeamLocation.First().Item2;
             var innerLine = VerticalBeamLocation.First().Item1;
-            var topOverHang = VerticalBeamLocation.First().Item3;
+            var rafterDepth = VerticalBeamLocation.First().Item3;
             var VL = VerticalGridLines.First();
             var x = innerLine.GetEndPoint(0).X;
             var Line1 = Line.CreateBound(new XYZ(x, Y, 0), new XYZ(x, Y, this.ApexLevel + 5000));
@@ -504,12 +504,12 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 var middleY = (VL.Item1.Y + VL.Item2.Y) / 2;
                 if (Y > middleY)
-                    Line2 = (outerLine.GetBottomLineOfRafter(topOverHang / 2));
+                    Line2 = (outerLine.GetBottomLineOfRafter(rafterDepth / 2));
                 else
-                    Line2 = (innerLine.GetBottomLineOfRafter(topOverHang / 2));
+                    Line2 = (innerLine.GetBottomLineOfRafter(rafterDepth / 2));
             }
             else
-                Line2 = (innerLine.GetBottomLineOfRafter(topOverHang / 2));
+                Line2 = (innerLine.GetBottomLineOfRafter(rafterDepth / 2));
 
             var line2a = Line2.ExtendFromBothEnds(5000);
             var intP = Line1.GetFirstIntersectionPoint(line2a);
@@ -526,7 +526,7 @@ namespace VelmeBex.BuildingVerticesCalculator
             else
                 return (Line.CreateBound(this.HorizontalGridLines[i].Item1, this.HorizontalGridLines[i].Item2), Line.CreateBound(this.HorizontalGridLines[i + 1].Item1, this.HorizontalGridLines[i + 1].Item2));
         }
-        private (Line, Line) Get2GridLines2(int i, bool IsToSearchInVlGrids)
+        private (Line, Line) GetBayBoundaryLines(int i, bool IsToSearchInVlGrids)
         {
             if (IsToSearchInVlGrids)
                 return ((Line.CreateBound(this.VerticalColumnLocation[i].Item1, this.VerticalColumnLocation[i].Item2), Line.CreateBound(this.VerticalColumnLocation[i + 1].Item1, this.VerticalColumnLocation[i + 1].Item2)));
