@@ -87,18 +87,18 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X, point2.Y + Y, z2);
                     if (i == VerticalColumnLocation.Count - 1)
                     {
@@ -115,18 +115,18 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X, point2.Y + Y, z2);
                     if (i == VerticalColumnLocation.Count - 1)
                     {
@@ -148,18 +148,18 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), Main_Rafter_mmDepth, Main_mmWidth));
                 }
@@ -169,18 +169,18 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), Main_Rafter_mmDepth, Main_mmWidth));
                 }
@@ -195,23 +195,23 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X - End_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X - End_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), End_Rafter_mmDepth, End_mmWidth));
                     var pointItem1beamKneeL2 = new XYZ(point2.X + End_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR2 = new XYZ(point2.X + End_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL2, pointItem2beamKneeL2), Line.CreateBound(pointItem1beamKneeR2, pointItem2beamKneeR2), End_Rafter_mmDepth, End_mmWidth));
                 }
@@ -221,23 +221,23 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X - End_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X - End_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), End_Rafter_mmDepth, End_mmWidth));
                     var pointItem1beamKneeL2 = new XYZ(point2.X + End_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR2 = new XYZ(point2.X + End_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL2, pointItem2beamKneeL2), Line.CreateBound(pointItem1beamKneeR2, pointItem2beamKneeR2), End_Rafter_mmDepth, End_mmWidth));
                 }
@@ -251,23 +251,23 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X - Main_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - Main_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - Main_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - Main_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - Main_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X - Main_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), Main_Rafter_mmDepth, Main_mmWidth));
                     var pointItem1beamKneeL2 = new XYZ(point2.X + Main_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + Main_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + Main_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + Main_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + Main_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR2 = new XYZ(point2.X + Main_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL2, pointItem2beamKneeL2), Line.CreateBound(pointItem1beamKneeR2, pointItem2beamKneeR2), Main_Rafter_mmDepth, Main_mmWidth));
                 }
@@ -276,23 +276,23 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + VerminGap;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = KneeLevel + y1 - RafterPacking;
                     var z2 = ApexLevel - RafterPacking-dy;
                     var z3 = KneeLevel - y2 - RafterPacking;
                     var point1 = (VerticalColumnLocation[i].Item1 + VerticalColumnLocation[i].Item2) / 2;
                     var point2 = new XYZ(point1.X, point1.Y, z2);
                     var pointItem1beamKneeL = new XYZ(point2.X - Main_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - Main_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - Main_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL = new XYZ(VerticalColumnLocation[i].Item2.X - Main_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR = new XYZ(VerticalColumnLocation[i].Item1.X - Main_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR = new XYZ(point2.X - Main_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL, pointItem2beamKneeL), Line.CreateBound(pointItem1beamKneeR, pointItem2beamKneeR), Main_Rafter_mmDepth, Main_mmWidth));
                     var pointItem1beamKneeL2 = new XYZ(point2.X + Main_mmWidth / 2, point2.Y - Y, z2);
-                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + Main_mmWidth / 2, locolL2, z3);
-                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + Main_mmWidth / 2, locolL1, z1);
+                    var pointItem2beamKneeL2 = new XYZ(VerticalColumnLocation[i].Item2.X + Main_mmWidth / 2, southEndY, z3);
+                    var pointItem1beamKneeR2 = new XYZ(VerticalColumnLocation[i].Item1.X + Main_mmWidth / 2, northEndY, z1);
                     var pointItem2beamKneeR2 = new XYZ(point2.X + Main_mmWidth / 2, point2.Y + Y, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1beamKneeL2, pointItem2beamKneeL2), Line.CreateBound(pointItem1beamKneeR2, pointItem2beamKneeR2), Main_Rafter_mmDepth, Main_mmWidth));
                 }
@@ -325,14 +325,14 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1  - RafterPacking;
                     var z2 = KneeLevel - y2 - RafterPacking;
-                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
-                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z2);
+                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
+                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1, pointItem2), Line.CreateBound(pointItem1, pointItem2), End_Rafter_mmDepth, End_mmWidth));
                 }
             }
@@ -341,10 +341,10 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap -Y ;
-                    var locolL1L = VerticalColumnLocation[i].Item1.Y  - VerticalColumnLocation[i].Item3 / 2 - VerminGap ;
-                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y -locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1L) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap -Y ;
+                    var northFaceY = VerticalColumnLocation[i].Item1.Y  - VerticalColumnLocation[i].Item3 / 2 - VerminGap ;
+                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y -northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northFaceY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel + y2 - RafterPacking;
                     var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y, z1);
@@ -361,14 +361,14 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel - y2 - RafterPacking;
-                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, locolL1, z1);
-                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X, locolL2, z2);
+                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, northEndY, z1);
+                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1, pointItem2), Line.CreateBound(pointItem1, pointItem2), Main_Rafter_mmDepth, Main_mmWidth));
                 }
 
@@ -377,10 +377,10 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap-Y;
-                    var locolL1L = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1L) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap-Y;
+                    var northFaceY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northFaceY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel + y2 - RafterPacking;
                     var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X, VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y, z1);
@@ -398,17 +398,17 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1  - RafterPacking;
                     var z2 = KneeLevel  - y2 - RafterPacking;
-                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, locolL1, z1);
-                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, locolL2, z2);
+                    var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, northEndY, z1);
+                    var pointItem2 = new XYZ(VerticalColumnLocation[i].Item2.X - End_mmWidth / 2, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1, pointItem2), Line.CreateBound(pointItem1, pointItem2), End_Rafter_mmDepth, End_mmWidth));
-                    var pointItem12 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, locolL1, z1);
-                    var pointItem22 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, locolL2, z2);
+                    var pointItem12 = new XYZ(VerticalColumnLocation[i].Item1.X + End_mmWidth / 2, northEndY, z1);
+                    var pointItem22 = new XYZ(VerticalColumnLocation[i].Item2.X + End_mmWidth / 2, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem12, pointItem22), Line.CreateBound(pointItem12, pointItem22), End_Rafter_mmDepth, End_mmWidth));
                 }
             }
@@ -417,10 +417,10 @@ namespace VelmeBex.BuildingVerticesCalculator
                 for (int i = 0; i < VerticalColumnLocation.Count; i++)
                 {
                     if (i != 0 && i != VerticalColumnLocation.Count - 1) continue;
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y;
-                    var locolL1L = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap ;
-                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1L) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y;
+                    var northFaceY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap ;
+                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northFaceY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel + y2 - RafterPacking;
                     var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X - End_mmWidth / 2, VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y, z1);
@@ -439,17 +439,17 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
-                    var locolL2 = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
-                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - locolL2) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 + OverhangToBack;
+                    var southEndY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverhangToFront;
+                    var y1 = (VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = (VerticalGridLines.FirstOrDefault().Item2.Y - southEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel - y2 - RafterPacking;
-                    var pointItem1 = new XYZ(VerticalGridLines[i].Item1.X - Main_mmWidth / 2, locolL1, z1);
-                    var pointItem2 = new XYZ(VerticalGridLines[i].Item2.X - Main_mmWidth / 2, locolL2, z2);
+                    var pointItem1 = new XYZ(VerticalGridLines[i].Item1.X - Main_mmWidth / 2, northEndY, z1);
+                    var pointItem2 = new XYZ(VerticalGridLines[i].Item2.X - Main_mmWidth / 2, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem1, pointItem2), Line.CreateBound(pointItem1, pointItem2), Main_Rafter_mmDepth, Main_mmWidth));
-                    var pointItem12 = new XYZ(VerticalGridLines[i].Item1.X + Main_mmWidth / 2, locolL1, z1);
-                    var pointItem22 = new XYZ(VerticalGridLines[i].Item2.X + Main_mmWidth / 2, locolL2, z2);
+                    var pointItem12 = new XYZ(VerticalGridLines[i].Item1.X + Main_mmWidth / 2, northEndY, z1);
+                    var pointItem22 = new XYZ(VerticalGridLines[i].Item2.X + Main_mmWidth / 2, southEndY, z2);
                     VerticalBeamLocation.Add(Tuple.Create(Line.CreateBound(pointItem12, pointItem22), Line.CreateBound(pointItem12, pointItem22), Main_Rafter_mmDepth, Main_mmWidth));
                 }
 
@@ -458,10 +458,10 @@ namespace VelmeBex.BuildingVerticesCalculator
             {
                 for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                 {
-                    var locolL1 = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y;
-                    var locolL1L = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
-                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
-                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - locolL1L) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var northEndY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y;
+                    var northFaceY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap;
+                    var y1 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northEndY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
+                    var y2 = Math.Abs(VerticalGridLines.FirstOrDefault().Item1.Y - northFaceY) * Math.Abs(Math.Tan(RoofPitch * Math.PI / 180));
                     var z1 = ApexLevel - y1 - RafterPacking;
                     var z2 = KneeLevel + y2 - RafterPacking;
                     var pointItem1 = new XYZ(VerticalColumnLocation[i].Item1.X - Main_mmWidth / 2, VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - VerminGap - Y, z1);
