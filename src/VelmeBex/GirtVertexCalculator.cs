@@ -227,11 +227,11 @@ namespace VelmeBex
             });
             pts = pts.OrderBy(x => x.X).ToList();
             var Y = IsBetColumn == true || IsOverSideColumns == false ? VerticalColumnLocation[0].Item2.Y - VerticalColumnLocation[0].Item3 / 2 : VerticalColumnLocation[0].Item2.Y - VerticalColumnLocation[0].Item3 / 2 - GirtHeight;
-            var _Zstations = Zstations.Where(x => x < mmKneeLevel).ToList();
-            for (int k = 0; k < _Zstations.Count; k++)
+            var zStationsBelowKnee = Zstations.Where(x => x < mmKneeLevel).ToList();
+            for (int k = 0; k < zStationsBelowKnee.Count; k++)
             {
                 List<XYZ> newPts = new List<XYZ>(pts);
-                openingInfos.Where(x => x.headerheight < _Zstations[k] || x.sillheight > _Zstations[k]).ToList().ForEach(x =>
+                openingInfos.Where(x => x.headerheight < zStationsBelowKnee[k] || x.sillheight > zStationsBelowKnee[k]).ToList().ForEach(x =>
                 {
                     newPts.Remove(x.p1);
                     newPts.Remove(x.p2);
@@ -241,9 +241,9 @@ namespace VelmeBex
                     if (columnLines.Any(x => x.Item1 == newPts[i].X && x.Item2 == newPts[i + 1].X))
                         continue;
 
-                    if (openingInfos.Any(x => x.p1 == newPts[i] && x.p2 == newPts[i + 1] && x.headerheight > _Zstations[k] && x.sillheight < _Zstations[k]))
+                    if (openingInfos.Any(x => x.p1 == newPts[i] && x.p2 == newPts[i + 1] && x.headerheight > zStationsBelowKnee[k] && x.sillheight < zStationsBelowKnee[k]))
                         continue;
-                    Elevation_GirtLines.Add(Line.CreateBound(new XYZ(newPts[i].X, Y, _Zstations[k]), new XYZ(newPts[i + 1].X, Y, _Zstations[k])));
+                    Elevation_GirtLines.Add(Line.CreateBound(new XYZ(newPts[i].X, Y, zStationsBelowKnee[k]), new XYZ(newPts[i + 1].X, Y, zStationsBelowKnee[k])));
 
                 }
             }
