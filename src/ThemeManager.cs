@@ -2,9 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Threading;
 
 namespace VelmeBex
 {
