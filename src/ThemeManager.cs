@@ -59,7 +59,7 @@ namespace VelmeBex
             }
         }
 
-        public static void RefreshAllTracked(params Window?[] windows)
+        public static void RefreshWindows(params Window?[] windows)
         {
             foreach (Window? window in windows)
             {

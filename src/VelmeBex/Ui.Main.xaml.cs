@@ -204,7 +204,7 @@ namespace VelmeBex
                 return;
 
             ThemeManager.SetPreference(ThemeManager.ParsePreference(ThemeCmbox.SelectedItem as string));
-            ThemeManager.RefreshAllTracked(OwnedWindows.Cast<Window>().Prepend(this).ToArray());
+            ThemeManager.RefreshWindows(OwnedWindows.Cast<Window>().Prepend(this).ToArray());
             SaveSettings();
         }
 
