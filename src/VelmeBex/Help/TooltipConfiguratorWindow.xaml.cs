@@ -279,8 +279,7 @@ namespace VelmeBex.Help
 
             try
             {
-                string stored = TooltipCatalogStore.CopyMediaToPlugin(dialog.FileName);
-                MediaBox.Text = stored;
+                MediaBox.Text = TooltipCatalogStore.CopyMediaToPlugin(dialog.FileName);
                 Editor_TextChanged(sender, null);
             }
             catch (Exception ex)
@@ -349,8 +348,7 @@ namespace VelmeBex.Help
                         dialog.SelectedPath = TooltipCatalogStore.InstalledHelpDirectory;
                     }
 
-                    IntPtr ownerHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-                    var owner = new FolderDialogOwner(ownerHandle);
+                    var owner = new FolderDialogOwner(new System.Windows.Interop.WindowInteropHelper(this).Handle);
                     if (dialog.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
                     {
                         return;
