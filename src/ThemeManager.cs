@@ -2,9 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Threading;
 
 namespace VelmeBex
 {
@@ -61,7 +59,7 @@ namespace VelmeBex
             }
         }
 
-        public static void RefreshAllTracked(params Window?[] windows)
+        public static void RefreshWindows(params Window?[] windows)
         {
             foreach (Window? window in windows)
             {
