@@ -1,16 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
-using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using System.Windows;
-using System.Windows.Media.Animation;
-using Document = Autodesk.Revit.DB.Document;
-using Application = Autodesk.Revit.ApplicationServices.Application;
-using System.Windows.Documents;
-using System.Windows.Media.Media3D;
-using System.Xml.Linq;
 namespace VelmeBex
 {
     internal partial class RevitFuncs

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using VelmeBex;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,15 +1,10 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using VelmeBex.BuildingVerticesCalculator;
-using MonitoredUndo;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using System.Windows.Media.Media3D;
-using System.Xml.Linq;
 
 namespace VelmeBex
 {

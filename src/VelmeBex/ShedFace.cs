@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using Microsoft.Win32;
-using static VelmeBex.RevitFuncs;
 namespace VelmeBex
 {
     internal class ShedFace
