@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using System;
 using System.Linq;
-using BuildingVerticesCalculator = VelmeBex.BuildingVerticesCalculator;
 
 namespace VelmeBex
 {
