@@ -28,7 +28,7 @@ namespace VelmeBex
                 {                    
                     string Name = "Apex ";
                     collector = new FilteredElementCollector(_doc);
-                    var extr = (ElementType)collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.Name.Contains(Name)).FirstOrDefault().Duplicate(Name + _velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
+                    var extr = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.Name.Contains(Name)).FirstOrDefault().Duplicate(Name + _velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
                     extr.LookupParameter("Angle").Set(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);                   
                     collector = new FilteredElementCollector(_doc);
                     var NewFasciaType = collector.OfClass(typeof(Autodesk.Revit.DB.Architecture.FasciaType)).Where(x => x.Name.Contains(Name)).ToList().Cast<Autodesk.Revit.DB.Architecture.FasciaType>().FirstOrDefault().Duplicate(Flashing) as Autodesk.Revit.DB.Architecture.FasciaType;
@@ -39,7 +39,7 @@ namespace VelmeBex
                 {
                     var Name = "Barge";
                     collector = new FilteredElementCollector(_doc);                    
-                    var extr = (ElementType)collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.FamilyName.Contains(Name)).FirstOrDefault()
+                    var extr = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.FamilyName.Contains(Name)).FirstOrDefault()
                         .Duplicate(Name + " -" +_velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
                     extr.LookupParameter("Angle").Set(-_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
                     collector = new FilteredElementCollector(_doc);

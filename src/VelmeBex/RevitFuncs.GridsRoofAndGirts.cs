@@ -18,8 +18,8 @@ namespace VelmeBex
                 var overridelength = _velmeBexDataModel.ArchiticturalInfo.GridMarkOffset;
                 var xGrids = _velmeBexDataModel.XGrids.OrderBy(x => x.Id).ToList();
                 var yGrids = _velmeBexDataModel.YGrids.OrderBy(x => x.Id).ToList();
-                var xSpacing = xGrids.Select(x => (double)x.Spacing).Sum();
-                var ySpacing = yGrids.Select(x => (double)x.Spacing).Sum();
+                var xSpacing = xGrids.Select(x => x.Spacing).Sum();
+                var ySpacing = yGrids.Select(x => x.Spacing).Sum();
                 var sum = 0.0;
 
                 //Verical Grids Processing
@@ -43,7 +43,7 @@ namespace VelmeBex
                     VerticalGridLines.Add(Tuple.Create(new XYZ(end.X, end.Y - overridelength, 0), new XYZ(start.X, start.Y + overridelength, 0), grid.Name));
 
                 }
-                sum = (double)yGrids.Select(x => x.Spacing).Sum();
+                sum = yGrids.Select(x => x.Spacing).Sum();
                 for (int j = 0; j < yGrids.Count; j++)
                 {
                     var start = new XYZ(offSetX - overridelength, sum + offSetY, 0);

@@ -187,7 +187,7 @@ namespace VelmeBex
 
         public static FamilyInstance CreateFamilyInstance(this Line Line, Autodesk.Revit.DB.Document _doc, Autodesk.Revit.DB.FamilySymbol FramingFamilySymbol, Autodesk.Revit.DB.Level ZeroLevel, double rotation = 0, StructuralInstanceUsage structuralInstanceUsage = StructuralInstanceUsage.TrussWeb, double START_EXTENSION = 0, double END_EXTENSION = 0, ZJustification Z_JUSTIFICATION = ZJustification.Top)
         {
-            var framingElement = _doc.Create.NewFamilyInstance((Curve)Line, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
+            var framingElement = _doc.Create.NewFamilyInstance(Line, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
             framingElement
                 .get_Parameter(BuiltInParameter.ELEM_REFERENCE_LEVEL_HEIGHT_TYPE)
                 .Set(2);
@@ -198,7 +198,7 @@ namespace VelmeBex
 
             framingElement
                 .get_Parameter(BuiltInParameter.Y_JUSTIFICATION)
-                .Set((int)0);
+                .Set(0);
 
             framingElement.LookupParameter("Cross-Section Rotation")?.Set(rotation);
 
