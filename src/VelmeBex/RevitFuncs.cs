@@ -110,12 +110,12 @@ namespace VelmeBex
             int i = 0;
             foreach (var loc in locs)
             {
-                var beamLocation = VerticalColumnLocation[i].Item3;
-                var y = VerticalColumnLocation[i].Item4;
+                var columnDepth = VerticalColumnLocation[i].Item3;
+                var columnWidth = VerticalColumnLocation[i].Item4;
                 var instance = loc.CreateKneePlates(_doc, kneeplateType, null, 0, false, true, Math.PI);
                 instance.LookupParameter("Angle").Set(_velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToRad());
-                instance.LookupParameter("X").Set(y.ConvertToFeet());
-                instance.LookupParameter("Y").Set(beamLocation.ConvertToFeet());
+                instance.LookupParameter("X").Set(columnWidth.ConvertToFeet());
+                instance.LookupParameter("Y").Set(columnDepth.ConvertToFeet());
                 i++;
             }
 
@@ -126,12 +126,12 @@ namespace VelmeBex
             i = 0;
             foreach (var loc in locs)
             {
-                var beamLocation = VerticalColumnLocation[i].Item3;
-                var y = VerticalColumnLocation[i].Item4;
+                var columnDepth = VerticalColumnLocation[i].Item3;
+                var columnWidth = VerticalColumnLocation[i].Item4;
                 var instance = loc.CreateKneePlates(_doc, kneeplateType, null, 0, false, false);
                 instance.LookupParameter("Angle").Set(angle);
-                instance.LookupParameter("X").Set(y.ConvertToFeet());
-                instance.LookupParameter("Y").Set(beamLocation.ConvertToFeet());
+                instance.LookupParameter("X").Set(columnWidth.ConvertToFeet());
+                instance.LookupParameter("Y").Set(columnDepth.ConvertToFeet());
                 i++;
             }
 
@@ -150,8 +150,8 @@ namespace VelmeBex
                 locs = con.GetApexLocations().ConvertToFeet();
                 foreach (var loc in locs)
                 {
-                    var m = loc.CreateKneePlates(_doc, kneeplateType, null, 0, false, false);
-                    m.LookupParameter("Type").Set(apexPlateTypes.First().Id);
+                    var apexPlate = loc.CreateKneePlates(_doc, kneeplateType, null, 0, false, false);
+                    apexPlate.LookupParameter("Type").Set(apexPlateTypes.First().Id);
                 }
             }
         }
@@ -186,35 +186,33 @@ namespace VelmeBex
         private void SetWindPost()
         {
             var wpInfo = _velmeBexDataModel.WindPost;
-            var windPostMenu = new FilteredElementCollector(_doc)
+            var windPostSymbol = new FilteredElementCollector(_doc)
                .OfClass(typeof(FamilySymbol))
                .WhereElementIsElementType()
                .Cast<FamilySymbol>()
                .Where(o => o.FamilyName == wpInfo.PostFamilyName && o.Name == wpInfo.PostFamilyType)
                .FirstOrDefault();
-            if (windPostMenu == null)
+            if (windPostSymbol == null)
                 return;
-            if (!windPostMenu.IsActive)
+            if (!windPostSymbol.IsActive)
             {
-                windPostMenu.Activate();
+                windPostSymbol.Activate();
                 _doc.Regenerate();
             }
 
-            var (pw, ph) = windPostMenu.GetSectionInfo();
-            var _pw = pw.Value;
-            var _ph = ph.Value;
-
-            var IsToEndGrids = wpInfo.IsToEndGrids;
+            var (depth, width) = windPostSymbol.GetSectionInfo();
+            var postDepth = depth.Value;
+            var postWidth = width.Value;
 
             var wpCalculator = new WindPostVertixCalculator(
                 wpInfo.IsSingleWindPost,
-                IsToEndGrids,
+                wpInfo.IsToEndGrids,
                 VerticalColumnLocation,
                 VerticalBeamLocation,
                 HorizontalGridLines,
                 VerticalGridLines,
-                _pw.ConvertToMM(),
-                _ph.ConvertToMM(),
+                postDepth.ConvertToMM(),
+                postWidth.ConvertToMM(),
                 GirtsInfo,
                 _velmeBexDataModel.ArchiticturalInfo.IsGable
             );
@@ -223,15 +221,15 @@ namespace VelmeBex
 
             locs = locs.Select(x => (x.Item1.ConvertToFeet(), x.Item2.ConvertToFeet())).ToList();
 
-            var baseplate = GetBasePlateFamilySymbol(pw.Value.ConvertToMM(), _velmeBexDataModel.WindPost.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
+            var baseplate = GetBasePlateFamilySymbol(depth.Value.ConvertToMM(), _velmeBexDataModel.WindPost.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
             for (int i = 0; i < locs.Count; i++)
             {
                 var loc = locs[i];
                 var angle = i % 2 == 0 || wpInfo.IsSingleWindPost ? 3 * Math.PI / 2 : Math.PI / 2;
                 foreach (var l in loc.Item1)
                 {
-                    l.CreateColumn(_doc, windPostMenu, _Levels.Item3, loc.Item2, false, true, angle);
-                    CreateBasePlate(baseplate, l, _ph, 3 * Math.PI / 2, true);
+                    l.CreateColumn(_doc, windPostSymbol, _Levels.Item3, loc.Item2, false, true, angle);
+                    CreateBasePlate(baseplate, l, postWidth, 3 * Math.PI / 2, true);
                 }
             }
         }
@@ -263,13 +261,13 @@ namespace VelmeBex
             var RoofPitch = _velmeBexDataModel.ArchiticturalInfo.RoofPitch;
             if (_velmeBexDataModel.ArchiticturalInfo.IsGable)
             {
-                double BeamLength = Math.Abs(BuildingLength / 2 * Math.Tan(RoofPitch * Math.PI / 180));
-                return _velmeBexDataModel.ArchiticturalInfo.KneeHeight + BeamLength;
+                double roofRise = Math.Abs(BuildingLength / 2 * Math.Tan(RoofPitch * Math.PI / 180));
+                return _velmeBexDataModel.ArchiticturalInfo.KneeHeight + roofRise;
             }
             else
             {
-                double BeamLength = Math.Abs(BuildingLength * Math.Tan(RoofPitch * Math.PI / 180));
-                return _velmeBexDataModel.ArchiticturalInfo.KneeHeight + BeamLength;
+                double roofRise = Math.Abs(BuildingLength * Math.Tan(RoofPitch * Math.PI / 180));
+                return _velmeBexDataModel.ArchiticturalInfo.KneeHeight + roofRise;
             }
         }
     }
