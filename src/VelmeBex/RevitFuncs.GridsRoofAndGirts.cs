@@ -15,7 +15,7 @@ namespace VelmeBex
             {
                 var offSetX = _velmeBexDataModel.ArchiticturalInfo.OffsetX;
                 var offSetY = _velmeBexDataModel.ArchiticturalInfo.OffsetY;
-                var overridelength = _velmeBexDataModel.ArchiticturalInfo.GridMarkOffset;
+                var gridMarkOffset = _velmeBexDataModel.ArchiticturalInfo.GridMarkOffset;
                 var xGrids = _velmeBexDataModel.XGrids.OrderBy(x => x.Id).ToList();
                 var yGrids = _velmeBexDataModel.YGrids.OrderBy(x => x.Id).ToList();
                 var xSpacing = xGrids.Select(x => x.Spacing).Sum();
@@ -25,44 +25,44 @@ namespace VelmeBex
                 //Verical Grids Processing
                 foreach (var item in xGrids)
                 {
-                    var start = new XYZ(sum + offSetX, offSetY - overridelength, 0);
-                    var end = new XYZ(sum + offSetX, ySpacing + offSetY + overridelength, 0);
+                    var start = new XYZ(sum + offSetX, offSetY - gridMarkOffset, 0);
+                    var end = new XYZ(sum + offSetX, ySpacing + offSetY + gridMarkOffset, 0);
                     var line = Line.CreateBound(Helpers.ConvertToFeet(end), Helpers.ConvertToFeet(start));
                     var grid = Grid.Create(_doc, line);
                     grid.Name = item.Id;
                     _grids.Add(grid);
-                    VerticalGridLines.Add(Tuple.Create(new XYZ(end.X, end.Y - overridelength, 0), new XYZ(start.X, start.Y + overridelength, 0), grid.Name));
+                    VerticalGridLines.Add(Tuple.Create(new XYZ(end.X, end.Y - gridMarkOffset, 0), new XYZ(start.X, start.Y + gridMarkOffset, 0), grid.Name));
                     sum += item.Spacing;
                 }
                 {
-                    var start = new XYZ(sum + offSetX, offSetY - overridelength, 0);
-                    var end = new XYZ(sum + offSetX, ySpacing + offSetY + overridelength, 0);
+                    var start = new XYZ(sum + offSetX, offSetY - gridMarkOffset, 0);
+                    var end = new XYZ(sum + offSetX, ySpacing + offSetY + gridMarkOffset, 0);
                     var line = Line.CreateBound(Helpers.ConvertToFeet(end), Helpers.ConvertToFeet(start));
                     var grid = Grid.Create(_doc, line);
                     _grids.Add(grid);
-                    VerticalGridLines.Add(Tuple.Create(new XYZ(end.X, end.Y - overridelength, 0), new XYZ(start.X, start.Y + overridelength, 0), grid.Name));
+                    VerticalGridLines.Add(Tuple.Create(new XYZ(end.X, end.Y - gridMarkOffset, 0), new XYZ(start.X, start.Y + gridMarkOffset, 0), grid.Name));
 
                 }
                 sum = yGrids.Select(x => x.Spacing).Sum();
                 for (int j = 0; j < yGrids.Count; j++)
                 {
-                    var start = new XYZ(offSetX - overridelength, sum + offSetY, 0);
-                    var end = new XYZ(xSpacing + offSetX + overridelength, sum + offSetY, 0);
+                    var start = new XYZ(offSetX - gridMarkOffset, sum + offSetY, 0);
+                    var end = new XYZ(xSpacing + offSetX + gridMarkOffset, sum + offSetY, 0);
                     var line = Line.CreateBound(Helpers.ConvertToFeet(start), Helpers.ConvertToFeet(end));
                     var grid = Grid.Create(_doc, line);
                     grid.Name = yGrids[j].Id;
                     _grids.Add(grid);
-                    HorizontalGridLines.Add(Tuple.Create(new XYZ(start.X + overridelength, start.Y, 0), new XYZ(end.X - overridelength, end.Y, 0), grid.Name));
+                    HorizontalGridLines.Add(Tuple.Create(new XYZ(start.X + gridMarkOffset, start.Y, 0), new XYZ(end.X - gridMarkOffset, end.Y, 0), grid.Name));
                     sum -= yGrids[j].Spacing;
                 }
 
                 {
-                    var start = new XYZ(offSetX - overridelength, sum + offSetY, 0);
-                    var end = new XYZ(xSpacing + offSetX + overridelength, sum + offSetY, 0);
+                    var start = new XYZ(offSetX - gridMarkOffset, sum + offSetY, 0);
+                    var end = new XYZ(xSpacing + offSetX + gridMarkOffset, sum + offSetY, 0);
                     var line = Line.CreateBound(Helpers.ConvertToFeet(start), Helpers.ConvertToFeet(end));
                     var grid = Grid.Create(_doc, line);
                     _grids.Add(grid);
-                    HorizontalGridLines.Add(Tuple.Create(new XYZ(start.X + overridelength, start.Y, 0), new XYZ(end.X - overridelength, end.Y, 0), grid.Name));
+                    HorizontalGridLines.Add(Tuple.Create(new XYZ(start.X + gridMarkOffset, start.Y, 0), new XYZ(end.X - gridMarkOffset, end.Y, 0), grid.Name));
                 }
 
                 HorizontalGridLines = HorizontalGridLines.OrderBy(x => x.Item1.Y).ToList();
@@ -91,7 +91,7 @@ namespace VelmeBex
                 var cladingType = _velmeBexDataModel.ArchiticturalInfo.RoofCladdingType;
                 var skyLightType = _velmeBexDataModel.ArchiticturalInfo.SkyLightType;
                 footPrintRoofs = new List<FootPrintRoof>();
-                var skyLines = new List<FootPrintRoof>();
+                var skyLightRoofs = new List<FootPrintRoof>();
 
                 foreach (var roof in GetRoofVertixList())
                 {
@@ -103,11 +103,11 @@ namespace VelmeBex
 
                 foreach (var skyPoints in GetRoofSkyLightVertixList())
                 {
-                    skyLines.Add(CreateRoofFootPrint(baseLevel, skyPoints, -roofPitch, skyLightType, RoofOffset));
+                    skyLightRoofs.Add(CreateRoofFootPrint(baseLevel, skyPoints, -roofPitch, skyLightType, RoofOffset));
                 }
                 foreach (var item in footPrintRoofs)
                 {
-                    foreach (var sky in skyLines)
+                    foreach (var sky in skyLightRoofs)
                     {
                         Helpers.Join(_doc, sky, item);
                     }
@@ -125,23 +125,23 @@ namespace VelmeBex
             var h1mm = UnitUtils.ConvertFromInternalUnits(_Levels.Item1.Elevation, UnitTypeId.Millimeters);
             var h2mm = UnitUtils.ConvertFromInternalUnits(topLevel.Elevation, UnitTypeId.Millimeters);
 
-            var fsOfClass = new FilteredElementCollector(_doc).OfClass(typeof(FamilySymbol)).WhereElementIsElementType().Cast<FamilySymbol>();
-            var selectedGirt = fsOfClass.Where(o => o.FamilyName == _velmeBexDataModel.Girts.GirtFamilyName && o.Name == _velmeBexDataModel.Girts.GirtFamilyType).FirstOrDefault();
+            var familySymbols = new FilteredElementCollector(_doc).OfClass(typeof(FamilySymbol)).WhereElementIsElementType().Cast<FamilySymbol>();
+            var selectedGirt = familySymbols.Where(o => o.FamilyName == _velmeBexDataModel.Girts.GirtFamilyName && o.Name == _velmeBexDataModel.Girts.GirtFamilyType).FirstOrDefault();
             if (selectedGirt == null) return;
 
-            var gMdepthMM = selectedGirt?.LookupParameter("d")?.AsDouble();
-            var gHeightMM = selectedGirt?.LookupParameter("b")?.AsDouble();
+            var gDepth = selectedGirt?.LookupParameter("d")?.AsDouble();
+            var gHeight = selectedGirt?.LookupParameter("b")?.AsDouble();
             var gLengthFoot = selectedGirt?.LookupParameter("Foot Length")?.AsDouble() ?? 0;
 
-            var gDepthFoot = UnitUtils.ConvertFromInternalUnits(gMdepthMM ?? 0, UnitTypeId.Millimeters);
-            var gHeightFootMM = UnitUtils.ConvertFromInternalUnits((gHeightMM ?? 0) + (gLengthFoot * 2), UnitTypeId.Millimeters);
+            var gDepthMM = UnitUtils.ConvertFromInternalUnits(gDepth ?? 0, UnitTypeId.Millimeters);
+            var gHeightFootMM = UnitUtils.ConvertFromInternalUnits((gHeight ?? 0) + (gLengthFoot * 2), UnitTypeId.Millimeters);
             var isGable = _velmeBexDataModel.ArchiticturalInfo.IsGable;
 
             var GirtsVertexCalculator = new GirtVertexCalculator(ShedFaces, _velmeBexDataModel.Girts,
                 VerticalColumnLocation,
                 h2mm,
                 h1mm,
-                gDepthFoot,
+                gDepthMM,
                 VerticalBeamLocation,
                 isGable,
                 gHeightFootMM
@@ -149,7 +149,7 @@ namespace VelmeBex
 
             var girtLines = GirtsVertexCalculator.GetGirtsLines();
 
-            GirtsInfo = (girtLines, gDepthFoot, gHeightFootMM);
+            GirtsInfo = (girtLines, gDepthMM, gHeightFootMM);
 
             foreach (var item in girtLines)
             {
@@ -181,10 +181,10 @@ namespace VelmeBex
                 if (_velmeBexDataModel.Girts.IsSameAsGirts)
                     selectedGirtBlocking = selectedGirt;
                 else
-                    selectedGirtBlocking = fsOfClass.Where(o => o.FamilyName == _velmeBexDataModel.Girts.GirtBlockingFamilyName && o.Name == _velmeBexDataModel.Girts.GirtBlockingFamilyType).FirstOrDefault();
+                    selectedGirtBlocking = familySymbols.Where(o => o.FamilyName == _velmeBexDataModel.Girts.GirtBlockingFamilyName && o.Name == _velmeBexDataModel.Girts.GirtBlockingFamilyType).FirstOrDefault();
                 if (selectedGirtBlocking == null) return;
 
-                var girtBlockingObj = new GirtBlockingVertixCalculator(VerticalColumnLocation, h2mm, h1mm, _velmeBexDataModel.Girts.GirtBlockingSpacing, isGable, ((double)gHeightMM).ConvertToMM());
+                var girtBlockingObj = new GirtBlockingVertixCalculator(VerticalColumnLocation, h2mm, h1mm, _velmeBexDataModel.Girts.GirtBlockingSpacing, isGable, ((double)gHeight).ConvertToMM());
 
                 var blockingLines = girtBlockingObj.GetGirtBlockingVertixLines(girtLines);
                 var ra1 = Math.PI / 2;
