@@ -23,22 +23,22 @@ namespace VelmeBex
                 double TotalX = XGrids.Select(x => x.Spacing).Sum();
                 double TotalY = YGrids.Select(x => x.Spacing).Sum();
 
-                string WallType = _velmeBexDataModel.ArchiticturalInfo.WallCladdingType;
+                string wallTypeName = _velmeBexDataModel.ArchiticturalInfo.WallCladdingType;
 
                 var ele = new FilteredElementCollector(_doc);
                 ele.OfClass(typeof(Autodesk.Revit.DB.WallType));
 
-                Autodesk.Revit.DB.WallType wallType = ele.Where(x => x.Name == WallType).FirstOrDefault() as Autodesk.Revit.DB.WallType;
+                Autodesk.Revit.DB.WallType wallType = ele.Where(x => x.Name == wallTypeName).FirstOrDefault() as Autodesk.Revit.DB.WallType;
 
                 double wallWidthmm = UnitUtils.ConvertFromInternalUnits(wallType.Width, UnitTypeId.Millimeters);
-                double venmingap = _velmeBexDataModel.ArchiticturalInfo.VerminGap;
-                double midSize = wallWidthmm / 2 + venmingap;
+                double verminGap = _velmeBexDataModel.ArchiticturalInfo.VerminGap;
+                double midSize = wallWidthmm / 2 + verminGap;
 
 
-                var zlvl = _Levels.Item2;
+                var kneeLevel = _Levels.Item2;
                 var TopLevel = _Levels.Item1;
 
-                var fl_bot = _Levels.Item3;
+                var floorLevel = _Levels.Item3;
 
                 List<XYZ> ps = new List<XYZ>();
 
@@ -54,13 +54,13 @@ namespace VelmeBex
                     int n = (i + 1) % ps.Count;
                     Line line = Line.CreateBound(ps[i], ps[n]);
                     bool isShortSideWall = i == 0 || i == 2;
-                    Level ToAttach = isShortSideWall ? TopLevel : zlvl;
+                    Level ToAttach = isShortSideWall ? TopLevel : kneeLevel;
 
                     var wallElement = Wall.Create(
                         _doc,
                         line,
                         wallType.Id,
-                        fl_bot.Id,
+                        floorLevel.Id,
                         ToAttach.Elevation,
                         (-50d).ConvertToFeet(),
                         false,
@@ -74,17 +74,17 @@ namespace VelmeBex
                     }
                 }
                 var Openings = _velmeBexDataModel.OpeningAttachment.Where(x => x.CustomOpeningType != null).Select(x => x.CustomOpeningType).ToList();
-                FamilySymbol og = null;
+                FamilySymbol sourceSymbol = null;
                 foreach (var o in Openings)
                 {
-                    og = new FilteredElementCollector(_doc)
+                    sourceSymbol = new FilteredElementCollector(_doc)
          .OfClass(typeof(FamilySymbol))
          .WhereElementIsElementType()
          .Cast<FamilySymbol>()
          .Where(s => s.FamilyName == o.FamilyName)?.FirstOrDefault();
                     try
                     {
-                        FamilySymbol sym = og.Duplicate(o.Name) as FamilySymbol;
+                        FamilySymbol sym = sourceSymbol.Duplicate(o.Name) as FamilySymbol;
                         if (!sym.IsActive)
                         {
                             sym.Activate();
@@ -97,17 +97,17 @@ namespace VelmeBex
 
                     }
                 }
-                var vals = _velmeBexDataModel.OpeningAttachment;
+                var openingAttachments = _velmeBexDataModel.OpeningAttachment;
                 var x1 = _velmeBexDataModel.XGrids.FirstOrDefault().Id;
                 var x2 = (double.Parse(_velmeBexDataModel.XGrids.LastOrDefault().Id) + 1).ToString();
                 var y1 = _velmeBexDataModel.YGrids.FirstOrDefault().Id;
                 var y2 = GetFirstLetterAfter(_velmeBexDataModel.YGrids.Count + 1);
                 List<string> GridsId = new List<string>() { x1, y1, x2, y2 };
 
-                var gouped = vals.GroupBy(x => x.GridId);
+                var grouped = openingAttachments.GroupBy(x => x.GridId);
 
-                bool First = false;
-                var d = new List<XYZ>()
+                bool alongXGrids = false;
+                var wallOffsets = new List<XYZ>()
                 {
                 new XYZ(0,0,0),
                 new XYZ(0,TotalY,90),
@@ -117,8 +117,8 @@ namespace VelmeBex
                 for (int i = 0; i < ws.Count; i++)
                 {
 
-                    var l = new List<OpeningInfo>();
-                    var f = gouped.Where(g => g.Key == GridsId[i]);
+                    var openingInfos = new List<OpeningInfo>();
+                    var wallGroups = grouped.Where(g => g.Key == GridsId[i]);
                     ShedFaceType shedFaceType = ShedFaceType.North;
 
                     switch (i)
@@ -136,7 +136,7 @@ namespace VelmeBex
                             shedFaceType = ShedFaceType.South;
                             break;
                     }
-                    foreach (var group in f)
+                    foreach (var group in wallGroups)
                     {
                         foreach (var opening in group)
                         {
@@ -159,8 +159,8 @@ namespace VelmeBex
                             double hmm = h.Value;
                             hmm = UnitUtils.ConvertFromInternalUnits(hmm, UnitTypeId.Millimeters);
 
-                            var t = opening.GetOpeningLocationFromZero(First ? _velmeBexDataModel.XGrids : _velmeBexDataModel.YGrids);
-                            if (!First) t = TotalY - t - hmm; // the Y grids run down from grid A at y TotalY
+                            var t = opening.GetOpeningLocationFromZero(alongXGrids ? _velmeBexDataModel.XGrids : _velmeBexDataModel.YGrids);
+                            if (!alongXGrids) t = TotalY - t - hmm; // the Y grids run down from grid A at y TotalY
                             w = w.Value.ConvertToMM();
 
                             double headerHeight = opening.HeaderHeight;
@@ -173,35 +173,35 @@ namespace VelmeBex
                                 firstStudHight = 0;
                                 headerHeight = w.Value;
                             }
-                            XYZ xyz = !First
-                                ? Helpers.ConvertToFeet(new XYZ(0 + OffsetX + d[i].X, t + hmm / 2 + OffsetY + d[i].Y, 0))
-                                : Helpers.ConvertToFeet(new XYZ(t + hmm / 2 + OffsetX + d[i].X, 0 + OffsetY + d[i].Y, 0));
+                            XYZ xyz = !alongXGrids
+                                ? Helpers.ConvertToFeet(new XYZ(0 + OffsetX + wallOffsets[i].X, t + hmm / 2 + OffsetY + wallOffsets[i].Y, 0))
+                                : Helpers.ConvertToFeet(new XYZ(t + hmm / 2 + OffsetX + wallOffsets[i].X, 0 + OffsetY + wallOffsets[i].Y, 0));
 
-                            var a = _doc.Create.NewFamilyInstance(xyz, fam, ws[i], fl_bot, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                            a.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).Set(headerHeight.ConvertToFeet());
-                            a.LookupParameter("Header 1")?.Set(0);
-                            a.LookupParameter("Header 2")?.Set(0);
-                            a.LookupParameter("Stud 1")?.Set(0);
-                            a.LookupParameter("Stud 2")?.Set(0);
-                            a.LookupParameter("Stud 3")?.Set(0);
-                            a.LookupParameter("Sill member")?.Set(0);
-                            var f2 = new FilteredElementCollector(_doc)
+                            var openingInstance = _doc.Create.NewFamilyInstance(xyz, fam, ws[i], floorLevel, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                            openingInstance.get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).Set(headerHeight.ConvertToFeet());
+                            openingInstance.LookupParameter("Header 1")?.Set(0);
+                            openingInstance.LookupParameter("Header 2")?.Set(0);
+                            openingInstance.LookupParameter("Stud 1")?.Set(0);
+                            openingInstance.LookupParameter("Stud 2")?.Set(0);
+                            openingInstance.LookupParameter("Stud 3")?.Set(0);
+                            openingInstance.LookupParameter("Sill member")?.Set(0);
+                            var framingSymbol = new FilteredElementCollector(_doc)
          .OfClass(typeof(FamilySymbol))
          .WhereElementIsElementType()
          .Cast<FamilySymbol>()
          .Where(o => o.FamilyName == opening.FramingFamily && o.Name == opening.FramingType)?.FirstOrDefault();
 
-                            XYZ a1 = !First ?
-                                new XYZ(0 + OffsetX + d[i].X, t + OffsetY + d[i].Y, 0) :
-                                new XYZ(t + OffsetX + d[i].X, 0 + OffsetY + d[i].Y, 0);
+                            XYZ a1 = !alongXGrids ?
+                                new XYZ(0 + OffsetX + wallOffsets[i].X, t + OffsetY + wallOffsets[i].Y, 0) :
+                                new XYZ(t + OffsetX + wallOffsets[i].X, 0 + OffsetY + wallOffsets[i].Y, 0);
 
-                            XYZ a2 = !First ?
-                                new XYZ(0 + OffsetX + d[i].X, t + hmm + OffsetY + d[i].Y, 0) :
-                                new XYZ(t + hmm + OffsetX + d[i].X, 0 + OffsetY + d[i].Y, 0);
+                            XYZ a2 = !alongXGrids ?
+                                new XYZ(0 + OffsetX + wallOffsets[i].X, t + hmm + OffsetY + wallOffsets[i].Y, 0) :
+                                new XYZ(t + hmm + OffsetX + wallOffsets[i].X, 0 + OffsetY + wallOffsets[i].Y, 0);
 
 
-                            l.Add(new OpeningInfo(a1, a2, headerHeight, UnitUtils.ConvertFromInternalUnits(firstStudHight,UnitTypeId.Millimeters), fam.Category.Name == "Windows" ? OpeningType.Window : OpeningType.Door, shedFaceType));
-                            if (f2 is FamilySymbol famsymbol)
+                            openingInfos.Add(new OpeningInfo(a1, a2, headerHeight, UnitUtils.ConvertFromInternalUnits(firstStudHight,UnitTypeId.Millimeters), fam.Category.Name == "Windows" ? OpeningType.Window : OpeningType.Door, shedFaceType));
+                            if (framingSymbol is FamilySymbol famsymbol)
                             {
                                 if (!famsymbol.IsActive)
                                 {
@@ -210,25 +210,25 @@ namespace VelmeBex
                                 double studsQty = double.Parse(opening.StudsQty);
                                 bool isHeaderVertical = opening.HeaderOrientation == "Vertical" ? true : false;
                                 double headerQty = double.Parse(opening.HeaderQty);
-                                int o_j = i == 0 || i == 1 ? 90 : 270;
-                                var lz = famsymbol.LookupParameter("b")?.AsDouble();
-                                if (lz == null)
+                                int horizontalMemberAngle = i == 0 || i == 1 ? 90 : 270;
+                                var memberWidth = famsymbol.LookupParameter("b")?.AsDouble();
+                                if (memberWidth == null)
                                 {
-                                    lz = famsymbol.LookupParameter("W")?.AsDouble();
+                                    memberWidth = famsymbol.LookupParameter("W")?.AsDouble();
                                 }
-                                var sizespecs = UnitUtils.ConvertFromInternalUnits(lz.Value, UnitTypeId.Millimeters);
+                                var sizespecs = UnitUtils.ConvertFromInternalUnits(memberWidth.Value, UnitTypeId.Millimeters);
                                 double cml = 0;
                                 for (int j = 0; j < studsQty; j++)
                                 {
-                                    XYZ newPoint = !First
+                                    XYZ newPoint = !alongXGrids
                                         ? new XYZ(0, cml + sizespecs / 2, 0)
                                         : new XYZ(cml + sizespecs / 2, 0, 0);
 
                                     Line line = Line.CreateBound(Helpers.ConvertToFeet(a1 - newPoint), Helpers.ConvertToFeet(new XYZ(a1.X - newPoint.X, a1.Y - newPoint.Y, headerHeight)));
-                                    CreateFramingFamilyInstance(line, famsymbol, fl_bot, d[i].Z * Math.PI / 180.0, ZJustification.Origin, 0, 0);
+                                    CreateFramingFamilyInstance(line, famsymbol, floorLevel, wallOffsets[i].Z * Math.PI / 180.0, ZJustification.Origin, 0, 0);
 
                                     Line line1 = Line.CreateBound(Helpers.ConvertToFeet(a2 + newPoint), Helpers.ConvertToFeet(new XYZ(a2.X + newPoint.X, a2.Y + newPoint.Y, headerHeight)));
-                                    CreateFramingFamilyInstance(line1, famsymbol, fl_bot, d[i].Z * Math.PI / 180.0, ZJustification.Origin, 0, 0);
+                                    CreateFramingFamilyInstance(line1, famsymbol, floorLevel, wallOffsets[i].Z * Math.PI / 180.0, ZJustification.Origin, 0, 0);
                                     cml += sizespecs;
                                 }
 
@@ -237,7 +237,7 @@ namespace VelmeBex
                                 {
                                     if (isHeaderVertical)
                                     {
-                                        XYZ newPoint = !First
+                                        XYZ newPoint = !alongXGrids
                                         ? new XYZ(cml1 + sizespecs / 2, 0, 0)
                                         : new XYZ(0, cml1 + sizespecs / 2, 0);
                                         if (i == 1 || i == 2)
@@ -245,28 +245,28 @@ namespace VelmeBex
                                             newPoint *= -1;
                                         }
                                         Line line = Line.CreateBound(Helpers.ConvertToFeet(new XYZ(a1.X + newPoint.X, a1.Y + newPoint.Y, headerHeight)), Helpers.ConvertToFeet(new XYZ(a2.X + newPoint.X, a2.Y + newPoint.Y, headerHeight)));
-                                        CreateFramingFamilyInstance(line, famsymbol, fl_bot, Math.PI, ZJustification.Origin, 0, 0);
+                                        CreateFramingFamilyInstance(line, famsymbol, floorLevel, Math.PI, ZJustification.Origin, 0, 0);
 
                                     }
                                     else
                                     {
                                         Line line = Line.CreateBound(Helpers.ConvertToFeet(new XYZ(a1.X, a1.Y, headerHeight + cml1 + sizespecs / 2)), Helpers.ConvertToFeet(new XYZ(a2.X, a2.Y, headerHeight + cml1 + sizespecs / 2)));
-                                        CreateFramingFamilyInstance(line, famsymbol, fl_bot, o_j * Math.PI / 180.0, ZJustification.Origin, 0, 0);
+                                        CreateFramingFamilyInstance(line, famsymbol, floorLevel, horizontalMemberAngle * Math.PI / 180.0, ZJustification.Origin, 0, 0);
                                     }
                                     cml1 += sizespecs;
                                 }
 
                                 if (fam.Category.Name == "Windows")
                                 {
-                                    var worked2 = UnitUtils.ConvertFromInternalUnits(firstStudHight, UnitTypeId.Millimeters);
-                                    Line line = Line.CreateBound(Helpers.ConvertToFeet(new XYZ(a1.X, a1.Y, worked2 - sizespecs / 2)), Helpers.ConvertToFeet(new XYZ(a2.X, a2.Y, worked2 - sizespecs / 2)));
-                                    CreateFramingFamilyInstance(line, famsymbol, fl_bot, o_j * Math.PI / 180.0, ZJustification.Origin, 0, 0);
+                                    var sillHeightMM = UnitUtils.ConvertFromInternalUnits(firstStudHight, UnitTypeId.Millimeters);
+                                    Line line = Line.CreateBound(Helpers.ConvertToFeet(new XYZ(a1.X, a1.Y, sillHeightMM - sizespecs / 2)), Helpers.ConvertToFeet(new XYZ(a2.X, a2.Y, sillHeightMM - sizespecs / 2)));
+                                    CreateFramingFamilyInstance(line, famsymbol, floorLevel, horizontalMemberAngle * Math.PI / 180.0, ZJustification.Origin, 0, 0);
                                 }
                             }
                         }
                     }
-                    First = !First;
-                    ShedFaces.Add(new ShedFace() { openingList = l, shedFaceType = shedFaceType });
+                    alongXGrids = !alongXGrids;
+                    ShedFaces.Add(new ShedFace() { openingList = openingInfos, shedFaceType = shedFaceType });
                 }
             }
             catch (Exception ex)
