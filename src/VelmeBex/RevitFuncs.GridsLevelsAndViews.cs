@@ -76,26 +76,26 @@ namespace VelmeBex
 
             GetBoundinBoxInfo(out double Xmin, out double Xmax, out double Ymin, out double Ymax, out double Zmin, out double Zmax);
 
-            var curves = CurveLoop.Create(new List<Curve>{
+            var planCropLoop = CurveLoop.Create(new List<Curve>{
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmin,Ymin,0)),Helpers.ConvertToFeet(new XYZ(Xmax,Ymin,0))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmax,Ymin,0)), Helpers.ConvertToFeet(new XYZ(Xmax,Ymax,0))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmax,Ymax,0)), Helpers.ConvertToFeet(new XYZ(Xmin,Ymax,0))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmin,Ymax,0)), Helpers.ConvertToFeet(new XYZ(Xmin,Ymin,0)))
                 });
-            var curves2 = CurveLoop.Create(new List<Curve>{
+            var xzCropLoop = CurveLoop.Create(new List<Curve>{
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmin,0,Zmin)),Helpers.ConvertToFeet(new XYZ(Xmax,0,Zmin))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmax,0,Zmin)), Helpers.ConvertToFeet(new XYZ(Xmax,0,Zmax))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmax,0,Zmax)), Helpers.ConvertToFeet(new XYZ(Xmin,0,Zmax))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(Xmin,0,Zmax)), Helpers.ConvertToFeet(new XYZ(Xmin,0,Zmin)))
                 });
 
-           var curves3 = CurveLoop.Create(new List<Curve>{
+           var yzCropLoop = CurveLoop.Create(new List<Curve>{
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(0,Ymin,Zmin)),Helpers.ConvertToFeet(new XYZ(0,Ymax,Zmin))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(0,Ymax,Zmin)), Helpers.ConvertToFeet(new XYZ(0,Ymax,Zmax))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(0,Ymax,Zmax)), Helpers.ConvertToFeet(new XYZ(0,Ymin,Zmax))),
                     Line.CreateBound(Helpers.ConvertToFeet(new XYZ(0,Ymin,Zmax)), Helpers.ConvertToFeet(new XYZ(0,Ymin,Zmin)))
                 });
-            List<CurveLoop> curves4 = new List<CurveLoop>() { curves, curves2, curves3 };
+            List<CurveLoop> cropLoops = new List<CurveLoop>() { planCropLoop, xzCropLoop, yzCropLoop };
 
 
 
@@ -138,30 +138,30 @@ namespace VelmeBex
                         }
                         var viewlongitudegrids = currentview.GetDependentElements(null);
                         ElementTransformUtils.MoveElements(_doc, viewlongitudegrids, new XYZ(xpos, 0, 0));
-                        CropView(currentview, curves4);
+                        CropView(currentview, cropLoops);
 
                     }
 
 
             }
-            foreach (var VLGrid in HorizontalGridLines)
+            foreach (var HLGrid in HorizontalGridLines)
             {
 
-                var currentview = viewLongitudesSchar.Where(x => x.Name.Split(' ', '@').Last() == VLGrid.Item3).FirstOrDefault();
+                var currentview = viewLongitudesSchar.Where(x => x.Name.Split(' ', '@').Last() == HLGrid.Item3).FirstOrDefault();
                 if (currentview != null)
                 {
 
-                    var ypos = Helpers.ConvertToFeet(VLGrid.Item1).Y;
+                    var ypos = Helpers.ConvertToFeet(HLGrid.Item1).Y;
                     ypos -= currentview.Origin.Y;
                     ypos -= UnitUtils.ConvertToInternalUnits(150, UnitTypeId.Millimeters);
 
-                    if (HorizontalGridLines.IndexOf(VLGrid) == HorizontalGridLines.Count - 1)
+                    if (HorizontalGridLines.IndexOf(HLGrid) == HorizontalGridLines.Count - 1)
                     {
                         ypos += UnitUtils.ConvertToInternalUnits(300, UnitTypeId.Millimeters);
                     }
                     var viewlongitudegrids = currentview.GetDependentElements(null);
                     ElementTransformUtils.MoveElements(_doc, viewlongitudegrids, new XYZ(0, ypos, 0));
-                    CropView(currentview, curves4);
+                    CropView(currentview, cropLoops);
 
                 }
 
@@ -171,13 +171,13 @@ namespace VelmeBex
             viewsplan.ToList().ForEach(x =>
             {
                
-                CropView(x, curves4);
+                CropView(x, cropLoops);
 
             });
             viewsections.ToList().ForEach(x =>
             {
 
-                CropView(x, curves4);
+                CropView(x, cropLoops);
 
             });
         }
