@@ -13,22 +13,22 @@ namespace VelmeBex
 .OfCategory(BuiltInCategory.OST_StructuralFoundation)
 .FirstOrDefault(x => x.Name == _velmeBexDataModel.ArchiticturalInfo.SlabType) as FloorType;
             Level level = _Levels.Item3;
-            CurveLoop curveArray = new CurveLoop();
-            curveArray.Append(Line.CreateBound(VerticalGridLines.FirstOrDefault()!.Item2.ConvertToFeet(), VerticalGridLines.FirstOrDefault()!.Item1.ConvertToFeet()));
-            curveArray.Append(Line.CreateBound(HorizontalGridLines.LastOrDefault()!.Item1.ConvertToFeet(), HorizontalGridLines.LastOrDefault()!.Item2.ConvertToFeet()));
-            curveArray.Append(Line.CreateBound(VerticalGridLines.LastOrDefault()!.Item1.ConvertToFeet(), VerticalGridLines.LastOrDefault()!.Item2.ConvertToFeet()));
-            curveArray.Append(Line.CreateBound(HorizontalGridLines.FirstOrDefault()!.Item2.ConvertToFeet(), HorizontalGridLines.FirstOrDefault()!.Item1.ConvertToFeet()));
-            IList<CurveLoop> curveArrays = new List<CurveLoop>()
+            CurveLoop curveLoop = new CurveLoop();
+            curveLoop.Append(Line.CreateBound(VerticalGridLines.FirstOrDefault()!.Item2.ConvertToFeet(), VerticalGridLines.FirstOrDefault()!.Item1.ConvertToFeet()));
+            curveLoop.Append(Line.CreateBound(HorizontalGridLines.LastOrDefault()!.Item1.ConvertToFeet(), HorizontalGridLines.LastOrDefault()!.Item2.ConvertToFeet()));
+            curveLoop.Append(Line.CreateBound(VerticalGridLines.LastOrDefault()!.Item1.ConvertToFeet(), VerticalGridLines.LastOrDefault()!.Item2.ConvertToFeet()));
+            curveLoop.Append(Line.CreateBound(HorizontalGridLines.FirstOrDefault()!.Item2.ConvertToFeet(), HorizontalGridLines.FirstOrDefault()!.Item1.ConvertToFeet()));
+            IList<CurveLoop> curveLoops = new List<CurveLoop>()
             {
-                curveArray
+                curveLoop
             };
-            Floor slab = Floor.Create(_doc, curveArrays, floorType.Id, level.Id);
+            Floor slab = Floor.Create(_doc, curveLoops, floorType.Id, level.Id);
             slab.get_Parameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL)?.Set(1);
             _doc.Regenerate();
-            var slabGeonetry = slab.get_Geometry(new Options { ComputeReferences = true });
+            var slabGeometry = slab.get_Geometry(new Options { ComputeReferences = true });
             SlabEdgeType defaultSlabEdge = new FilteredElementCollector(_doc).OfClass(typeof(SlabEdgeType)).Cast<SlabEdgeType>().FirstOrDefault(x => x.Name == _velmeBexDataModel.ArchiticturalInfo.SlabEdgeType);
             List<Autodesk.Revit.DB.Edge> orderEdges = new List<Autodesk.Revit.DB.Edge>();
-            foreach (GeometryObject geomObj in slabGeonetry)
+            foreach (GeometryObject geomObj in slabGeometry)
             {
                 Solid solid = geomObj as Solid;
                 if (solid != null && solid.Faces.Size > 0)
