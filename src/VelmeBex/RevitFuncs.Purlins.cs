@@ -9,11 +9,11 @@ namespace VelmeBex
     {
         public void SetPurlins()
         {
-            var topZ = _Levels.Item2;
-            var bottomZ = _Levels.Item1;
+            var kneeLevel = _Levels.Item2;
+            var apexLevel = _Levels.Item1;
 
-            var topZvalue = UnitUtils.ConvertFromInternalUnits(bottomZ.Elevation, UnitTypeId.Millimeters);
-            var bottomZvalue = UnitUtils.ConvertFromInternalUnits(topZ.Elevation, UnitTypeId.Millimeters);
+            var topZvalue = UnitUtils.ConvertFromInternalUnits(apexLevel.Elevation, UnitTypeId.Millimeters);
+            var bottomZvalue = UnitUtils.ConvertFromInternalUnits(kneeLevel.Elevation, UnitTypeId.Millimeters);
 
 
             var familySymbols = new FilteredElementCollector(_doc)
@@ -92,7 +92,7 @@ namespace VelmeBex
             var output = pvc.GetPurlinsLinesDict();
             PurlinsInfo = output;
 
-            var ce = output.Values
+            var edgePurlinLines = output.Values
                 .SelectMany(x => x.Where(type => type.Key == PurlinType.Edge))
                 .SelectMany(x => x.Value)
                 .ToList()
@@ -120,7 +120,7 @@ namespace VelmeBex
 
             if(EdgePurlin is not null)
             {
-                ce.CreateFamilyInstances(_doc, EdgePurlin, null, 0,StructuralInstanceUsage.Purlin,
+                edgePurlinLines.CreateFamilyInstances(_doc, EdgePurlin, null, 0,StructuralInstanceUsage.Purlin,
                              -_velmeBexDataModel.Purlins.PurlinEndGap_Lap.ConvertToFeet(),
                                  -_velmeBexDataModel.Purlins.PurlinEndGap_Lap.ConvertToFeet());
             }
@@ -161,11 +161,11 @@ namespace VelmeBex
         }
         private double GetDimensionInmm(FamilySymbol? familySymbol, string DimensionToLookUp)
         {
-            var widthPurlin = familySymbol?.LookupParameter(DimensionToLookUp)?.AsDouble();
+            var dimension = familySymbol?.LookupParameter(DimensionToLookUp)?.AsDouble();
 
-            if(!widthPurlin.HasValue) return 0;
+            if(!dimension.HasValue) return 0;
 
-            return widthPurlin.Value.ConvertToMM();
+            return dimension.Value.ConvertToMM();
         }
     }
 }
