@@ -9,7 +9,7 @@ namespace VelmeBex
         private void CreateFlashing()
         {
             var flashedges = RoofsEgdeList.ToList();
-            var ShortestEdge = flashedges.FirstOrDefault().Where(x => x.AsCurve().GetEndPoint(0).Z == x.AsCurve().GetEndPoint(1).Z && x.AsCurve().GetEndPoint(0).Y == x.AsCurve().GetEndPoint(1).Y).OrderByDescending(x => x.AsCurve().GetEndPoint(0).Z).FirstOrDefault();
+            var topEdge = flashedges.FirstOrDefault().Where(x => x.AsCurve().GetEndPoint(0).Z == x.AsCurve().GetEndPoint(1).Z && x.AsCurve().GetEndPoint(0).Y == x.AsCurve().GetEndPoint(1).Y).OrderByDescending(x => x.AsCurve().GetEndPoint(0).Z).FirstOrDefault();
             string Flashing = "";
             if(_velmeBexDataModel.ArchiticturalInfo.IsGable == true)
             {
@@ -28,30 +28,30 @@ namespace VelmeBex
                 {                    
                     string Name = "Apex ";
                     collector = new FilteredElementCollector(_doc);
-                    var extr = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.Name.Contains(Name)).FirstOrDefault().Duplicate(Name + _velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
-                    extr.LookupParameter("Angle").Set(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);                   
+                    var profileType = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.Name.Contains(Name)).FirstOrDefault().Duplicate(Name + _velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
+                    profileType.LookupParameter("Angle").Set(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);                   
                     collector = new FilteredElementCollector(_doc);
                     var NewFasciaType = collector.OfClass(typeof(Autodesk.Revit.DB.Architecture.FasciaType)).Where(x => x.Name.Contains(Name)).ToList().Cast<Autodesk.Revit.DB.Architecture.FasciaType>().FirstOrDefault().Duplicate(Flashing) as Autodesk.Revit.DB.Architecture.FasciaType;
-                    NewFasciaType.get_Parameter(BuiltInParameter.FASCIA_PROFILE)?.Set(extr.Id);
+                    NewFasciaType.get_Parameter(BuiltInParameter.FASCIA_PROFILE)?.Set(profileType.Id);
                     FasciaType = NewFasciaType;
                 }
                 else
                 {
                     var Name = "Barge";
                     collector = new FilteredElementCollector(_doc);                    
-                    var extr = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.FamilyName.Contains(Name)).FirstOrDefault()
+                    var profileType = collector.OfCategory(BuiltInCategory.OST_ProfileFamilies).Cast<FamilySymbol>().Where(x => x.FamilyName.Contains(Name)).FirstOrDefault()
                         .Duplicate(Name + " -" +_velmeBexDataModel.ArchiticturalInfo.RoofPitch.ToString() + "°");
-                    extr.LookupParameter("Angle").Set(-_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
+                    profileType.LookupParameter("Angle").Set(-_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
                     collector = new FilteredElementCollector(_doc);
                     var NewFasciaType = collector.OfClass(typeof(Autodesk.Revit.DB.Architecture.FasciaType)).Where(x => x.Name.Contains("Mono")).ToList().Cast<Autodesk.Revit.DB.Architecture.FasciaType>().FirstOrDefault().Duplicate(Flashing) as Autodesk.Revit.DB.Architecture.FasciaType;                    
-                    NewFasciaType.get_Parameter(BuiltInParameter.FASCIA_PROFILE)?.Set(extr.Id);
+                    NewFasciaType.get_Parameter(BuiltInParameter.FASCIA_PROFILE)?.Set(profileType.Id);
                     FasciaType = NewFasciaType;
                 }                
             }
 
-            _doc.Create.NewFascia(FasciaType, ShortestEdge.Reference);
+            _doc.Create.NewFascia(FasciaType, topEdge.Reference);
             string FlashingBarge = "Flashing Barge";
-            var FasciaType2 = collector.Where(x => x.Name == FlashingBarge).Cast<Autodesk.Revit.DB.Architecture.FasciaType>().ToList().FirstOrDefault();
+            var bargeFasciaType = collector.Where(x => x.Name == FlashingBarge).Cast<Autodesk.Revit.DB.Architecture.FasciaType>().ToList().FirstOrDefault();
 
             foreach (var edgelist in flashedges)
             {
@@ -59,16 +59,16 @@ namespace VelmeBex
                 edgelist.Where(x => x.AsCurve().GetEndPoint(0).Y != x.AsCurve().GetEndPoint(1).Y && x.AsCurve().GetEndPoint(0).X == x.AsCurve().GetEndPoint(1).X)
                     .Where(x => x.AsCurve().GetEndPoint(0).Z == maximumZ || x.AsCurve().GetEndPoint(1).Z == maximumZ)
                     .OrderByDescending(x => x.AsCurve().Length).Take(2).ToList()
-                    .ForEach(x => _doc.Create.NewFascia(FasciaType2, x.Reference));
+                    .ForEach(x => _doc.Create.NewFascia(bargeFasciaType, x.Reference));
             }
         }
-        private FootPrintRoof CreateRoofFootPrint(Level level, List<XYZ> RoofVertices, double slope, string RoofType, double offset)
+        private FootPrintRoof CreateRoofFootPrint(Level level, List<XYZ> RoofVertices, double slope, string roofTypeName, double offset)
         {
             try
             {
                 var collector = new FilteredElementCollector(_doc);
                 collector.OfClass(typeof(Autodesk.Revit.DB.RoofType));
-                var RoofType2 = collector.Where(x => x.Name == RoofType).FirstOrDefault() as Autodesk.Revit.DB.RoofType;
+                var roofType = collector.Where(x => x.Name == roofTypeName).FirstOrDefault() as Autodesk.Revit.DB.RoofType;
                 CurveArray curveArray = new CurveArray();
                 for (int i = 0; i < RoofVertices.Count; i++)
                 {
@@ -77,7 +77,7 @@ namespace VelmeBex
                     curveArray.Append(line);
                 }
                 var modelCurveArr = new ModelCurveArray();
-                FootPrintRoof fp = _doc.Create.NewFootPrintRoof(curveArray, level, RoofType2, out modelCurveArr);
+                FootPrintRoof fp = _doc.Create.NewFootPrintRoof(curveArray, level, roofType, out modelCurveArr);
 
                 var e = modelCurveArr.ForwardIterator();
                 e.Reset();
