@@ -143,14 +143,14 @@ namespace VelmeBex
             return p1.Z > p2.Z ? p1 : p2;
         }
 
-        public static Line Mirror(this Line Line, Plane plan)
+        public static Line Mirror(this Line Line, Plane plane)
         {
-            return Line.CreateTransformed(Transform.CreateReflection(plan)) as Line;
+            return Line.CreateTransformed(Transform.CreateReflection(plane)) as Line;
         }
 
-        public static IEnumerable<Line> Mirror(this IEnumerable<Line> Lines, Plane plan)
+        public static IEnumerable<Line> Mirror(this IEnumerable<Line> Lines, Plane plane)
         {
-            return Lines.Select(line => line.CreateTransformed(Transform.CreateReflection(plan)) as Line);
+            return Lines.Select(line => line.CreateTransformed(Transform.CreateReflection(plane)) as Line);
         }
 
         public static FamilyInstance CreateColumn(this XYZ location, Document _doc, FamilySymbol familySymbol, Level level, double TOP_LEVEL_OFFSET_PARAM, bool Flip = false, bool Rotate = false, double angle = 0.0, bool IsUsingColumnNestedConnections = false)
