@@ -1,7 +1,5 @@
-using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,14 +143,14 @@ namespace VelmeBex
             return p1.Z > p2.Z ? p1 : p2;
         }
 
-        public static Line Mirror(this Line Line, Plane plan)
+        public static Line Mirror(this Line Line, Plane plane)
         {
-            return Line.CreateTransformed(Transform.CreateReflection(plan)) as Line;
+            return Line.CreateTransformed(Transform.CreateReflection(plane)) as Line;
         }
 
-        public static IEnumerable<Line> Mirror(this IEnumerable<Line> Lines, Plane plan)
+        public static IEnumerable<Line> Mirror(this IEnumerable<Line> Lines, Plane plane)
         {
-            return Lines.Select(line => line.CreateTransformed(Transform.CreateReflection(plan)) as Line);
+            return Lines.Select(line => line.CreateTransformed(Transform.CreateReflection(plane)) as Line);
         }
 
         public static FamilyInstance CreateColumn(this XYZ location, Document _doc, FamilySymbol familySymbol, Level level, double TOP_LEVEL_OFFSET_PARAM, bool Flip = false, bool Rotate = false, double angle = 0.0, bool IsUsingColumnNestedConnections = false)
@@ -189,7 +187,7 @@ namespace VelmeBex
 
         public static FamilyInstance CreateFamilyInstance(this Line Line, Autodesk.Revit.DB.Document _doc, Autodesk.Revit.DB.FamilySymbol FramingFamilySymbol, Autodesk.Revit.DB.Level ZeroLevel, double rotation = 0, StructuralInstanceUsage structuralInstanceUsage = StructuralInstanceUsage.TrussWeb, double START_EXTENSION = 0, double END_EXTENSION = 0, ZJustification Z_JUSTIFICATION = ZJustification.Top)
         {
-            var framingElement = _doc.Create.NewFamilyInstance((Curve)Line, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
+            var framingElement = _doc.Create.NewFamilyInstance(Line, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
             framingElement
                 .get_Parameter(BuiltInParameter.ELEM_REFERENCE_LEVEL_HEIGHT_TYPE)
                 .Set(2);
@@ -200,7 +198,7 @@ namespace VelmeBex
 
             framingElement
                 .get_Parameter(BuiltInParameter.Y_JUSTIFICATION)
-                .Set((int)0);
+                .Set(0);
 
             framingElement.LookupParameter("Cross-Section Rotation")?.Set(rotation);
 
