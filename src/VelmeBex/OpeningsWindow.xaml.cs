@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,5 +1,3 @@
-using Autodesk.Revit.UI;
-using Microsoft.Win32;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -4,12 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Controls.Primitives;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 using MonitoredUndo;
-using VelmeBex;
 
 namespace VelmeBex;
 

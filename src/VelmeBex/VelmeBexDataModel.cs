@@ -1,7 +1,3 @@
-using Autodesk.Revit.DB;
-
-using VelmeBex.Help;
-
 using System.Collections.ObjectModel;
 
 namespace VelmeBex
