@@ -215,9 +215,9 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
     }
     private void YAdd_Click(object sender, RoutedEventArgs e)
     {
-        string check = GetFirstLetterAfter(YGrids.Count + 1);
-        check = check != null ? check : "";
-        YGrids.Add(new CB_Grid(check));
+        string letter = GetFirstLetterAfter(YGrids.Count + 1);
+        letter = letter != null ? letter : "";
+        YGrids.Add(new CB_Grid(letter));
     }
     private void XDelete_Click(object sender, RoutedEventArgs e)
     {
@@ -234,13 +234,13 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
         }
     }
 
-    private string GetFirstLetterAfter(int Number)
+    private string GetFirstLetterAfter(int position)
     {
         int number = 0;
         for (char alphabet = 'A'; alphabet <= 'Z'; alphabet++)
         {
             ++number;
-            if (number == Number)
+            if (number == position)
             {
                 return alphabet.ToString();
             }
@@ -291,10 +291,10 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
     }
     private void AddGridAttachments_Click(object sender, RoutedEventArgs e)
     {
-        bool check = XGrids.Select(x => x.Spacing).Any(s => s <= 0);
-        bool check2 = YGrids.Select(y => y.Spacing).Any(s => s <= 0);
+        bool xSpacingMissing = XGrids.Select(x => x.Spacing).Any(s => s <= 0);
+        bool ySpacingMissing = YGrids.Select(y => y.Spacing).Any(s => s <= 0);
 
-        if (check || check2)
+        if (xSpacingMissing || ySpacingMissing)
         {
             MessageBox.Show("spacing can't be zero values");
         }
@@ -363,19 +363,19 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
 
         string? selectedGrid = ((System.Windows.Controls.ComboBox)sender).SelectedItem?.ToString();
 
-        bool CheckWhereGrid = grids_X.Contains(selectedGrid) ? true : false;
+        bool isXGrid = grids_X.Contains(selectedGrid);
 
 
         PerpendicularGrid1cmbox.Items.Clear();
 
-        if (CheckWhereGrid)
+        if (isXGrid)
         {
             foreach (string i in grids_Y)
             {
                 if (!grids_Y.IndexOf(i).Equals(grids_Y.Count() - 1))
                 {
-                    string grid1 = $"span {grids_Y.IndexOf(i) + 1} (Grid {i}-{grids_Y[grids_Y.IndexOf(i) + 1]})";
-                    PerpendicularGrid1cmbox.Items.Add(grid1);
+                    string span = $"span {grids_Y.IndexOf(i) + 1} (Grid {i}-{grids_Y[grids_Y.IndexOf(i) + 1]})";
+                    PerpendicularGrid1cmbox.Items.Add(span);
                 }
                 else { break; }
             }
@@ -387,8 +387,8 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             {
                 if (!grids_X.IndexOf(i).Equals(grids_X.Count()-1))
                 {
-                    string grid1 = $"span {grids_X.IndexOf(i) + 1} (Grid {i}-{grids_X[grids_X.IndexOf(i) + 1]})";
-                    PerpendicularGrid1cmbox.Items.Add(grid1);
+                    string span = $"span {grids_X.IndexOf(i) + 1} (Grid {i}-{grids_X[grids_X.IndexOf(i) + 1]})";
+                    PerpendicularGrid1cmbox.Items.Add(span);
                 }
                 else { break; }
             }
@@ -426,24 +426,20 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
     {
         if (CustomOpeningTypechkBox.IsChecked == true)
         {
-            if (double.TryParse(OffsettxtBox.Text, out double OffsetValue) && double.TryParse(WidthTxtBox.Text, out double WidthValue))
+            if (double.TryParse(OffsettxtBox.Text, out double offsetFromGrid1) && double.TryParse(WidthTxtBox.Text, out double openingWidth))
             {
-                double width = WidthValue;
-
                 List<CB_Grid> Grids = new List<CB_Grid>(XGrids);
                 Grids.AddRange(YGrids);
 
 
-                string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
+                string? firstGridId = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault();
 
-                double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
-                double halfOpening = width;
-                double? diffBetwOpeningandGridByHalfOpening = (grid1Num) - halfOpening;
+                double? spanLength = Grids.Find(x => x.Id == firstGridId)?.Spacing;
+                double? spanLessOpening = spanLength - openingWidth;
 
-                double openingOffset = OffsetValue;
-                double? result2 = (diffBetwOpeningandGridByHalfOpening) - (openingOffset);
+                double? offsetFromGrid2 = spanLessOpening - offsetFromGrid1;
 
-                OffsetFromGrid2.Text = result2.ToString();
+                OffsetFromGrid2.Text = offsetFromGrid2.ToString();
 
 
             }
@@ -454,27 +450,26 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
         }
         else if (double.TryParse(OffsettxtBox.Text, out double offsetFromGrid1))
         {
-            var OpeningFamily = new FilteredElementCollector(_doc).OfClass(typeof(FamilySymbol)).WhereElementIsElementType().Cast<FamilySymbol>().Where(x => x.FamilyName == WindowsDoorsFamilyCmbox.SelectedItem?.ToString() && x.Name == WindowsDoorsTypeCmbox.SelectedItem?.ToString()
+            var openingSymbol = new FilteredElementCollector(_doc).OfClass(typeof(FamilySymbol)).WhereElementIsElementType().Cast<FamilySymbol>().Where(x => x.FamilyName == WindowsDoorsFamilyCmbox.SelectedItem?.ToString() && x.Name == WindowsDoorsTypeCmbox.SelectedItem?.ToString()
                 ).FirstOrDefault();
 
-            double? width = OpeningFamily?.get_Parameter(BuiltInParameter.GENERIC_WIDTH)?.AsDouble() ?? OpeningFamily?.get_Parameter(BuiltInParameter.WINDOW_WIDTH)?.AsDouble();
-            double halfOpening = (width ?? 0).ConvertToMM();
+            double? width = openingSymbol?.get_Parameter(BuiltInParameter.GENERIC_WIDTH)?.AsDouble() ?? openingSymbol?.get_Parameter(BuiltInParameter.WINDOW_WIDTH)?.AsDouble();
+            double openingWidth = (width ?? 0).ConvertToMM();
 
 
             List<CB_Grid> Grids = new List<CB_Grid>(XGrids);
             Grids.AddRange(YGrids);
 
 
-            string? Grid = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault() ?? null;
+            string? firstGridId = PerpendicularGrid1cmbox.SelectedItem?.ToString().Split(' ').ElementAtOrDefault(3)?.Split('-').FirstOrDefault();
 
-            double? grid1Num = Grids.Find(x => x.Id == Grid)?.Spacing;
-            double? diffBetwOpeningandGridByHalfOpening = (grid1Num) - halfOpening;
+            double? spanLength = Grids.Find(x => x.Id == firstGridId)?.Spacing;
+            double? spanLessOpening = spanLength - openingWidth;
 
 
-            double openingOffset = offsetFromGrid1;
-            double? result2 = (diffBetwOpeningandGridByHalfOpening) - (openingOffset);
+            double? offsetFromGrid2 = spanLessOpening - offsetFromGrid1;
 
-            OffsetFromGrid2.Text = result2.ToString();
+            OffsetFromGrid2.Text = offsetFromGrid2.ToString();
         }
         else
         {
