@@ -29,7 +29,7 @@ namespace VelmeBex
             model.ArchiticturalInfo.GutterType = Gutter_TypeCmbox.Text;
             model.ArchiticturalInfo.RoofCladdingType = Roof_CladdingCmbox.Text;
             model.ArchiticturalInfo.SkyLightType = Skylight_TypeCmbox.Text;
-            model.ArchiticturalInfo.IsGable = Main_Roof_BackRdo.IsChecked.Value == true ? true : false;
+            model.ArchiticturalInfo.IsGable = Main_Roof_BackRdo.IsChecked.Value;
             if (TryParseLength(Origin_Offest_Grid_X.Text, out var offsetX)) model.ArchiticturalInfo.OffsetX = offsetX;
             if (TryParseLength(Origin_Offest_Grid_Y.Text, out var offsetY)) model.ArchiticturalInfo.OffsetY = offsetY;
             if (TryParseLength(Origin_Offest_Grid_Z.Text, out var offsetZ)) model.ArchiticturalInfo.OffsetZ = offsetZ;
@@ -49,28 +49,28 @@ namespace VelmeBex
             model.MainPortal.ColumnType = Main_Column_Type.Text;
             model.MainPortal.RafterFamily = Main_Rafter_Family.Text;
             model.MainPortal.RafterType = Main_Rafter_Type.Text;
-            model.MainPortal.IsSingleColumn = SingleMainColumnRdo.IsChecked.Value == true ? true : false;
-            model.MainPortal.IsSingleRafter = SingleMainRafterRdo.IsChecked.Value == true ? true : false;
+            model.MainPortal.IsSingleColumn = SingleMainColumnRdo.IsChecked.Value;
+            model.MainPortal.IsSingleRafter = SingleMainRafterRdo.IsChecked.Value;
 
             //EndPortal
             model.EndPortal.ColumnFamily = End_Column_Family.Text;
             model.EndPortal.ColumnType = End_Column_Type.Text;
             model.EndPortal.RafterFamily = End_Rafter_Family.Text;
             model.EndPortal.RafterType = End_Rafter_Type.Text;
-            model.EndPortal.IsSingleColumn = SingleEndColumnRdo.IsChecked.Value == true ? true : false;
-            model.EndPortal.IsSingleRafter = SingleEndRafterRdo.IsChecked.Value == true ? true : false;
+            model.EndPortal.IsSingleColumn = SingleEndColumnRdo.IsChecked.Value;
+            model.EndPortal.IsSingleRafter = SingleEndRafterRdo.IsChecked.Value;
 
 
             //Connections
             model.Connections.ApexPlateFamilyName = Apex_plate_Family.Text;
             model.Connections.BasePlateFamilyName = Base_Plate_Family.Text;
             model.Connections.KneePlateFamilyName = Knee_Plate_Family.Text;
-            model.Connections.IsRafterToKneeCorner = Rafter_To_Knee_Corner.IsChecked.Value == true ? true : false;
-            model.Connections.IsUsingColumnNestedConnections = UseColumnNestedConnectionsChkBox.IsChecked.Value == true ? true : false;
-            model.Connections.IsUsingRafterNestedConnections = UseRafterNestedConnectionsChkBox.IsChecked.Value == true ? true : false;
-            model.Connections.IsApexConnectionPerEachFamily = IsApexConnectionPerEachFamilies.IsChecked.Value == true ? true : false;
-            model.Connections.IsKneeConnectionPerEachFamily = IsKneeConnectionPerEachFamilies.IsChecked.Value == true ? true : false;
-            model.Connections.IsBasePlateConnectionPerEachFamily = IsBaseConnectionPerEachFamilies.IsChecked.Value == true ? true : false;
+            model.Connections.IsRafterToKneeCorner = Rafter_To_Knee_Corner.IsChecked.Value;
+            model.Connections.IsUsingColumnNestedConnections = UseColumnNestedConnectionsChkBox.IsChecked.Value;
+            model.Connections.IsUsingRafterNestedConnections = UseRafterNestedConnectionsChkBox.IsChecked.Value;
+            model.Connections.IsApexConnectionPerEachFamily = IsApexConnectionPerEachFamilies.IsChecked.Value;
+            model.Connections.IsKneeConnectionPerEachFamily = IsKneeConnectionPerEachFamilies.IsChecked.Value;
+            model.Connections.IsBasePlateConnectionPerEachFamily = IsBaseConnectionPerEachFamilies.IsChecked.Value;
             if (TryParseLength(Member_SpacingR_C.Text, out var memberSpacingColumn)) model.Connections.ColumnToRafterMemberSpacing = memberSpacingColumn;
             if (TryParseLength(Member_SpacingR_R.Text, out var memberSpacingRafter)) model.Connections.RafterToRafterMemberSpacing = memberSpacingRafter;
 
@@ -80,11 +80,11 @@ namespace VelmeBex
             model.Purlins.PurlinBlockingFamilyType = Purlin_Blocking_Type.Text;
             model.Purlins.PurlinFamilyName = Purlin_Family.Text;
             model.Purlins.PurlinFamilyType = Purlin_Type.Text;
-            model.Purlins.IsBlockingExist = Purlin_Blocking.IsChecked.Value == true ? true : false;
-            model.Purlins.IsSameAsPurlins = Purlin_Blocking_As_Purlin.IsChecked.Value == true ? true : false;
-            model.Purlins.IsBetRafters = Between_Rafters.IsChecked.Value == true ? true : false;
-            model.Purlins.EdgePurlinSameAsPurlin = EdgePurlinSameAsPurlin.IsChecked.Value == true ? true : false;
-            model.Purlins.IsLowerFace = LowerFaceChkBox.IsChecked.Value == true ? true : false;
+            model.Purlins.IsBlockingExist = Purlin_Blocking.IsChecked.Value;
+            model.Purlins.IsSameAsPurlins = Purlin_Blocking_As_Purlin.IsChecked.Value;
+            model.Purlins.IsBetRafters = Between_Rafters.IsChecked.Value;
+            model.Purlins.EdgePurlinSameAsPurlin = EdgePurlinSameAsPurlin.IsChecked.Value;
+            model.Purlins.IsLowerFace = LowerFaceChkBox.IsChecked.Value;
             model.Purlins.EdgePurlinFamilyName = Edge_Purlin_Family.Text;
             model.Purlins.EdgePurlinFamilyType = Edge_Purlin_Type.Text;
             if (TryParseLength(Apex_Spacing.Text, out var apexSpacing)) model.Purlins.ApexSpacing = apexSpacing;
@@ -100,12 +100,12 @@ namespace VelmeBex
             model.Girts.GirtBlockingFamilyType = Girt_Blocking_Type.Text;
             model.Girts.GirtFamilyName = Girt_Family.Text;
             model.Girts.GirtFamilyType = Girt_Type.Text;
-            model.Girts.IsBlockingExist = Girt_Blocking.IsChecked.Value == true ? true : false;
-            model.Girts.IsSameAsGirts = Girt_Blocking_As_Girt.IsChecked.Value == true ? true : false;
-            model.Girts.IsBetColumns = Between_Columns.IsChecked.Value == true ? true : false;
-            model.Girts.IsOverEnd = OverEndChkBox.IsChecked.Value == true ? true : false;
-            model.Girts.IsOverSide = OverSideChkBox.IsChecked.Value == true ? true : false;
-            model.Girts.IsPrecise = Girt_Spacing_Precise.IsChecked.Value == true ? true : false;
+            model.Girts.IsBlockingExist = Girt_Blocking.IsChecked.Value;
+            model.Girts.IsSameAsGirts = Girt_Blocking_As_Girt.IsChecked.Value;
+            model.Girts.IsBetColumns = Between_Columns.IsChecked.Value;
+            model.Girts.IsOverEnd = OverEndChkBox.IsChecked.Value;
+            model.Girts.IsOverSide = OverSideChkBox.IsChecked.Value;
+            model.Girts.IsPrecise = Girt_Spacing_Precise.IsChecked.Value;
             if (TryParseLength(Bottom1_Girt_Spacing.Text, out var girt1_2Spacing)) model.Girts.Girt1_2_Spacing = girt1_2Spacing;
             if (TryParseLength(Bottom_Girt_Spacing.Text, out var bottomGirtSpacing)) model.Girts.BottomSpacing = bottomGirtSpacing;
             if (TryParseLength(Girt_Blocking_Spacing.Text, out var girtBlockingSpacing)) model.Girts.GirtBlockingSpacing = girtBlockingSpacing;
@@ -116,8 +116,8 @@ namespace VelmeBex
             //WindPost
             model.WindPost.PostFamilyName = Wind_Post_Family.Text;
             model.WindPost.PostFamilyType = Wind_Post_Type.Text;
-            model.WindPost.IsSingleWindPost = SingleWindPostRdo.IsChecked.Value == true ? true : false;
-            model.WindPost.IsToEndGrids = WindPostToEndGrids.IsChecked.Value == true ? true : false;
+            model.WindPost.IsSingleWindPost = SingleWindPostRdo.IsChecked.Value;
+            model.WindPost.IsToEndGrids = WindPostToEndGrids.IsChecked.Value;
             model.WindPost.BasePlateFamilyName = Wind_post_Base_Plate_Family.Text;
 
             //Grids
