@@ -434,7 +434,7 @@ namespace VelmeBex
             Top_Girt_Spacing.IsEnabled = true;
         }
 
-        private void Purlin_Blocking_Family_SelectionChanged_1(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void Purlin_Blocking_Family_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             Purlin_Blocking_Type.Items.Clear();
             PoulateFamilyTypes(sender, Purlin_Blocking_Type, "Structural Framing");
