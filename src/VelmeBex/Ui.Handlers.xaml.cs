@@ -553,7 +553,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
         _pendingGenerationModel = GetVelmeBexDataModel();
         _generationPending = true;
         Generate.IsEnabled = false;
-        _mExternalMethodWpfArg.Raise(this);
+        _wpfArgHandler.Raise(this);
     }
 
     public VelmeBexDataModel GetPendingGenerationModel()

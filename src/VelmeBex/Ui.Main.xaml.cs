@@ -27,7 +27,7 @@ namespace VelmeBex
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VelmeBex", "settings.json");
 
         private readonly Document _doc;
-        private readonly EventHandlerWithWpfArg _mExternalMethodWpfArg;
+        private readonly EventHandlerWithWpfArg _wpfArgHandler;
         private readonly Dictionary<string, Dictionary<string, List<string>>> Categ_Family_FTypes = new();
         private readonly DesiredModelBuilder _snapshots = new();
         private List<string> CategoriesNames = new();
@@ -49,7 +49,7 @@ namespace VelmeBex
         public Ui(UIApplication uiApplication, EventHandlerWithStringArg stringArgHandler, EventHandlerWithWpfArg wpfArgHandler)
         {
             _doc = uiApplication.ActiveUIDocument?.Document;
-            _mExternalMethodWpfArg = wpfArgHandler;
+            _wpfArgHandler = wpfArgHandler;
 
             var settings = LoadSettings();
             var savedFormat = LengthFormatService.ParseFormatName(settings.GetValueOrDefault("LengthDisplayFormat"));
