@@ -259,7 +259,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             WindowsFamNames.Sort();
             foreach (string famtype in WindowsFamNames)
             {
-                WindowsDoorsFamilyCmbox.Items.Add(famtype.ToString());
+                WindowsDoorsFamilyCmbox.Items.Add(famtype);
             }
 
         }
@@ -269,7 +269,7 @@ public partial class Ui : Window, INotifyPropertyChanged, ISupportsUndo
             DoorsFamNames.Sort();
             foreach (string famtype in DoorsFamNames)
             {
-                WindowsDoorsFamilyCmbox.Items.Add(famtype.ToString());
+                WindowsDoorsFamilyCmbox.Items.Add(famtype);
             }
         }
 

@@ -155,7 +155,7 @@ namespace VelmeBex
                         .ToList();
                     FamilyTypesNames =
                         famTypes.Select(x => x.Name).ToList();
-                    if (!FamTypeDic.TryGetValue(fName, out List<string> funcTypo))
+                    if (!FamTypeDic.TryGetValue(fName, out _))
                     {
                         FamTypeDic.Add(fName,
                             new List<string>(FamilyTypesNames));
@@ -245,15 +245,15 @@ namespace VelmeBex
 
                 foreach (string family in beamFamilies)
                 {
-                    End_Rafter_Family.Items.Add(family.ToString());
-                    Main_Rafter_Family.Items.Add(family.ToString());
-                    Purlin_Family.Items.Add(family.ToString());
-                    Purlin_Blocking_Family.Items.Add(family.ToString());
-                    Girt_Family.Items.Add(family.ToString());
-                    Girt_Blocking_Family.Items.Add(family.ToString());
-                    FramingFamilyCmbox.Items.Add(family.ToString());
-                    BracingFamilyCmbox.Items.Add(family.ToString());
-                    Edge_Purlin_Family.Items.Add(family.ToString());
+                    End_Rafter_Family.Items.Add(family);
+                    Main_Rafter_Family.Items.Add(family);
+                    Purlin_Family.Items.Add(family);
+                    Purlin_Blocking_Family.Items.Add(family);
+                    Girt_Family.Items.Add(family);
+                    Girt_Blocking_Family.Items.Add(family);
+                    FramingFamilyCmbox.Items.Add(family);
+                    BracingFamilyCmbox.Items.Add(family);
+                    Edge_Purlin_Family.Items.Add(family);
                 }
             }
 
@@ -293,9 +293,9 @@ namespace VelmeBex
 
                 foreach (string family in columnFamilies)
                 {
-                    End_Column_Family.Items.Add(family.ToString());
-                    Main_Column_Family.Items.Add(family.ToString());
-                    Wind_Post_Family.Items.Add(family.ToString());
+                    End_Column_Family.Items.Add(family);
+                    Main_Column_Family.Items.Add(family);
+                    Wind_Post_Family.Items.Add(family);
                 }
             }
 
