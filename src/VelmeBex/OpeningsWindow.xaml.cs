@@ -50,7 +50,7 @@ namespace VelmeBex
                 list.Sort();
 
                 foreach (var item in list)
-                    FramingFamilyCmbox.Items.Add(item.ToString());
+                    FramingFamilyCmbox.Items.Add(item);
 
                 FramingFamilyCmbox.SelectedIndex = 0;
             }
@@ -71,27 +71,27 @@ namespace VelmeBex
 
         private void PopulateDoorsAndWindows()
         {
-            bool testW = Categ_Family_FTypes.TryGetValue("Windows", out Dictionary<string, List<string>> typesW);
-            bool testD = Categ_Family_FTypes.TryGetValue("Doors", out Dictionary<string, List<string>> typesD);
+            bool hasWindows = Categ_Family_FTypes.TryGetValue("Windows", out Dictionary<string, List<string>> typesW);
+            bool hasDoors = Categ_Family_FTypes.TryGetValue("Doors", out Dictionary<string, List<string>> typesD);
 
-            if (testW)
+            if (hasWindows)
             {
                 var list = typesW.Select(x => x.Key).ToList();
                 list.Sort();
 
                 foreach (var item in list)
-                    WindowsDoorsFamilyCmbox.Items.Add(item.ToString());
+                    WindowsDoorsFamilyCmbox.Items.Add(item);
             }
-            if (testD)
+            if (hasDoors)
             {
                 var list = typesD.Select(x => x.Key).ToList();
                 list.Sort();
 
                 foreach (var item in list)
-                    WindowsDoorsFamilyCmbox.Items.Add(item.ToString());
+                    WindowsDoorsFamilyCmbox.Items.Add(item);
             }
 
-            if (testW || testD)
+            if (hasWindows || hasDoors)
                 WindowsDoorsFamilyCmbox.SelectedIndex = 0;
         }
 
@@ -100,10 +100,10 @@ namespace VelmeBex
             string familyName = ((ComboBox)sender).SelectedItem?.ToString();
             if (familyName != null &&
                 Categ_Family_FTypes.TryGetValue(Category, out Dictionary<string, List<string>> familyTypes) &&
-                familyTypes.TryGetValue(familyName, out List<string> families))
+                familyTypes.TryGetValue(familyName, out List<string> types))
             {
-                foreach (var item in families)
-                    ComboboxToChange.Items.Add(item.ToString());
+                foreach (var item in types)
+                    ComboboxToChange.Items.Add(item);
             }
         }
 
@@ -182,12 +182,12 @@ namespace VelmeBex
 
         private void WindowsDoorsTypeCmbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            FamilySymbol FamS = new FilteredElementCollector(_doc)
+            FamilySymbol openingSymbol = new FilteredElementCollector(_doc)
                 .OfClass(typeof(FamilySymbol))
                 .WhereElementIsElementType().Cast<FamilySymbol>()
                 .Where(x => x.FamilyName == WindowsDoorsFamilyCmbox.SelectedItem?.ToString() && x.Name == WindowsDoorsTypeCmbox.SelectedItem?.ToString()).FirstOrDefault();
 
-            double h = FamS?.get_Parameter(BuiltInParameter.GENERIC_HEIGHT)?.AsDouble() ?? FamS?.get_Parameter(BuiltInParameter.DOOR_HEIGHT)?.AsDouble() ?? 0;
+            double h = openingSymbol?.get_Parameter(BuiltInParameter.GENERIC_HEIGHT)?.AsDouble() ?? openingSymbol?.get_Parameter(BuiltInParameter.DOOR_HEIGHT)?.AsDouble() ?? 0;
 
             h = h.ConvertToMM();
 
@@ -199,8 +199,8 @@ namespace VelmeBex
 
             if (double.TryParse(OffsettxtBox.Text, out double offset))
             {
-                double? Offset3 = spacing - h - offset;
-                OffsetFromGrid2.Text = Offset3.ToString();
+                double? offsetFromGrid2 = spacing - h - offset;
+                OffsetFromGrid2.Text = offsetFromGrid2.ToString();
             }
             else
             {
@@ -225,12 +225,12 @@ namespace VelmeBex
         {
             if (double.TryParse(OffsettxtBox.Text, out double Offset))
             {
-                FamilySymbol FamS = new FilteredElementCollector(_doc)
+                FamilySymbol openingSymbol = new FilteredElementCollector(_doc)
                     .OfClass(typeof(FamilySymbol))
                     .WhereElementIsElementType().Cast<FamilySymbol>()
                     .Where(x => x.FamilyName == WindowsDoorsFamilyCmbox.SelectedItem?.ToString() && x.Name == WindowsDoorsTypeCmbox.SelectedItem?.ToString()).FirstOrDefault();
 
-                double h = FamS?.get_Parameter(BuiltInParameter.GENERIC_HEIGHT)?.AsDouble() ?? FamS?.get_Parameter(BuiltInParameter.DOOR_HEIGHT)?.AsDouble() ?? 0;
+                double h = openingSymbol?.get_Parameter(BuiltInParameter.GENERIC_HEIGHT)?.AsDouble() ?? openingSymbol?.get_Parameter(BuiltInParameter.DOOR_HEIGHT)?.AsDouble() ?? 0;
 
                 h = h.ConvertToMM();
 
@@ -239,8 +239,8 @@ namespace VelmeBex
 
                 double? spacing = Grids.FindLast(x => x.Id == PerpendicularGrid1cmbox.SelectedItem?.ToString())?.Spacing;
 
-                double? Offset3 = spacing - h - Offset;
-                OffsetFromGrid2.Text = Offset3.ToString();
+                double? offsetFromGrid2 = spacing - h - Offset;
+                OffsetFromGrid2.Text = offsetFromGrid2.ToString();
             }
             else
             {
