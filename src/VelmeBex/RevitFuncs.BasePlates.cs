@@ -1,12 +1,6 @@
 using System.Linq;
-using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Microsoft.Win32;
-using Button = System.Windows.Controls.Button;
-using Category = Autodesk.Revit.DB.Category;
-using Document = Autodesk.Revit.DB.Document;
-using Grid = Autodesk.Revit.DB.Grid;
 
 namespace VelmeBex
 {

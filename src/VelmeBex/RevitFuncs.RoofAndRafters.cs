@@ -2,13 +2,9 @@
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Architecture;
-using Application = Autodesk.Revit.ApplicationServices.Application;
 using Autodesk.Revit.DB.Structure;
 using System.Collections.Generic;
-using View = Autodesk.Revit.DB.View;
 #endregion
 namespace VelmeBex
 {

@@ -1,13 +1,8 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using System.Windows;
-using static VelmeBex.BuildingVerticesCalculator.RafterVertixCalculator;
 
 namespace VelmeBex
 {
