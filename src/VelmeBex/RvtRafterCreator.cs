@@ -82,11 +82,10 @@ namespace VelmeBex
             }
             _velmeBexDataModel.ArchiticturalInfo.RafterPacking = rafterPacking;
 
-            double highestExternalWall, lowestExternalWall;
-            (Level, Level, Level, Level) _levels = this._levels;
+            double kneeElevation, apexElevation;
 
-            highestExternalWall = _levels.Item2.Elevation.ConvertToMM();
-            lowestExternalWall = _levels.Item1.Elevation.ConvertToMM();
+            kneeElevation = _levels.Item2.Elevation.ConvertToMM();
+            apexElevation = _levels.Item1.Elevation.ConvertToMM();
 
             var rafterVertixCalculator = new VelmeBex.BuildingVerticesCalculator.RafterVertixCalculator(_velmeBexDataModel,
                                                                                                          VerticalGridLines,
@@ -95,8 +94,8 @@ namespace VelmeBex
                                                                                                          mainRafterWidth,
                                                                                                          endRafterHeight,
                                                                                                          endRafterWidth,
-                                                                                                         highestExternalWall,
-                                                                                                         lowestExternalWall);
+                                                                                                         kneeElevation,
+                                                                                                         apexElevation);
 
             VerticalBeamLocation = rafterVertixCalculator.GetRafterLines();
             BeamsLocation = VerticalBeamLocation;
