@@ -11,8 +11,8 @@ namespace VelmeBex
         #region Creation
         private void SetColumns()
         {
-            var Base2Side = _velmeBexDataModel.ArchiticturalInfo.EndWallPacking; 
-            var Base2End = _velmeBexDataModel.ArchiticturalInfo.SideWallPacking;
+            var endPacking = _velmeBexDataModel.ArchiticturalInfo.EndWallPacking; 
+            var sidePacking = _velmeBexDataModel.ArchiticturalInfo.SideWallPacking;
             var VerminGap = _velmeBexDataModel.ArchiticturalInfo.VerminGap;
             // Get Column FamilySymbol from the document.
             IEnumerable<FamilySymbol> columnTypes = new FilteredElementCollector(_doc)
@@ -52,12 +52,12 @@ namespace VelmeBex
                     _doc.Regenerate();
                 }
 
-                var ColumnWidthMM = MainColumn.LookupParameter("b")?.AsDouble()
+                var columnWidthInFeet = MainColumn.LookupParameter("b")?.AsDouble()
                 ?? MainColumn.LookupParameter("bf")?.AsDouble();
-                var ColumnDepthMM = MainColumn.LookupParameter("d")?.AsDouble();
+                var columnDepthInFeet = MainColumn.LookupParameter("d")?.AsDouble();
                 
-                var sectionWidth = UnitUtils.ConvertFromInternalUnits(((double)ColumnWidthMM.Value), UnitTypeId.Millimeters);
-                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)ColumnDepthMM.Value), UnitTypeId.Millimeters);
+                var sectionWidth = UnitUtils.ConvertFromInternalUnits(((double)columnWidthInFeet.Value), UnitTypeId.Millimeters);
+                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)columnDepthInFeet.Value), UnitTypeId.Millimeters);
                 
 
                 FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
@@ -72,30 +72,30 @@ namespace VelmeBex
                     if (_velmeBexDataModel.MainPortal.IsSingleColumn)
                     {
                         var s = new XYZ(VerticalGridLines[i].Item1.X,
-                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap, 0);
+                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap, 0);
                         var e = new XYZ(VerticalGridLines[i].Item2.X,
-                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap, 0);
+                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap, 0);
                         VerticalColumnLocation.Add(Tuple.Create(s, e, mmInColumnDepth, sectionWidth));
 
                         CreateColumn(Helpers.ConvertToFeet(s), MainColumn, flrLevel, ApexTopOffset, false, false, 0);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s), (double)ColumnWidthMM.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s), (double)columnWidthInFeet.Value, 0, true);
 
                         CreateColumn(Helpers.ConvertToFeet(e), MainColumn, flrLevel, KneeTopOffset, true, false, 0);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e), (double)ColumnWidthMM.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e), (double)columnWidthInFeet.Value, 0, true);
                     }
                     else
                     {
                         var s1 = new XYZ(VerticalGridLines[i].Item1.X -sectionWidth / 2 ,
-                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap, 0);
+                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap, 0);
 
                         var s2 = new XYZ(VerticalGridLines[i].Item1.X + sectionWidth / 2 ,
-                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap, 0);
+                                            VerticalGridLines[i].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap, 0);
 
                         var e1 = new XYZ(VerticalGridLines[i].Item2.X - sectionWidth / 2 ,
-                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap, 0);
+                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap, 0);
 
                         var e2 = new XYZ(VerticalGridLines[i].Item2.X + sectionWidth / 2 ,
-                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap, 0);
+                                            VerticalGridLines[i].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap, 0);
 
                         VerticalColumnLocation.Add(Tuple.Create((s1 + s2) / 2, (e1 + e2) / 2, mmInColumnDepth, sectionWidth));
 
@@ -107,11 +107,11 @@ namespace VelmeBex
 
                         if (_velmeBexDataModel.Connections.IsBasePlateConnectionPerEachFamily)
                         {
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)ColumnWidthMM.Value, 0, true);
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)ColumnWidthMM.Value, Math.PI, false);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, false);
 
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)ColumnWidthMM.Value, 0, true);
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)ColumnWidthMM.Value, Math.PI, false);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, 0, true);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, Math.PI, false);
                         }
                         else
                         {
@@ -133,12 +133,12 @@ namespace VelmeBex
                     _doc.Regenerate();
                 }
 
-                var ColumnWidthMM = EndColumn.LookupParameter("b")?.AsDouble()
+                var columnWidthInFeet = EndColumn.LookupParameter("b")?.AsDouble()
                 ?? EndColumn.LookupParameter("bf")?.AsDouble();
-                var ColumnDepthMM = EndColumn.LookupParameter("d")?.AsDouble();
+                var columnDepthInFeet = EndColumn.LookupParameter("d")?.AsDouble();
 
-                double columndepthinmm = UnitUtils.ConvertFromInternalUnits(((double)ColumnWidthMM.Value), UnitTypeId.Millimeters);
-                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)ColumnDepthMM.Value), UnitTypeId.Millimeters);
+                double mmInColumnWidth = UnitUtils.ConvertFromInternalUnits(((double)columnWidthInFeet.Value), UnitTypeId.Millimeters);
+                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)columnDepthInFeet.Value), UnitTypeId.Millimeters);
 
                 FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.EndPortal.IsSingleColumn);
                 
@@ -153,52 +153,52 @@ namespace VelmeBex
                 
                 if (_velmeBexDataModel.EndPortal.IsSingleColumn)
                 {
-                    s1 = new XYZ(VerticalGridLines[0].Item1.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset - VerminGap,
-                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    s1 = new XYZ(VerticalGridLines[0].Item1.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset - VerminGap,
+                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
-                    e1 = new XYZ(VerticalGridLines[0].Item2.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset - VerminGap,
-                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    e1 = new XYZ(VerticalGridLines[0].Item2.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset - VerminGap,
+                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
-                    VerticalColumnLocation.Insert(0, Tuple.Create(s1, e1, mmInColumnDepth, columndepthinmm));
+                    VerticalColumnLocation.Insert(0, Tuple.Create(s1, e1, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(s1), EndColumn, flrLevel, ApexTopOffset, false, false, 0);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)ColumnWidthMM.Value, 0, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
 
                     CreateColumn(Helpers.ConvertToFeet(e1), EndColumn, flrLevel, KneeTopOffset, true, false, 0);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)ColumnWidthMM.Value, 0, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, 0, true);
 
-                    e2 = new XYZ(VerticalGridLines.Last().Item1.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset + VerminGap,
-                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    e2 = new XYZ(VerticalGridLines.Last().Item1.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset + VerminGap,
+                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
-                    s2 = new XYZ(VerticalGridLines.Last().Item2.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset + VerminGap,
-                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    s2 = new XYZ(VerticalGridLines.Last().Item2.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset + VerminGap,
+                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
-                    VerticalColumnLocation.Add(Tuple.Create(e2, s2, mmInColumnDepth, columndepthinmm));
+                    VerticalColumnLocation.Add(Tuple.Create(e2, s2, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(e2), EndColumn, flrLevel, ApexTopOffset, true, true, Math.PI);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)ColumnWidthMM.Value, Math.PI, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, Math.PI, true);
 
                     CreateColumn(Helpers.ConvertToFeet(s2), EndColumn, flrLevel, KneeTopOffset, false, true, Math.PI);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)ColumnWidthMM.Value, Math.PI, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, true);
                 }
                 else
                 {
-                    s1 = new XYZ(VerticalGridLines[0].Item1.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset- VerminGap,
-                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    s1 = new XYZ(VerticalGridLines[0].Item1.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset- VerminGap,
+                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
 
-                    e1 = new XYZ(VerticalGridLines[0].Item1.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset - VerminGap + columndepthinmm,
-                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    e1 = new XYZ(VerticalGridLines[0].Item1.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset - VerminGap + mmInColumnWidth,
+                                        VerticalGridLines[0].Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
 
-                    var s3 = new XYZ(VerticalGridLines[0].Item2.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset - VerminGap,
-                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    var s3 = new XYZ(VerticalGridLines[0].Item2.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset - VerminGap,
+                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
-                    var e3 = new XYZ(VerticalGridLines[0].Item2.X + columndepthinmm / 2 + Base2Side + Plate2EndOffset - VerminGap + columndepthinmm,
-                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    var e3 = new XYZ(VerticalGridLines[0].Item2.X + mmInColumnWidth / 2 + endPacking + Plate2EndOffset - VerminGap + mmInColumnWidth,
+                                        VerticalGridLines[0].Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
 
-                    VerticalColumnLocation.Insert(0,Tuple.Create((s1 + e1) / 2, (s3 + e3) / 2, mmInColumnDepth, columndepthinmm));
+                    VerticalColumnLocation.Insert(0,Tuple.Create((s1 + e1) / 2, (s3 + e3) / 2, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(s1), EndColumn, flrLevel, ApexTopOffset, false, false, 0);
                     CreateColumn(Helpers.ConvertToFeet(e1), EndColumn, flrLevel, ApexTopOffset, true, true, Math.PI);
@@ -206,20 +206,20 @@ namespace VelmeBex
                     CreateColumn(Helpers.ConvertToFeet(s3), EndColumn, flrLevel, KneeTopOffset, true, false, 0);
                     CreateColumn(Helpers.ConvertToFeet(e3), EndColumn, flrLevel, KneeTopOffset, false, true, Math.PI);
 
-                    s2 = new XYZ(VerticalGridLines.Last().Item1.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset + VerminGap,
-                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    s2 = new XYZ(VerticalGridLines.Last().Item1.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset + VerminGap,
+                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
-                    e2 = new XYZ(VerticalGridLines.Last().Item1.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset - columndepthinmm + VerminGap,
-                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - Base2End - Plate2SideOffset + VerminGap
+                    e2 = new XYZ(VerticalGridLines.Last().Item1.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset - mmInColumnWidth + VerminGap,
+                                        VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
                                         , 0);
-                    var e4 = new XYZ(VerticalGridLines.Last().Item2.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset + VerminGap,
-                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    var e4 = new XYZ(VerticalGridLines.Last().Item2.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset + VerminGap,
+                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
-                    var s4 = new XYZ(VerticalGridLines.Last().Item2.X - columndepthinmm / 2 - Base2Side - Plate2EndOffset - columndepthinmm + VerminGap,
-                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + Base2End + Plate2SideOffset - VerminGap
+                    var s4 = new XYZ(VerticalGridLines.Last().Item2.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset - mmInColumnWidth + VerminGap,
+                                        VerticalGridLines.Last().Item2.Y + mmInColumnDepth / 2 + sidePacking + Plate2SideOffset - VerminGap
                                         , 0);
 
-                    VerticalColumnLocation.Add(Tuple.Create((s2 + e2) / 2, (s4 + e4) / 2, mmInColumnDepth, columndepthinmm));
+                    VerticalColumnLocation.Add(Tuple.Create((s2 + e2) / 2, (s4 + e4) / 2, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(s2), EndColumn, flrLevel, ApexTopOffset, true, true, Math.PI);
                     CreateColumn(Helpers.ConvertToFeet(e2), EndColumn, flrLevel, ApexTopOffset, false, false, 0);
@@ -228,15 +228,15 @@ namespace VelmeBex
 
                     if (_velmeBexDataModel.Connections.IsBasePlateConnectionPerEachFamily)
                     {
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)ColumnWidthMM.Value, 0, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)ColumnWidthMM.Value, Math.PI, false);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s3), (double)ColumnWidthMM.Value, 0, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e3), (double)ColumnWidthMM.Value, Math.PI, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, Math.PI, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s3), (double)columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e3), (double)columnWidthInFeet.Value, Math.PI, false);
 
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)ColumnWidthMM.Value, Math.PI, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)ColumnWidthMM.Value, 0, false);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e4), (double)ColumnWidthMM.Value, Math.PI, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s4), (double)ColumnWidthMM.Value, 0, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, 0, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e4), (double)columnWidthInFeet.Value, Math.PI, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s4), (double)columnWidthInFeet.Value, 0, false);
                     }
                     else
                     {
