@@ -56,8 +56,8 @@ namespace VelmeBex
                 ?? MainColumn.LookupParameter("bf")?.AsDouble();
                 var columnDepthInFeet = MainColumn.LookupParameter("d")?.AsDouble();
                 
-                var sectionWidth = UnitUtils.ConvertFromInternalUnits(((double)columnWidthInFeet.Value), UnitTypeId.Millimeters);
-                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)columnDepthInFeet.Value), UnitTypeId.Millimeters);
+                var sectionWidth = UnitUtils.ConvertFromInternalUnits(columnWidthInFeet.Value, UnitTypeId.Millimeters);
+                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(columnDepthInFeet.Value, UnitTypeId.Millimeters);
                 
 
                 FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.MainPortal.IsSingleColumn);
@@ -78,10 +78,10 @@ namespace VelmeBex
                         VerticalColumnLocation.Add(Tuple.Create(s, e, mmInColumnDepth, sectionWidth));
 
                         CreateColumn(Helpers.ConvertToFeet(s), MainColumn, flrLevel, ApexTopOffset, false, false, 0);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s), (double)columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s), columnWidthInFeet.Value, 0, true);
 
                         CreateColumn(Helpers.ConvertToFeet(e), MainColumn, flrLevel, KneeTopOffset, true, false, 0);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e), (double)columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e), columnWidthInFeet.Value, 0, true);
                     }
                     else
                     {
@@ -107,11 +107,11 @@ namespace VelmeBex
 
                         if (_velmeBexDataModel.Connections.IsBasePlateConnectionPerEachFamily)
                         {
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, false);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), columnWidthInFeet.Value, 0, true);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), columnWidthInFeet.Value, Math.PI, false);
 
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, 0, true);
-                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, Math.PI, false);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), columnWidthInFeet.Value, 0, true);
+                            CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), columnWidthInFeet.Value, Math.PI, false);
                         }
                         else
                         {
@@ -137,8 +137,8 @@ namespace VelmeBex
                 ?? EndColumn.LookupParameter("bf")?.AsDouble();
                 var columnDepthInFeet = EndColumn.LookupParameter("d")?.AsDouble();
 
-                double mmInColumnWidth = UnitUtils.ConvertFromInternalUnits(((double)columnWidthInFeet.Value), UnitTypeId.Millimeters);
-                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(((double)columnDepthInFeet.Value), UnitTypeId.Millimeters);
+                double mmInColumnWidth = UnitUtils.ConvertFromInternalUnits(columnWidthInFeet.Value, UnitTypeId.Millimeters);
+                double mmInColumnDepth = UnitUtils.ConvertFromInternalUnits(columnDepthInFeet.Value, UnitTypeId.Millimeters);
 
                 FamilySymbol basePlateFamilySymbl = GetBasePlateFamilySymbol(mmInColumnDepth, _velmeBexDataModel.Connections.BasePlateFamilyName, _velmeBexDataModel.EndPortal.IsSingleColumn);
                 
@@ -162,10 +162,10 @@ namespace VelmeBex
                     VerticalColumnLocation.Insert(0, Tuple.Create(s1, e1, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(s1), EndColumn, flrLevel, ApexTopOffset, false, false, 0);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), columnWidthInFeet.Value, 0, true);
 
                     CreateColumn(Helpers.ConvertToFeet(e1), EndColumn, flrLevel, KneeTopOffset, true, false, 0);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, 0, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), columnWidthInFeet.Value, 0, true);
 
                     e2 = new XYZ(VerticalGridLines.Last().Item1.X - mmInColumnWidth / 2 - endPacking - Plate2EndOffset + VerminGap,
                                         VerticalGridLines.Last().Item1.Y - mmInColumnDepth / 2 - sidePacking - Plate2SideOffset + VerminGap
@@ -176,10 +176,10 @@ namespace VelmeBex
                     VerticalColumnLocation.Add(Tuple.Create(e2, s2, mmInColumnDepth, mmInColumnWidth));
 
                     CreateColumn(Helpers.ConvertToFeet(e2), EndColumn, flrLevel, ApexTopOffset, true, true, Math.PI);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, Math.PI, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), columnWidthInFeet.Value, Math.PI, true);
 
                     CreateColumn(Helpers.ConvertToFeet(s2), EndColumn, flrLevel, KneeTopOffset, false, true, Math.PI);
-                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, true);
+                    CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), columnWidthInFeet.Value, Math.PI, true);
                 }
                 else
                 {
@@ -228,15 +228,15 @@ namespace VelmeBex
 
                     if (_velmeBexDataModel.Connections.IsBasePlateConnectionPerEachFamily)
                     {
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), (double)columnWidthInFeet.Value, 0, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), (double)columnWidthInFeet.Value, Math.PI, false);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s3), (double)columnWidthInFeet.Value, 0, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e3), (double)columnWidthInFeet.Value, Math.PI, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s1), columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e1), columnWidthInFeet.Value, Math.PI, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s3), columnWidthInFeet.Value, 0, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e3), columnWidthInFeet.Value, Math.PI, false);
 
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), (double)columnWidthInFeet.Value, Math.PI, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), (double)columnWidthInFeet.Value, 0, false);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e4), (double)columnWidthInFeet.Value, Math.PI, true);
-                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s4), (double)columnWidthInFeet.Value, 0, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s2), columnWidthInFeet.Value, Math.PI, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e2), columnWidthInFeet.Value, 0, false);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(e4), columnWidthInFeet.Value, Math.PI, true);
+                        CreateBasePlate(basePlateFamilySymbl, Helpers.ConvertToFeet(s4), columnWidthInFeet.Value, 0, false);
                     }
                     else
                     {
@@ -324,7 +324,7 @@ namespace VelmeBex
                     }
                 }
             }
-            return Faces.OrderByDescending(x => x.Area).ToList(); ;
+            return Faces.OrderByDescending(x => x.Area).ToList();
         }
         #endregion
     }
