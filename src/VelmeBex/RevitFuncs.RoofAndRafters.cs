@@ -156,19 +156,19 @@ namespace VelmeBex
             double TotalOffset = WallTypeWidth + VerminGap;
 
             double CurrentX = 0;
-            var skylightHalfWidth = 800d;
+            var skylightWidth = 800d;
             foreach (var XGrid in this._velmeBexDataModel.XGrids)
             {
                 if (XGrid.AddSkyLight)
                 {
-                    var SkyLightLocationX = CurrentX + ((XGrid.Spacing - skylightHalfWidth) / 2);
+                    var SkyLightLocationX = CurrentX + ((XGrid.Spacing - skylightWidth) / 2);
 
                     if (_velmeBexDataModel.ArchiticturalInfo.IsGable)
                     {
                         List<XYZ> SkylightVertix1 = new List<XYZ>();
                         {
-                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalWidth / 2 + OffsetY, 0)));
-                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
+                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalWidth / 2 + OffsetY, 0)));
+                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalWidth / 2 + OffsetY, 0)));
                         }
@@ -177,8 +177,8 @@ namespace VelmeBex
                         {
                             SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalWidth / 2 + OffsetY, 0)));
                             SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
-                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
-                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalWidth / 2 + OffsetY, 0)));
+                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
+                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalWidth / 2 + OffsetY, 0)));
                         }
                         SkyLightRoofsVertixList.Add(SkylightVertix2);
                     }
@@ -186,8 +186,8 @@ namespace VelmeBex
                     {
                         List<XYZ> SkylightVertix = new List<XYZ>();
                         {
-                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
-                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, OffsetY - 50 - TotalOffset - OverhangToFront, 0)));
+                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
+                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, OffsetY - 50 - TotalOffset - OverhangToFront, 0)));
                             SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
                         }
@@ -301,7 +301,7 @@ namespace VelmeBex
             string GutterTypeName = _velmeBexDataModel.ArchiticturalInfo.GutterType;
             FilteredElementCollector collector = new FilteredElementCollector(_doc);
             collector.OfClass(typeof(GutterType));
-            var Ftype = collector.Where(x => x.Name == GutterTypeName).FirstOrDefault() as GutterType;
+            var gutterType = collector.Where(x => x.Name == GutterTypeName).FirstOrDefault() as GutterType;
             foreach (var EdgeList in Edges)
             {
                 var EdgeToPlaceGutter = EdgeList
@@ -309,7 +309,7 @@ namespace VelmeBex
                      .OrderBy(x => x.AsCurve().GetEndPoint(0).Z)
                      .FirstOrDefault();
 
-                var Gutter = _doc.Create.NewGutter(Ftype, EdgeToPlaceGutter.Reference);
+                var Gutter = _doc.Create.NewGutter(gutterType, EdgeToPlaceGutter.Reference);
                 (Gutter as HostedSweep).HorizontalOffset = UnitUtils.ConvertToInternalUnits(-50, UnitTypeId.Millimeters);
             }
 
