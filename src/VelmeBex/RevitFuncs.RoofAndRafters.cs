@@ -107,7 +107,7 @@ namespace VelmeBex
         }
         void CreateFramingFamilyInstance(Line Curve, FamilySymbol FramingFamilySymbol, Level ZeroLevel, double CrossSectionRotation, ZJustification Z_JUSTIFICATION = 0, double START_EXTENSION = 0, double END_EXTENSION = 0)
         {
-            Autodesk.Revit.DB.FamilyInstance beam = this._doc.Create.NewFamilyInstance((Autodesk.Revit.DB.Curve)Curve, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
+            Autodesk.Revit.DB.FamilyInstance beam = this._doc.Create.NewFamilyInstance(Curve, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_FRAMING_CUT_BACK_ENABLED).Set(2);
             beam.get_Parameter(BuiltInParameter.Z_JUSTIFICATION).Set((int)Z_JUSTIFICATION);
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE).Set(0);
@@ -310,7 +310,7 @@ namespace VelmeBex
                      .FirstOrDefault();
 
                 var Gutter = _doc.Create.NewGutter(gutterType, EdgeToPlaceGutter.Reference);
-                (Gutter as HostedSweep).HorizontalOffset = UnitUtils.ConvertToInternalUnits(-50, UnitTypeId.Millimeters);
+                Gutter.HorizontalOffset = UnitUtils.ConvertToInternalUnits(-50, UnitTypeId.Millimeters);
             }
 
 
