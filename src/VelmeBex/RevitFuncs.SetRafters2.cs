@@ -13,11 +13,11 @@ namespace VelmeBex
             double WallWidth = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits((wallcollector.Where(x => x.Name == WallType).FirstOrDefault() as Autodesk.Revit.DB.WallType).Width, Autodesk.Revit.DB.UnitTypeId.Millimeters);
 
             double Tolerance = _velmeBexDataModel.ArchiticturalInfo.VerminGap;
-            double OvePortalBack = _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
-            double OverPortalFront = _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
+            double overhangToBack = _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
+            double overhangToFront = _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
 
-            bool isMainWidthAttr = false;
-            bool isEndWidthAttr = false;
+            bool isMainRafterCChannel = false;
+            bool isEndRafterCChannel = false;
 
             IEnumerable<Autodesk.Revit.DB.FamilySymbol> allRafterFams = new Autodesk.Revit.DB.FilteredElementCollector(_doc).OfClass(typeof(Autodesk.Revit.DB.FamilySymbol)).WhereElementIsElementType().Cast<Autodesk.Revit.DB.FamilySymbol>();
             Autodesk.Revit.DB.FamilySymbol symbol_MainRafter = allRafterFams.Where(o => o.FamilyName == _velmeBexDataModel.MainPortal.RafterFamily
@@ -32,7 +32,7 @@ namespace VelmeBex
             if (symbolMain_WidthTest == null)
             {
                 symbolMain_WidthTest = symbol_MainRafter?.LookupParameter("bf")?.AsDouble();
-                isMainWidthAttr = true;
+                isMainRafterCChannel = true;
             }
             symbolMain_Width = symbol_MainRafter != null ? Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits((double)symbolMain_WidthTest, Autodesk.Revit.DB.UnitTypeId.Millimeters) : 0;
 
@@ -43,7 +43,7 @@ namespace VelmeBex
             if (symbolEnd_WidthTest == null)
             {
                 symbolEnd_WidthTest = symbol_EndRafter?.LookupParameter("bf")?.AsDouble();
-                isEndWidthAttr = true;
+                isEndRafterCChannel = true;
             }
             symbolEnd_Width = symbol_EndRafter != null ? Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits((double)symbolEnd_WidthTest, Autodesk.Revit.DB.UnitTypeId.Millimeters) : 0;
 
@@ -88,11 +88,11 @@ namespace VelmeBex
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - mainBaseCorner + _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
+                                double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - mainBaseCorner + _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
+                                double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
 
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                 double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffBaseCenter;
@@ -102,11 +102,11 @@ namespace VelmeBex
                                 midPoint = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y, zmidElevation);
 
                                 Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -122,12 +122,12 @@ namespace VelmeBex
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
+                                double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                double frontY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
 
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                 double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffBaseCenter;
@@ -137,11 +137,11 @@ namespace VelmeBex
                                 midPoint = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y, zmidElevation);
 
                                 Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -156,8 +156,8 @@ namespace VelmeBex
                     // Main portal with double rafters
                     else
                     {
-                        double yDirection = isMainWidthAttr ? 3.141592653589793 : 0;
-                        Autodesk.Revit.DB.Structure.ZJustification verJust = isMainWidthAttr ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
+                        double crossSectionRotation = isMainRafterCChannel ? 3.141592653589793 : 0;
+                        Autodesk.Revit.DB.Structure.ZJustification verJust = isMainRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
 
                         // With overhang
                         if (_velmeBexDataModel.ArchiticturalInfo.OverhangToBack != 0
@@ -166,12 +166,12 @@ namespace VelmeBex
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - mainBaseCorner + _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
+                                double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - mainBaseCorner + _velmeBexDataModel.ArchiticturalInfo.OverhangToBack;
+                                double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - _velmeBexDataModel.ArchiticturalInfo.OverhangToFront;
 
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                 double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffBaseCenter;
@@ -182,11 +182,11 @@ namespace VelmeBex
 
                                 // Offset in X by ± (symbolMain_Width / 2)
                                 Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolMain_Width / 2, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolMain_Width / 2, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolMain_Width / 2, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolMain_Width / 2, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolMain_Width / 2, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -196,18 +196,18 @@ namespace VelmeBex
                                 CreateFramingFamilyInstance(l2, symbol_MainRafter, knee, 0, Autodesk.Revit.DB.Structure.ZJustification.Top, 0, 0);
 
                                 Autodesk.Revit.DB.XYZ start_3 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolMain_Width / 2, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolMain_Width / 2, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l3 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_3), Helpers.ConvertToFeet(end_3));
 
-                                Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolMain_Width / 2, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolMain_Width / 2, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_4 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolMain_Width / 2, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l4 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_4), Helpers.ConvertToFeet(end_4));
 
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_3, end_3), Autodesk.Revit.DB.Line.CreateBound(start_4, end_4), symbolMain_D, symbolMain_Width));
-                                CreateFramingFamilyInstance(l3, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
-                                CreateFramingFamilyInstance(l4, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l3, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l4, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
                             }
                         }
 
@@ -216,12 +216,12 @@ namespace VelmeBex
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
+                                double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                double frontY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
 
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                 double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffBaseCenter;
@@ -232,11 +232,11 @@ namespace VelmeBex
 
                                 // Left side
                                 Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolMain_Width / 2, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolMain_Width / 2, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolMain_Width / 2, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolMain_Width / 2, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolMain_Width / 2, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -247,18 +247,18 @@ namespace VelmeBex
 
                                 // Right side
                                 Autodesk.Revit.DB.XYZ start_3 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolMain_Width / 2, midPoint.Y - mainBaseCenter, zmidElevation);
-                                Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolMain_Width / 2, frontY, zElevation2);
 
                                 Autodesk.Revit.DB.Line l3 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_3), Helpers.ConvertToFeet(end_3));
 
-                                Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolMain_Width / 2, backZ, zElevation);
+                                Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolMain_Width / 2, backY, zElevation);
                                 Autodesk.Revit.DB.XYZ end_4 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolMain_Width / 2, midPoint.Y + mainBaseCenter, zmidElevation);
 
                                 Autodesk.Revit.DB.Line l4 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_4), Helpers.ConvertToFeet(end_4));
 
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_3, end_3), Autodesk.Revit.DB.Line.CreateBound(start_4, end_4), symbolMain_D, symbolMain_Width));
-                                CreateFramingFamilyInstance(l3, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
-                                CreateFramingFamilyInstance(l4, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l3, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l4, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
                             }
                         }
                     }
@@ -272,8 +272,8 @@ namespace VelmeBex
                         _doc.Regenerate();
                     }
 
-                    Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndWidthAttr ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                    double yDirectionSE = isEndWidthAttr ? 3.141592653589793 : 0;
+                    Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
+                    double crossSectionRotationSE = isEndRafterCChannel ? 3.141592653589793 : 0;
 
                     // Height base conditions
                     double SEBase = symbolEnd_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
@@ -283,19 +283,19 @@ namespace VelmeBex
                     if (_velmeBexDataModel.EndPortal.IsSingleRafter)
                     {
                         // With overhang
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             for (int i = 0; i < VerticalColumnLocation.Count; i++)
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - SEBase + OvePortalBack;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
+                                    double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - SEBase + overhangToBack;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
 
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                     double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffSEBaseCenter;
@@ -305,19 +305,19 @@ namespace VelmeBex
                                     midPoint = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y, zmidElevation);
 
                                     Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
                                     if (i == VerticalColumnLocation.Count - 1)
                                     {
                                         VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolEnd_D, symbolEnd_Width));
-                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
-                                        CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                     }
                                     else
                                     {
@@ -336,12 +336,12 @@ namespace VelmeBex
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
+                                    double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
 
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                     double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffSEBaseCenter;
@@ -351,19 +351,19 @@ namespace VelmeBex
                                     midPoint = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y, zmidElevation);
 
                                     Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
                                     if (i == VerticalColumnLocation.Count - 1)
                                     {
                                         VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolEnd_D, symbolEnd_Width));
-                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
-                                        CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                     }
                                     else
                                     {
@@ -380,19 +380,19 @@ namespace VelmeBex
                     else
                     {
                         // With overhang
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             for (int i = 0; i < VerticalColumnLocation.Count; i++)
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - SEBase + OvePortalBack;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
+                                    double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - SEBase + overhangToBack;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
 
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                     double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffSEBaseCenter;
@@ -403,11 +403,11 @@ namespace VelmeBex
 
                                     // Left
                                     Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolEnd_Width / 2, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolEnd_Width / 2, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -417,17 +417,17 @@ namespace VelmeBex
 
                                     // Right
                                     Autodesk.Revit.DB.XYZ start_3 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolEnd_Width / 2, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l3 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_3), Helpers.ConvertToFeet(end_3));
 
-                                    Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_4 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolEnd_Width / 2, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l4 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_4), Helpers.ConvertToFeet(end_4));
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_3, end_3), Autodesk.Revit.DB.Line.CreateBound(start_4, end_4), symbolEnd_D, symbolEnd_Width));
-                                    CreateFramingFamilyInstance(l3, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
-                                    CreateFramingFamilyInstance(l4, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l3, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l4, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                 }
                             }
                         }
@@ -439,12 +439,12 @@ namespace VelmeBex
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
+                                    double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y + VerticalColumnLocation[i].Item3 / 2 + Tolerance;
 
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
 
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol1 - rafterPacking;
                                     double zmidElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - rafterPacking - diffSEBaseCenter;
@@ -455,11 +455,11 @@ namespace VelmeBex
 
                                     // Left
                                     Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolEnd_Width / 2, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
-                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(midPoint.X - symbolEnd_Width / 2, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
@@ -469,17 +469,17 @@ namespace VelmeBex
 
                                     // Right
                                     Autodesk.Revit.DB.XYZ start_3 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolEnd_Width / 2, midPoint.Y - SEBaseCenter, zmidElevation);
-                                    Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ end_3 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontY, zElevation2);
 
                                     Autodesk.Revit.DB.Line l3 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_3), Helpers.ConvertToFeet(end_3));
 
-                                    Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backZ, zElevation);
+                                    Autodesk.Revit.DB.XYZ start_4 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backY, zElevation);
                                     Autodesk.Revit.DB.XYZ end_4 = new Autodesk.Revit.DB.XYZ(midPoint.X + symbolEnd_Width / 2, midPoint.Y + SEBaseCenter, zmidElevation);
 
                                     Autodesk.Revit.DB.Line l4 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_4), Helpers.ConvertToFeet(end_4));
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_3, end_3), Autodesk.Revit.DB.Line.CreateBound(start_4, end_4), symbolEnd_D, symbolEnd_Width));
-                                    CreateFramingFamilyInstance(l3, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
-                                    CreateFramingFamilyInstance(l4, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l3, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l4, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                 }
                             }
                         }
@@ -503,23 +503,23 @@ namespace VelmeBex
 
                     if (_velmeBexDataModel.MainPortal.IsSingleRafter)
                     {
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             double base_ = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
 
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + OvePortalBack;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + overhangToBack;
+                                double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                 double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol2 - rafterPacking;
 
-                                Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), symbolMain_D, symbolMain_Width));
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
@@ -532,10 +532,10 @@ namespace VelmeBex
                             double base_ = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
-                                double frontZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
+                                double frontY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                 double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol2 - rafterPacking;
 
@@ -550,46 +550,46 @@ namespace VelmeBex
                     }
                     else
                     {
-                        Autodesk.Revit.DB.Structure.ZJustification verJust = isMainWidthAttr ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                        double yDirection = isMainWidthAttr ? 3.141592653589793 : 0;
+                        Autodesk.Revit.DB.Structure.ZJustification verJust = isMainRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
+                        double crossSectionRotation = isMainRafterCChannel ? 3.141592653589793 : 0;
 
                         double base_ = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + OvePortalBack;
-                                double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
-                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + overhangToBack;
+                                double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
+                                double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                 double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol2 - rafterPacking;
 
-                                Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item1.X - symbolMain_Width / 2, backZ, zElevation);
-                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item2.X - symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item1.X - symbolMain_Width / 2, backY, zElevation);
+                                Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item2.X - symbolMain_Width / 2, frontY, zElevation2);
 
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), symbolMain_D, symbolMain_Width));
                                 Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
                                 CreateFramingFamilyInstance(l, symbol_MainRafter, knee, 0, Autodesk.Revit.DB.Structure.ZJustification.Top, 0, 0);
 
-                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item1.X + symbolMain_Width / 2, backZ, zElevation);
-                                Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item2.X + symbolMain_Width / 2, frontZ, zElevation2);
+                                Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item1.X + symbolMain_Width / 2, backY, zElevation);
+                                Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(VerticalGridLines[i].Item2.X + symbolMain_Width / 2, frontY, zElevation2);
 
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolMain_D, symbolMain_Width));
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
-                                CreateFramingFamilyInstance(l2, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l2, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
                             }
                         }
                         else
                         {
                             for (int i = 1; i < VerticalColumnLocation.Count - 1; i++)
                             {
-                                double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
-                                double frontZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
+                                double frontY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                 double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                 double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol2 - rafterPacking;
 
@@ -605,7 +605,7 @@ namespace VelmeBex
 
                                 VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolMain_D, symbolMain_Width));
                                 Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
-                                CreateFramingFamilyInstance(l2, symbol_MainRafter, knee, yDirection, verJust, 0, 0);
+                                CreateFramingFamilyInstance(l2, symbol_MainRafter, knee, crossSectionRotation, verJust, 0, 0);
                             }
                         }
                     }
@@ -619,36 +619,36 @@ namespace VelmeBex
                         _doc.Regenerate();
                     }
 
-                    Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndWidthAttr ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                    double yDirectionSE = isEndWidthAttr ? 3.141592653589793 : 0;
+                    Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
+                    double crossSectionRotationSE = isEndRafterCChannel ? 3.141592653589793 : 0;
 
                     double base_ = symbolEnd_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
 
                     if (_velmeBexDataModel.EndPortal.IsSingleRafter)
                     {
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             for (int i = 0; i < VerticalColumnLocation.Count; i++)
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + OvePortalBack;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + overhangToBack;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                     double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol2 - rafterPacking;
 
-                                    Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backZ, zElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X, backY, zElevation);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X, frontY, zElevation2);
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), symbolEnd_D, symbolEnd_Width));
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
 
                                     if (i == VerticalColumnLocation.Count - 1)
                                     {
-                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                     }
                                     else
                                     {
@@ -663,10 +663,10 @@ namespace VelmeBex
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
-                                    double frontZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                    double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
+                                    double frontY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                    double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                     double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol2 - rafterPacking;
 
@@ -677,7 +677,7 @@ namespace VelmeBex
 
                                     if (i == VerticalColumnLocation.Count - 1)
                                     {
-                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                        CreateFramingFamilyInstance(l, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                     }
                                     else
                                     {
@@ -690,33 +690,33 @@ namespace VelmeBex
 
                     else
                     {
-                        if (OvePortalBack != 0
-                            || OverPortalFront != 0
+                        if (overhangToBack != 0
+                            || overhangToFront != 0
                             || _velmeBexDataModel.Connections.IsRafterToKneeCorner == true)
                         {
                             for (int i = 0; i < VerticalColumnLocation.Count; i++)
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + OvePortalBack;
-                                    double frontZ = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - OverPortalFront;
-                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontZ) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double backY = VerticalColumnLocation[i].Item1.Y + VerticalColumnLocation[i].Item3 / 2 - base_ + overhangToBack;
+                                    double frontY = VerticalColumnLocation[i].Item2.Y - VerticalColumnLocation[i].Item3 / 2 - overhangToFront;
+                                    double diffCol1 = (VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = (VerticalGridLines.FirstOrDefault().Item2.Y - frontY) * Math.Abs(Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                     double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol2 - rafterPacking;
 
-                                    Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backZ, zElevation);
-                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ start_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X - symbolEnd_Width / 2, backY, zElevation);
+                                    Autodesk.Revit.DB.XYZ end_1 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X - symbolEnd_Width / 2, frontY, zElevation2);
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), Autodesk.Revit.DB.Line.CreateBound(start_1, end_1), symbolEnd_D, symbolEnd_Width));
                                     Autodesk.Revit.DB.Line l = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_1), Helpers.ConvertToFeet(end_1));
                                     CreateFramingFamilyInstance(l, symbol_EndRafter, knee, 0, Autodesk.Revit.DB.Structure.ZJustification.Top, 0, 0);
 
-                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backZ, zElevation);
-                                    Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontZ, zElevation2);
+                                    Autodesk.Revit.DB.XYZ start_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item1.X + symbolEnd_Width / 2, backY, zElevation);
+                                    Autodesk.Revit.DB.XYZ end_2 = new Autodesk.Revit.DB.XYZ(VerticalColumnLocation[i].Item2.X + symbolEnd_Width / 2, frontY, zElevation2);
 
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolEnd_D, symbolEnd_Width));
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
-                                    CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                 }
                             }
                         }
@@ -727,10 +727,10 @@ namespace VelmeBex
                             {
                                 if (i == 0 || i == VerticalColumnLocation.Count - 1)
                                 {
-                                    double backZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
-                                    double frontZ = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
-                                    double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
-                                    double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontZ) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double backY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance - base_;
+                                    double frontY = VerticalColumnLocation[i].Item1.Y - VerticalColumnLocation[i].Item3 / 2 - Tolerance;
+                                    double diffCol1 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - backY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
+                                    double diffCol2 = Math.Abs((VerticalGridLines.FirstOrDefault().Item1.Y - frontY) * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180));
                                     double zElevation = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(apex.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) - diffCol1 - rafterPacking;
                                     double zElevation2 = Autodesk.Revit.DB.UnitUtils.ConvertFromInternalUnits(knee.Elevation, Autodesk.Revit.DB.UnitTypeId.Millimeters) + diffCol2 - rafterPacking;
 
@@ -746,7 +746,7 @@ namespace VelmeBex
 
                                     VerticalBeamLocation.Add(Tuple.Create(Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), Autodesk.Revit.DB.Line.CreateBound(start_2, end_2), symbolEnd_D, symbolEnd_Width));
                                     Autodesk.Revit.DB.Line l2 = Autodesk.Revit.DB.Line.CreateBound(Helpers.ConvertToFeet(start_2), Helpers.ConvertToFeet(end_2));
-                                    CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, yDirectionSE, verJustSE, 0, 0);
+                                    CreateFramingFamilyInstance(l2, symbol_EndRafter, knee, crossSectionRotationSE, verJustSE, 0, 0);
                                 }
                             }
                         }
