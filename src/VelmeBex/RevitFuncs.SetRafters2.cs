@@ -70,7 +70,7 @@ namespace VelmeBex
                 #region isGable==true
                 if (symbol_MainRafter != null)
                 {
-                    // (1) Base height constants for the middle
+                    // Base height constants for the middle
                     double mainBaseCenter = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180) + _velmeBexDataModel.Connections.RafterToRafterMemberSpacing / 2;
                     double diffBaseCenter = mainBaseCenter * Math.Tan(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
                     double mainBaseCorner = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
@@ -156,7 +156,7 @@ namespace VelmeBex
                     // Main portal with double rafters
                     else
                     {
-                        double crossSectionRotation = isMainRafterCChannel ? 3.141592653589793 : 0;
+                        double crossSectionRotation = isMainRafterCChannel ? Math.PI : 0;
                         Autodesk.Revit.DB.Structure.ZJustification verJust = isMainRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
 
                         // With overhang
@@ -273,7 +273,7 @@ namespace VelmeBex
                     }
 
                     Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                    double crossSectionRotationSE = isEndRafterCChannel ? 3.141592653589793 : 0;
+                    double crossSectionRotationSE = isEndRafterCChannel ? Math.PI : 0;
 
                     // Height base conditions
                     double SEBase = symbolEnd_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
@@ -551,7 +551,7 @@ namespace VelmeBex
                     else
                     {
                         Autodesk.Revit.DB.Structure.ZJustification verJust = isMainRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                        double crossSectionRotation = isMainRafterCChannel ? 3.141592653589793 : 0;
+                        double crossSectionRotation = isMainRafterCChannel ? Math.PI : 0;
 
                         double base_ = symbolMain_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
                         if (overhangToBack != 0
@@ -620,7 +620,7 @@ namespace VelmeBex
                     }
 
                     Autodesk.Revit.DB.Structure.ZJustification verJustSE = isEndRafterCChannel ? Autodesk.Revit.DB.Structure.ZJustification.Bottom : Autodesk.Revit.DB.Structure.ZJustification.Top;
-                    double crossSectionRotationSE = isEndRafterCChannel ? 3.141592653589793 : 0;
+                    double crossSectionRotationSE = isEndRafterCChannel ? Math.PI : 0;
 
                     double base_ = symbolEnd_D * Math.Sin(_velmeBexDataModel.ArchiticturalInfo.RoofPitch * Math.PI / 180);
 
