@@ -6,7 +6,7 @@ namespace VelmeBex
 {
     internal partial class RevitFuncs
     {
-        private void SetRafters2()
+        private void SetRaftersInline()
         {
             string WallType = _velmeBexDataModel.ArchiticturalInfo.WallCladdingType;
             Autodesk.Revit.DB.FilteredElementCollector wallcollector = new Autodesk.Revit.DB.FilteredElementCollector(_doc).OfClass(typeof(Autodesk.Revit.DB.WallType));
