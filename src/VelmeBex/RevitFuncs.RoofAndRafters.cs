@@ -2,13 +2,9 @@
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Architecture;
-using Application = Autodesk.Revit.ApplicationServices.Application;
 using Autodesk.Revit.DB.Structure;
 using System.Collections.Generic;
-using View = Autodesk.Revit.DB.View;
 #endregion
 namespace VelmeBex
 {
@@ -111,7 +107,7 @@ namespace VelmeBex
         }
         void CreateFramingFamilyInstance(Line Curve, FamilySymbol FramingFamilySymbol, Level ZeroLevel, double CrossSectionRotation, ZJustification Z_JUSTIFICATION = 0, double START_EXTENSION = 0, double END_EXTENSION = 0)
         {
-            Autodesk.Revit.DB.FamilyInstance beam = this._doc.Create.NewFamilyInstance((Autodesk.Revit.DB.Curve)Curve, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
+            Autodesk.Revit.DB.FamilyInstance beam = this._doc.Create.NewFamilyInstance(Curve, FramingFamilySymbol, ZeroLevel, StructuralType.Beam);
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_FRAMING_CUT_BACK_ENABLED).Set(2);
             beam.get_Parameter(BuiltInParameter.Z_JUSTIFICATION).Set((int)Z_JUSTIFICATION);
             beam.get_Parameter(BuiltInParameter.STRUCTURAL_BEND_DIR_ANGLE).Set(0);
@@ -160,19 +156,19 @@ namespace VelmeBex
             double TotalOffset = WallTypeWidth + VerminGap;
 
             double CurrentX = 0;
-            var skylightHalfWidth = 800d;
+            var skylightWidth = 800d;
             foreach (var XGrid in this._velmeBexDataModel.XGrids)
             {
                 if (XGrid.AddSkyLight)
                 {
-                    var SkyLightLocationX = CurrentX + ((XGrid.Spacing - skylightHalfWidth) / 2);
+                    var SkyLightLocationX = CurrentX + ((XGrid.Spacing - skylightWidth) / 2);
 
                     if (_velmeBexDataModel.ArchiticturalInfo.IsGable)
                     {
                         List<XYZ> SkylightVertix1 = new List<XYZ>();
                         {
-                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalWidth / 2 + OffsetY, 0)));
-                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
+                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalWidth / 2 + OffsetY, 0)));
+                            SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix1.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalWidth / 2 + OffsetY, 0)));
                         }
@@ -181,8 +177,8 @@ namespace VelmeBex
                         {
                             SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalWidth / 2 + OffsetY, 0)));
                             SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
-                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
-                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalWidth / 2 + OffsetY, 0)));
+                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalOffset + TotalWidth + OffsetY + 50 + OverhangToBack, 0)));
+                            SkylightVertix2.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalWidth / 2 + OffsetY, 0)));
                         }
                         SkyLightRoofsVertixList.Add(SkylightVertix2);
                     }
@@ -190,8 +186,8 @@ namespace VelmeBex
                     {
                         List<XYZ> SkylightVertix = new List<XYZ>();
                         {
-                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
-                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightHalfWidth, OffsetY - 50 - TotalOffset - OverhangToFront, 0)));
+                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
+                            SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX + skylightWidth, OffsetY - 50 - TotalOffset - OverhangToFront, 0)));
                             SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, OffsetY - TotalOffset - 50 - OverhangToFront, 0)));
                             SkylightVertix.Add(Helpers.ConvertToFeet(new XYZ(SkyLightLocationX + OffsetX, TotalOffset + TotalWidth + OffsetY + OverhangToBack, 0)));
                         }
@@ -305,7 +301,7 @@ namespace VelmeBex
             string GutterTypeName = _velmeBexDataModel.ArchiticturalInfo.GutterType;
             FilteredElementCollector collector = new FilteredElementCollector(_doc);
             collector.OfClass(typeof(GutterType));
-            var Ftype = collector.Where(x => x.Name == GutterTypeName).FirstOrDefault() as GutterType;
+            var gutterType = collector.Where(x => x.Name == GutterTypeName).FirstOrDefault() as GutterType;
             foreach (var EdgeList in Edges)
             {
                 var EdgeToPlaceGutter = EdgeList
@@ -313,8 +309,8 @@ namespace VelmeBex
                      .OrderBy(x => x.AsCurve().GetEndPoint(0).Z)
                      .FirstOrDefault();
 
-                var Gutter = _doc.Create.NewGutter(Ftype, EdgeToPlaceGutter.Reference);
-                (Gutter as HostedSweep).HorizontalOffset = UnitUtils.ConvertToInternalUnits(-50, UnitTypeId.Millimeters);
+                var Gutter = _doc.Create.NewGutter(gutterType, EdgeToPlaceGutter.Reference);
+                Gutter.HorizontalOffset = UnitUtils.ConvertToInternalUnits(-50, UnitTypeId.Millimeters);
             }
 
 
